@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Storage;
 using IonBall.Engine;
 
@@ -63,11 +62,10 @@ namespace IonBall
             IsFixedTimeStep = false;
 
 
-            Deactivated += new EventHandler(IonBall360_Deactivated);
+            Deactivated += IonBall360_Deactivated;
 
 
-            GameTime gameTime = new GameTime(TimeSpan.FromSeconds(0.016), TimeSpan.FromSeconds(0.016),
-                TimeSpan.FromSeconds(0.016), TimeSpan.FromSeconds(0.016));
+            GameTime gameTime = new GameTime(TimeSpan.FromSeconds(0.016), TimeSpan.FromSeconds(0.016));
 
             gamerServices = new GamerServicesComponent(this);
             gamerServices.Initialize();

@@ -343,6 +343,7 @@ namespace IonBall
 
         public override void Draw(GameTime gameTime)
         {
+            m_Bloom.BeginDraw();
             GraphicsDevice.Clear(Color.Black);
 
             foreach (Scene scene in m_Scenes)

@@ -30,7 +30,7 @@ namespace IonBall
         Effect bloomCombineEffect;
         Effect gaussianBlurEffect;
 
-        ResolveTexture2D resolveTarget;
+        RenderTarget2D resolveTarget;
         RenderTarget2D renderTarget1;
         RenderTarget2D renderTarget2;
 
@@ -61,13 +61,13 @@ namespace IonBall
             int height = pp.BackBufferHeight;
             SurfaceFormat format = pp.BackBufferFormat;
 
-            resolveTarget = new ResolveTexture2D(device, width, height, 1, format);
+            resolveTarget = new RenderTarget2D(device, width, height, false, format, DepthFormat.Depth24);
 
             width /= 2;
             height /= 2;
 
-            renderTarget1 = new RenderTarget2D(device, width, height, 1, format, MultiSampleType.TwoSamples, 1);
-            renderTarget2 = new RenderTarget2D(device, width, height, 1, format, MultiSampleType.TwoSamples, 1);
+            renderTarget1 = new RenderTarget2D(device, width, height, false, format, DepthFormat.None, 2, RenderTargetUsage.DiscardContents);
+            renderTarget2 = new RenderTarget2D(device, width, height, false, format, DepthFormat.None, 2, RenderTargetUsage.DiscardContents);
         }
 
         public void Unload()
@@ -75,6 +75,13 @@ namespace IonBall
             resolveTarget.Dispose();
             renderTarget1.Dispose();
             renderTarget2.Dispose();
+        }
+
+        public void BeginDraw()
+        {
+            // Draw the scene into a texture, so that it can be
+            // used as input data for the post-processing.
+            m_Manager.GraphicsDevice.SetRenderTarget(resolveTarget);
         }
 
         public void Draw(float elapsed)
@@ -88,7 +95,7 @@ namespace IonBall
 
             // Resolve the scene into a texture, so we can
             // use it as input data for the post-processing.
-            device.ResolveBackBuffer(resolveTarget);
+            device.SetRenderTarget(null);
 
             // Pass 1: draw the scene into rendertarget 1, using a
             // shader that extracts only the brightest parts of the image.
@@ -100,18 +107,18 @@ namespace IonBall
             // using a shader to apply a horizontal gaussian blur filter.
             SetBlurEffectParameters(1.0f / renderTarget1.Width, 0);
 
-            DrawFullscreenQuad(renderTarget1.GetTexture(), renderTarget2, gaussianBlurEffect, IntermediateBuffer.BlurredHorizontally);
+            DrawFullscreenQuad(renderTarget1, renderTarget2, gaussianBlurEffect, IntermediateBuffer.BlurredHorizontally);
 
             // Pass 3: draw from rendertarget 2 back into rendertarget 1,
             // using a shader to apply a vertical gaussian blur filter.
             SetBlurEffectParameters(0, 1.0f / renderTarget1.Height);
 
-            DrawFullscreenQuad(renderTarget2.GetTexture(), renderTarget1, gaussianBlurEffect, IntermediateBuffer.BlurredBothWays);
+            DrawFullscreenQuad(renderTarget2, renderTarget1, gaussianBlurEffect, IntermediateBuffer.BlurredBothWays);
 
             // Pass 4: draw both rendertarget 1 and the original scene
             // image back into the main backbuffer, using a shader that
             // combines them to produce the final bloomed result.
-            m_Manager.GraphicsDevice.SetRenderTarget(0, null);
+            m_Manager.GraphicsDevice.SetRenderTarget(null);
             Viewport viewport = device.Viewport;
 
             if (squashViewport)
@@ -132,7 +139,7 @@ namespace IonBall
 
             device.Textures[1] = resolveTarget;
 
-            DrawFullscreenQuad(renderTarget1.GetTexture(),
+            DrawFullscreenQuad(renderTarget1,
                 viewport.X, viewport.Y, viewport.Width, viewport.Height,
                 bloomCombineEffect,
                 IntermediateBuffer.FinalResult);
@@ -142,13 +149,13 @@ namespace IonBall
                                           Effect effect, IntermediateBuffer currentBuffer)
         {
             GraphicsDevice device = m_Manager.GraphicsDevice;
-            device.SetRenderTarget(0, renderTarget);
+            device.SetRenderTarget(renderTarget);
 
             DrawFullscreenQuad(texture, 0, 0,
                                renderTarget.Width, renderTarget.Height,
                                effect, currentBuffer);
 
-            device.SetRenderTarget(0, null);
+            device.SetRenderTarget(null);
         }
 
         void DrawFullscreenQuad(Texture2D texture, int left, int top, int width, int height,
@@ -156,26 +163,13 @@ namespace IonBall
         {
             SpriteBatch spriteBatch = m_Manager.Batch;
 
-            spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None);
-
             // Begin the effect if it is not the final pass and if we are not just
             // showing the results of the pass we are up to
-            if (showBuffer >= currentBuffer)
-            {
-                effect.Begin();
-                effect.CurrentTechnique.Passes[0].Begin();
-            }
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque, null, null, null, showBuffer >= currentBuffer ? effect : null);
 
             // Draw the quad.
             spriteBatch.Draw(texture, new Rectangle(left, top, width, height), Color.White);
             spriteBatch.End();
-
-            // End the custom effect.
-            if (showBuffer >= currentBuffer)
-            {
-                effect.CurrentTechnique.Passes[0].End();
-                effect.End();
-            }
         }
 
         void SetBlurEffectParameters(float dx, float dy)

@@ -4,11 +4,6 @@ using Microsoft.Xna.Framework.Media;
 
 namespace IonBall
 {
-    public enum FadeDirection
-    {
-        In,
-        Out
-    }
 
     public class SoundEffectController
     {

@@ -25,7 +25,7 @@ namespace IonBall
 		private bool m_Continuous;
 		private List<Particle> m_Particles;
 		private Queue<Particle> m_InactiveParticles;
-		private SpriteBlendMode m_BlendMode = SpriteBlendMode.Additive;
+		private BlendState m_BlendMode = BlendState.Additive;
 
 		// Configuration for the emitter: Number of particles, rate of spawning, where they spawn, and with what.
 		private int m_MaxParticles;
@@ -98,7 +98,7 @@ namespace IonBall
 		}
 
 		#region Configurable
-		public SpriteBlendMode BlendMode
+		public BlendState BlendMode
 		{
 			get { return m_BlendMode; }
 			set { m_BlendMode = value; }
@@ -408,7 +408,7 @@ namespace IonBall
 		/// </summary>
 		public void Draw(SpriteBatch batch)
 		{
-			batch.Begin(m_BlendMode, SpriteSortMode.Texture, SaveStateMode.None);
+			batch.Begin(SpriteSortMode.Texture, m_BlendMode);
 
 			for (int i = 0; i < m_Particles.Count; i++)
 			{

@@ -1173,7 +1173,7 @@ namespace IonBall
 
             // flash
             Emitter emitter1 = new Emitter(particles, 5, 3);
-            emitter1.BlendMode = SpriteBlendMode.Additive;
+            emitter1.BlendMode = BlendState.Additive;
             emitter1.StartColour = new Color(255, 255, 0, 255);
             emitter1.EndColour = new Color(255, 0, 0, 0);
             emitter1.Projection = new Vector2(10, 10);
@@ -1184,7 +1184,7 @@ namespace IonBall
 
             // burst
             Emitter emitter2 = new Emitter(particles, 5, 20);
-            emitter2.BlendMode = SpriteBlendMode.Additive;
+            emitter2.BlendMode = BlendState.Additive;
             emitter2.ImpulseForce = 25.0f;
             emitter2.DampingCoefficient = 1.0f;
             emitter2.StartColour = new Color(255, 255, 20, 180);
@@ -1199,7 +1199,7 @@ namespace IonBall
 
             // smoke
             Emitter emitter3 = new Emitter(particles, 1, 15);
-            emitter3.BlendMode = SpriteBlendMode.AlphaBlend;
+            emitter3.BlendMode = BlendState.NonPremultiplied;
             emitter3.ImpulseForce = 60.0f;
             emitter3.DampingCoefficient = 40.0f;
             emitter3.Projection = new Vector2(10, 10);
@@ -1215,7 +1215,7 @@ namespace IonBall
 
             // shards
             Emitter emitter4 = new Emitter(particles, 9, 35);
-            emitter4.BlendMode = SpriteBlendMode.Additive;
+            emitter4.BlendMode = BlendState.Additive;
             emitter4.ImpulseForce = 150.0f;
             emitter4.DampingCoefficient = 62.0f;
             emitter4.Projection = new Vector2(10, 10);
@@ -1358,7 +1358,7 @@ namespace IonBall
             //
             Emitter emitter7 = new Emitter(particles, 5, 30);
             emitter7.StartColour = new Color(130, 230, 0, 255);
-            emitter7.EndColour = new Color(30, 80, 12, (byte)(50));
+            emitter7.EndColour = new Color(30, 80, 12, 50);
             emitter7.ParticleLifespan = 2.5;
             emitter7.StartScale = 0.05f;
             emitter7.MiddleScale = 0.62f;
@@ -1369,7 +1369,7 @@ namespace IonBall
             emitter7.RotationTime = 1.0f;
             emitter7.SpawnRate = 30;
             Emitter emitter8 = new Emitter(particles, 1, 15);
-            emitter8.BlendMode = SpriteBlendMode.AlphaBlend;
+            emitter8.BlendMode = BlendState.NonPremultiplied;
             emitter8.ImpulseForce = 60.0f;
             emitter8.DampingCoefficient = 40.0f;
             emitter8.Projection = new Vector2(10, 10);
@@ -1514,7 +1514,7 @@ namespace IonBall
             for (int i = 0; i < 3; i++)
             {
                 Emitter emitter19 = new Emitter(particles, 4, 300);
-                emitter19.BlendMode = SpriteBlendMode.Additive;
+                emitter19.BlendMode = BlendState.Additive;
                 emitter19.Continuous = true;
                 emitter19.ImpulseForce = 10.0f;
                 emitter19.Projection = new Vector2(2, 2);
@@ -1538,7 +1538,7 @@ namespace IonBall
             for (int i = 0; i < 20; i++)
             {
                 Emitter emitter20 = new Emitter(particles, 4, 300);
-                emitter20.BlendMode = SpriteBlendMode.Additive;
+                emitter20.BlendMode = BlendState.Additive;
                 emitter20.Continuous = true;
                 emitter20.ImpulseForce = 10.0f;
                 emitter20.Projection = new Vector2(2, 2);

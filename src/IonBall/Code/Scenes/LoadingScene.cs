@@ -108,7 +108,7 @@ namespace IonBall
             // only create rendertarget if load heavy
             if (loadingIsSlow)
             {
-                m_RenderTarget = new RenderTarget2D(graphicsDevice, Global.Resolution.X, Global.Resolution.Y, 1, SurfaceFormat.Color);
+                m_RenderTarget = new RenderTarget2D(graphicsDevice, Global.Resolution.X, Global.Resolution.Y, false, SurfaceFormat.Color, DepthFormat.None);
 
                 Vector2 loadingPosition = new Vector2(Global.Resolution.X / 2, Global.Resolution.Y / 2 + 110);
 
@@ -226,8 +226,7 @@ namespace IonBall
             // and thus already updated the lastTime field, but that will
             // only result in a tiny discrepancy in the TotalGameTime value,
             // so it doesn't really matter.
-            return new GameTime(loadStartTime.TotalRealTime + elapsedRealTime, elapsedRealTime,
-                              loadStartTime.TotalGameTime + elapsedGameTime, elapsedGameTime);
+            return new GameTime(loadStartTime.TotalGameTime + elapsedGameTime, elapsedGameTime);
         }
 
         /// <summary>

@@ -224,9 +224,9 @@ namespace IonBall
         {
             base.Draw(gameTime, 0.0f, DrawOrder_Hints);
             Batch.GraphicsDevice.ScissorRectangle = m_ItemsWindow.ScissorBounds;
-            Batch.GraphicsDevice.RenderState.ScissorTestEnable = true;
+            Batch.GraphicsDevice.RasterizerState = new RasterizerState { ScissorTestEnable = true };
             base.Draw(gameTime, 0.3f, DrawOrder_WindowHints);
-            Batch.GraphicsDevice.RenderState.ScissorTestEnable = false;
+            Batch.GraphicsDevice.RasterizerState = RasterizerState.CullCounterClockwise;
             m_XPFR.Draw(Batch);
             m_TotalFR.Draw(Batch);
         }
