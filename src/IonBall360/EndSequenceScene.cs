@@ -118,11 +118,11 @@ namespace IonBall
             AddSceneItem(m_Windmills[1], 0.203f);
 
             m_Clouds = new Sprite[]{
-                new Sprite(this, Content.Load<Texture2D>("Endsequence/DarkCloud"), new Vector2(0.5f, 0.5f)),
-                new Sprite(this, Content.Load<Texture2D>("Endsequence/DarkCloud"), new Vector2(0.5f, 0.5f)),
-                new Sprite(this, Content.Load<Texture2D>("Endsequence/DarkCloud"), new Vector2(0.5f, 0.5f)),
-                new Sprite(this, Content.Load<Texture2D>("Endsequence/DarkCloud"), new Vector2(0.5f, 0.5f)),
-                new Sprite(this, Content.Load<Texture2D>("Endsequence/DarkCloud"), new Vector2(0.5f, 0.5f)),
+                new Sprite(this, Content.Load<Texture2D>("EndSequence/DarkCloud"), new Vector2(0.5f, 0.5f)),
+                new Sprite(this, Content.Load<Texture2D>("EndSequence/DarkCloud"), new Vector2(0.5f, 0.5f)),
+                new Sprite(this, Content.Load<Texture2D>("EndSequence/DarkCloud"), new Vector2(0.5f, 0.5f)),
+                new Sprite(this, Content.Load<Texture2D>("EndSequence/DarkCloud"), new Vector2(0.5f, 0.5f)),
+                new Sprite(this, Content.Load<Texture2D>("EndSequence/DarkCloud"), new Vector2(0.5f, 0.5f)),
             };
 
             for (int i = 0; i < m_Clouds.Length; i++)
