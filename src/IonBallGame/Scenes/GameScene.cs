@@ -1884,7 +1884,7 @@ namespace IonBall
             }
 
             // handle the initial screen
-            if (m_Mode == GameMode.StartingSequence)
+            if (m_Mode == GameMode.StartGame)
             {
                 // start scrolling the background
                 Manager.OnScrollGameBackground(new SceneManager.BGScrollEventArgs(m_Engine.LevelUnitValue, Axis.YAxis, true));

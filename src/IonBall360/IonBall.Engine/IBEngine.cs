@@ -1,0 +1,869 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Xml;
+using Microsoft.Xna.Framework;
+
+namespace IonBall.Engine
+{
+	/// <summary>
+	/// The game engine: levels, platform, balls, bricks, mutators, mechanoids, bosses, score and XP.
+	/// </summary>
+	public class IBEngine
+	{
+		#region Constants
+		/// <summary>Number of levels of the game.</summary>
+		public const int TotalLevels = 35;
+
+		/// <summary>Every this many levels comes a boss level.</summary>
+		public const int BaseBossLevel = 5;
+
+		/// <summary>Levels the demo plays in trial mode (up to and including the first boss).</summary>
+		public const int DemoLevels = BaseBossLevel;
+
+		private const int StartLives = 3;
+		private const double LevelStartTime = 2.0;
+		private const double LevelEndTime = 2.0;
+		private const float PlatformBottomGap = 48.0f;
+		private const float MaxStep = 4.0f;
+		private const float MinReleaseAngle = 15.0f;
+		private const float MaxReleaseAngle = 70.0f;
+		private const float MaxBounceAngle = 60.0f;
+		private const float AssistZone = 220.0f;
+		private const int BrickTop = 60;
+
+		private const int BrickHitScore = 10;
+		private const int BrickSmashScore = 100;
+		private const int BrickXP = 2;
+		private const int SkillShotXP = 3;
+		private const int PerfectXP = 25;
+		private const int TimeBonusXP = 30;
+		private const double TimeBonusTime = 90.0;
+		#endregion
+
+		#region Nested types
+		private enum EngineState
+		{
+			Idle,
+			LevelStarting,
+			Playing,
+			LevelEnding,
+			GameOver
+		}
+
+		private class LevelData
+		{
+			public string Name;
+			public string BossName;
+			public string Design;
+			public List<string> Rows = new List<string>();
+		}
+		#endregion
+
+		#region Fields
+		private static Dictionary<UpgradeType, IBUpgrade> m_ShopUpgrades = new Dictionary<UpgradeType, IBUpgrade>();
+
+		private bool m_IsTrialMode;
+		private Difficulty m_Difficulty;
+		private AutoAssistLevel m_AssistLevel;
+
+		private Dictionary<string, IBObjectInfo> m_Infos = new Dictionary<string, IBObjectInfo>();
+		private Dictionary<string, List<CompositeObjectPartInfo>> m_CompositeInfos = new Dictionary<string, List<CompositeObjectPartInfo>>();
+		private List<LevelData> m_Levels = new List<LevelData>();
+
+		private Dictionary<GameObjectType, List<IBObject>> m_GameObjects = new Dictionary<GameObjectType, List<IBObject>>();
+		private IBPlatform m_Platform;
+
+		private EngineState m_State;
+		private double m_StateTimer;
+
+		private int m_Score;
+		private int m_NextExtraLife;
+		private int m_Lives;
+		private int m_Level;
+		private int m_XP;
+		private int m_LevelXP;
+		private int m_PerfectRoundXP;
+		private int m_SkillXP;
+		private bool m_LifeLostInLevel;
+		private double m_TimeBonusLeft;
+		private int m_TotalBricks;
+		#endregion
+
+		#region Initialisation
+		/// <summary>
+		/// Creates the engine for a new game.
+		/// </summary>
+		/// <param name="isTrialMode">Whether the game plays the demo only</param>
+		/// <param name="difficulty">Difficulty of the game</param>
+		/// <param name="assistLevel">How much balls slow near the platform</param>
+		public IBEngine(bool isTrialMode, Difficulty difficulty, AutoAssistLevel assistLevel)
+		{
+			m_IsTrialMode = isTrialMode;
+			m_Difficulty = difficulty;
+			m_AssistLevel = assistLevel;
+
+			foreach (GameObjectType type in Enum.GetValues(typeof(GameObjectType)))
+			{
+				m_GameObjects.Add(type, new List<IBObject>());
+			}
+
+			m_Lives = StartLives;
+			m_Level = 1;
+			m_NextExtraLife = ExtraLifeInterval;
+
+			ResetUpgrades();
+
+			EventManager.Engine = this;
+		}
+
+		/// <summary>
+		/// Reads the levels.
+		/// </summary>
+		/// <param name="levelsXmlPath">Path of the levels file under the title folder</param>
+		public void InitialiseEngine(string levelsXmlPath)
+		{
+			XmlReader reader = XmlReader.Create(TitleContainer.OpenStream(levelsXmlPath));
+			LevelData level = null;
+			while (reader.Read())
+			{
+				if (reader.NodeType == XmlNodeType.Element)
+				{
+					if (reader.Name == "level")
+					{
+						level = new LevelData();
+						level.Name = reader.GetAttribute("name");
+						level.BossName = reader.GetAttribute("boss");
+						level.Design = reader.GetAttribute("design");
+						m_Levels.Add(level);
+					}
+					else if (reader.Name == "row")
+					{
+						level.Rows.Add(reader.ReadElementContentAsString().Trim());
+					}
+				}
+			}
+			reader.Close();
+
+			m_Platform = new IBPlatform(m_Infos["Platform"]);
+			m_Platform.Position = new Vector2(IBGlobal.PlayArea.Center.X, IBGlobal.PlayArea.Bottom - PlatformBottomGap);
+			m_Platform.Enabled = false;
+			m_GameObjects[GameObjectType.Platform].Add(m_Platform);
+		}
+
+		/// <summary>
+		/// Sets the info of a texture key whose objects collide through circles.
+		/// </summary>
+		public void SetObjectInfo(string key, List<BitArray> pixels, List<CollisionCircle> circles, int cellWidth, int cellHeight,
+		                          Rectangle bounds, Vector2 origin, int frames, int fps, bool loopAnim)
+		{
+			m_Infos[key] = new IBObjectInfo(key, pixels, circles, cellWidth, cellHeight, bounds, origin, frames, fps, loopAnim);
+		}
+
+		/// <summary>
+		/// Sets the info of a texture key whose objects collide through their pixels.
+		/// </summary>
+		public void SetObjectInfo(string key, List<BitArray> pixels, int cellWidth, int cellHeight,
+		                          Rectangle bounds, Vector2 origin, int frames, int fps, bool loopAnim)
+		{
+			SetObjectInfo(key, pixels, new List<CollisionCircle>(), cellWidth, cellHeight, bounds, origin, frames, fps, loopAnim);
+		}
+
+		/// <summary>
+		/// Sets the parts of a composite (boss) design.
+		/// </summary>
+		/// <param name="key">Key of the design</param>
+		/// <param name="parts">Its parts</param>
+		public void SetCompositeObjectInfo(string key, List<CompositeObjectPartInfo> parts)
+		{
+			m_CompositeInfos[key] = parts;
+		}
+
+		/// <summary>
+		/// Starts a continued game at a level with the XP saved for it; the upgrades start from nothing.
+		/// </summary>
+		/// <param name="level">Level to start at</param>
+		/// <param name="xp">XP to start with</param>
+		public void SetStartLevel(int level, int xp)
+		{
+			m_Level = level;
+			m_XP = xp;
+			ResetUpgrades();
+		}
+
+		/// <summary>
+		/// Removes all objects and lets go of the controls.
+		/// </summary>
+		public void ClearEngine()
+		{
+			foreach (List<IBObject> list in m_GameObjects.Values)
+			{
+				list.Clear();
+			}
+			m_State = EngineState.Idle;
+			if (EventManager.Engine == this)
+			{
+				EventManager.Engine = null;
+			}
+		}
+
+		private void ResetUpgrades()
+		{
+			m_ShopUpgrades.Clear();
+			m_ShopUpgrades.Add(UpgradeType.XPBonus, new IBUpgrade(this, "XP Bonus", "Gain more XP from every level.",
+			                                                     "+10% XP per level", 100, 0.1f));
+			m_ShopUpgrades.Add(UpgradeType.MutatorTime, new IBUpgrade(this, "Mutator Time", "Positive mutators last longer.",
+			                                                         "+25% mutator time per level", 80, 0.25f));
+			m_ShopUpgrades.Add(UpgradeType.PlatformShields, new IBUpgrade(this, "Platform Shields", "Every new platform comes with shields\nagainst projectiles.",
+			                                                             "+1 shield per level", 120, 1.0f));
+		}
+		#endregion
+
+		#region Properties
+		/// <summary>Gets the upgrades sold in the shop.</summary>
+		public static Dictionary<UpgradeType, IBUpgrade> ShopUpgrades
+		{
+			get { return m_ShopUpgrades; }
+		}
+
+		/// <summary>Gets the objects in play, by kind.</summary>
+		public Dictionary<GameObjectType, List<IBObject>> GameObjects
+		{
+			get { return m_GameObjects; }
+		}
+
+		/// <summary>Gets the balls.</summary>
+		public List<IBObject> Balls
+		{
+			get { return m_GameObjects[GameObjectType.Ball]; }
+		}
+
+		/// <summary>Gets the projectiles; only the first three leave trails.</summary>
+		public List<IBObject> Projectiles
+		{
+			get { return m_GameObjects[GameObjectType.Projectile]; }
+		}
+
+		/// <summary>Gets the platform.</summary>
+		public IBPlatform Platform
+		{
+			get { return m_Platform; }
+		}
+
+		/// <summary>Gets the score.</summary>
+		public int Score
+		{
+			get { return m_Score; }
+		}
+
+		/// <summary>Gets the lives left.</summary>
+		public int Lives
+		{
+			get { return m_Lives; }
+		}
+
+		/// <summary>Gets the level, from 1; after the last level it is TotalLevels + 1.</summary>
+		public int Level
+		{
+			get { return m_Level; }
+		}
+
+		/// <summary>Gets the XP to spend in the shop.</summary>
+		public int XP
+		{
+			get { return m_XP; }
+			internal set { m_XP = value; }
+		}
+
+		/// <summary>Gets the XP of the bricks of the level and its time bonus.</summary>
+		public int LevelXP
+		{
+			get { return m_LevelXP; }
+		}
+
+		/// <summary>Gets the bonus for a level without a life lost.</summary>
+		public int PerfectRoundXP
+		{
+			get { return m_PerfectRoundXP; }
+		}
+
+		/// <summary>Gets the bonus for balls going from the platform straight to a brick.</summary>
+		public int SkillXP
+		{
+			get { return m_SkillXP; }
+		}
+
+		/// <summary>Gets how much of the level's time bonus is left, 0 to 1.</summary>
+		public float XPUnit
+		{
+			get { return (float)(m_TimeBonusLeft / TimeBonusTime); }
+		}
+
+		/// <summary>Gets the name of the level.</summary>
+		public string LevelName
+		{
+			get { return CurrentLevel.Name; }
+		}
+
+		/// <summary>Gets whether the level is a boss level.</summary>
+		public bool IsBossLevel
+		{
+			get { return (m_Level % BaseBossLevel) == 0; }
+		}
+
+		/// <summary>Gets the name of the boss of the level.</summary>
+		public string BossName
+		{
+			get { return CurrentLevel.BossName; }
+		}
+
+		/// <summary>Gets where the background stands for the level: 1 for the first level, towards 0 for the last.</summary>
+		public float LevelUnitValue
+		{
+			get { return MathHelper.Clamp(1.0f - (float)(m_Level - 1) / TotalLevels, 0.0f, 1.0f); }
+		}
+
+		/// <summary>Gets the part of the level's bricks still standing, 1 to 0.</summary>
+		public float LevelProgressUnit
+		{
+			get { return (m_TotalBricks == 0) ? 0.0f : (float)BricksLeft / m_TotalBricks; }
+		}
+
+		/// <summary>Gets the bricks still standing.</summary>
+		public int BricksLeft
+		{
+			get { return m_GameObjects[GameObjectType.Brick].FindAll(b => b.Active).Count; }
+		}
+
+		/// <summary>Gets whether a mutator is running on the platform.</summary>
+		public bool MutatorActive
+		{
+			get { return m_Platform.CurrentMutator != Mutator.None; }
+		}
+
+		/// <summary>Gets how much of the running mutator's time has passed, 0 to 1.</summary>
+		public double ActiveMutatorUnitTime
+		{
+			get { return 0.0; }
+		}
+
+		private LevelData CurrentLevel
+		{
+			get { return m_Levels[Math.Min(m_Level, TotalLevels) - 1]; }
+		}
+
+		private int ExtraLifeInterval
+		{
+			get { return 10000 * ((int)m_Difficulty + 1); }
+		}
+
+		private float BallSpeed
+		{
+			get { return 400.0f + 80.0f * (int)m_Difficulty; }
+		}
+		#endregion
+
+		#region Level flow
+		/// <summary>
+		/// Starts the level: builds it and runs the start sequence, after which play begins.
+		/// </summary>
+		public void StartLevel()
+		{
+			foreach (KeyValuePair<GameObjectType, List<IBObject>> pair in m_GameObjects)
+			{
+				if (pair.Key != GameObjectType.Platform)
+				{
+					pair.Value.Clear();
+				}
+			}
+
+			m_LevelXP = 0;
+			m_PerfectRoundXP = 0;
+			m_SkillXP = 0;
+			m_LifeLostInLevel = false;
+			m_TimeBonusLeft = TimeBonusTime;
+
+			if (IsBossLevel == false)
+			{
+				BuildBricks();
+			}
+			m_TotalBricks = m_GameObjects[GameObjectType.Brick].Count;
+
+			m_Platform.Active = false;
+			m_Platform.Enabled = false;
+			m_State = EngineState.LevelStarting;
+			m_StateTimer = LevelStartTime;
+
+			PlaySound(SoundEffectType.PlatformDoor_Down);
+			EventManager.OnLevelSequenceStarted();
+		}
+
+		/// <summary>
+		/// Brings in a new platform holding a ball.
+		/// </summary>
+		public void ResetPlatform()
+		{
+			PlacePlatform();
+			EventManager.OnPlatformReset(new EventManager.IBEventArgs(m_Platform));
+		}
+
+		private void BuildBricks()
+		{
+			List<string> rows = CurrentLevel.Rows;
+			IBObjectInfo normalInfo = m_Infos["BrickNormal"];
+			int left = IBGlobal.PlayArea.Left + (IBGlobal.PlayArea.Width - normalInfo.CellWidth * 13) / 2;
+			for (int row = 0; row < rows.Count; row++)
+			{
+				for (int column = 0; column < rows[row].Length; column++)
+				{
+					BrickType brickType;
+					switch (rows[row][column])
+					{
+						case '1': brickType = BrickType.Normal; break;
+						case '2': brickType = BrickType.Strong; break;
+						case 'E': brickType = BrickType.Eternal; break;
+						case 'K': brickType = BrickType.Key; break;
+						case 'D': brickType = BrickType.DeathBlossom; break;
+						default: continue;
+					}
+					IBBrick brick = new IBBrick(m_Infos["Brick" + brickType], brickType);
+					brick.Position = new Vector2(left + column * normalInfo.CellWidth, BrickTop + row * normalInfo.CellHeight);
+					brick.Active = true;
+					m_GameObjects[GameObjectType.Brick].Add(brick);
+				}
+			}
+		}
+
+		private void PlacePlatform()
+		{
+			m_Platform.SetInfo(m_Infos["Platform"]);
+			m_Platform.Position = new Vector2(IBGlobal.PlayArea.Center.X, IBGlobal.PlayArea.Bottom - PlatformBottomGap);
+			m_Platform.LastPosition = m_Platform.Position;
+			m_Platform.Active = true;
+			m_Platform.Enabled = true;
+			m_Platform.Frozen = false;
+			m_Platform.CurrentMutator = Mutator.None;
+			m_Platform.Shields = m_ShopUpgrades[UpgradeType.PlatformShields].BoughtLevel;
+
+			Balls.Clear();
+			IBBall ball = new IBBall(m_Infos["Ball"]);
+			ball.Held = true;
+			ball.Active = true;
+			Balls.Add(ball);
+			HoldBall(ball);
+		}
+
+		private void HoldBall(IBBall ball)
+		{
+			ball.LastPosition = ball.Position;
+			ball.Position = m_Platform.Position - new Vector2(0.0f, m_Platform.Info.CellHeight / 2.0f + ball.Radius);
+		}
+
+		private void BeginLevelEnd()
+		{
+			m_State = EngineState.LevelEnding;
+			m_StateTimer = LevelEndTime;
+
+			EndMutator(false);
+			foreach (KeyValuePair<GameObjectType, List<IBObject>> pair in m_GameObjects)
+			{
+				if ((pair.Key != GameObjectType.Platform) && (pair.Key != GameObjectType.Brick))
+				{
+					foreach (IBObject obj in pair.Value)
+					{
+						Remove(obj);
+					}
+				}
+			}
+
+			m_LevelXP += (int)Math.Round(TimeBonusXP * XPUnit);
+			m_PerfectRoundXP = m_LifeLostInLevel ? 0 : PerfectXP;
+
+			PlaySound(SoundEffectType.PlatformDoor_Up);
+			EventManager.OnLevelEndSequence();
+		}
+
+		private void FinishLevel()
+		{
+			m_State = EngineState.Idle;
+			m_Platform.Active = false;
+			m_Platform.Enabled = false;
+			m_XP += Convert.ToInt32((m_LevelXP + m_PerfectRoundXP + m_SkillXP) * m_ShopUpgrades[UpgradeType.XPBonus].Modifier);
+
+			if (m_IsTrialMode && (m_Level >= DemoLevels))
+			{
+				EventManager.OnDemoFinished();
+				return;
+			}
+
+			m_Level++;
+			EventManager.OnLevelFinished();
+		}
+
+		private void LoseLife()
+		{
+			m_Lives--;
+			m_LifeLostInLevel = true;
+
+			EndMutator(true);
+			foreach (KeyValuePair<GameObjectType, List<IBObject>> pair in m_GameObjects)
+			{
+				if ((pair.Key != GameObjectType.Brick) && (pair.Key != GameObjectType.Hazard) && (pair.Key != GameObjectType.Boss))
+				{
+					foreach (IBObject obj in pair.Value)
+					{
+						Remove(obj);
+					}
+				}
+			}
+
+			if (m_Lives == 0)
+			{
+				m_State = EngineState.GameOver;
+			}
+			EventManager.OnLifeStatusChange(new EventManager.LifeStatusChangeEventArgs(true, m_Platform.Position));
+		}
+		#endregion
+
+		#region Controls
+		/// <summary>
+		/// Moves the platform.
+		/// </summary>
+		internal void MovePlatform(float target, PlatformMoveType moveType)
+		{
+			m_Platform.MoveRate = target;
+		}
+
+		/// <summary>
+		/// Releases the held balls: the higher the power, the lower (flatter) the angle; negative goes left.
+		/// </summary>
+		internal void ReleaseBalls(float power)
+		{
+			float angle = MathHelper.ToRadians(MinReleaseAngle + (MaxReleaseAngle - MinReleaseAngle) * Math.Min(Math.Abs(power), 1.0f));
+			foreach (IBBall ball in Balls)
+			{
+				if (ball.Active && ball.Held)
+				{
+					ball.Held = false;
+					ball.FromPlatform = true;
+					ball.Direction = new Vector2(Math.Sign(power) * (float)Math.Sin(angle), -(float)Math.Cos(angle));
+				}
+			}
+		}
+		#endregion
+
+		#region Update
+		/// <summary>
+		/// Runs the game for a frame.
+		/// </summary>
+		/// <param name="elapsed">Seconds since the last frame</param>
+		public void Update(double elapsed)
+		{
+			if ((m_State == EngineState.LevelStarting) || (m_State == EngineState.LevelEnding))
+			{
+				m_StateTimer -= elapsed;
+				if (m_StateTimer <= 0.0)
+				{
+					if (m_State == EngineState.LevelStarting)
+					{
+						m_State = EngineState.Playing;
+						PlacePlatform();
+						PlaySound(SoundEffectType.PlatformEjected);
+						EventManager.OnLevelStarted();
+						EventManager.OnPlatformReset(new EventManager.IBEventArgs(m_Platform));
+					}
+					else
+					{
+						FinishLevel();
+					}
+				}
+				return;
+			}
+
+			if ((m_State != EngineState.Playing) || (m_Platform.Active == false))
+			{
+				return;
+			}
+
+			UpdateTimeBonus(elapsed);
+
+			m_Platform.Update(elapsed);
+
+			for (int i = 0; i < Balls.Count; i++)
+			{
+				IBBall ball = Balls[i] as IBBall;
+				if (ball.Active)
+				{
+					if (ball.Held)
+					{
+						HoldBall(ball);
+					}
+					else
+					{
+						MoveBall(ball, elapsed);
+					}
+				}
+			}
+
+			if ((IsBossLevel == false) && (BricksLeft == 0))
+			{
+				BeginLevelEnd();
+			}
+			else if (Balls.FindAll(b => b.Active).Count == 0)
+			{
+				LoseLife();
+			}
+
+			foreach (List<IBObject> list in m_GameObjects.Values)
+			{
+				list.RemoveAll(o => (o.Active == false) && (o is IBBrick));
+			}
+		}
+
+		private void UpdateTimeBonus(double elapsed)
+		{
+			if (m_TimeBonusLeft > 0.0)
+			{
+				m_TimeBonusLeft = Math.Max(0.0, m_TimeBonusLeft - elapsed);
+				if (m_TimeBonusLeft == 0.0)
+				{
+					EventManager.OnXPGained();
+				}
+			}
+		}
+
+		private float AssistFactor(IBBall ball)
+		{
+			if ((ball.Direction.Y > 0.0f) && (ball.Position.Y > IBGlobal.PlayArea.Bottom - AssistZone))
+			{
+				if (m_AssistLevel == AutoAssistLevel.Low)
+				{
+					return 0.75f;
+				}
+				if (m_AssistLevel == AutoAssistLevel.High)
+				{
+					return 0.5f;
+				}
+			}
+			return 1.0f;
+		}
+
+		private void MoveBall(IBBall ball, double elapsed)
+		{
+			ball.LastPosition = ball.Position;
+			ball.HasUpdated = true;
+
+			float distance = BallSpeed * AssistFactor(ball) * (float)elapsed;
+			int steps = Math.Max(1, (int)Math.Ceiling(distance / MaxStep));
+			for (int i = 0; (i < steps) && ball.Active && (m_State == EngineState.Playing); i++)
+			{
+				Vector2 previous = ball.Position;
+				ball.Position += ball.Direction * (distance / steps);
+
+				CollideBallWithWalls(ball);
+				if (ball.Active)
+				{
+					CollideBallWithPlatform(ball);
+					CollideBallWithBricks(ball, previous);
+				}
+			}
+		}
+
+		private void CollideBallWithWalls(IBBall ball)
+		{
+			Rectangle area = IBGlobal.PlayArea;
+			float radius = ball.Radius;
+			Vector2 position = ball.Position;
+			Vector2 direction = ball.Direction;
+			int wall = -1;
+
+			if ((position.X - radius < area.Left) && (direction.X < 0.0f))
+			{
+				position.X = area.Left + radius;
+				direction.X = -direction.X;
+				wall = 0;
+			}
+			else if ((position.X + radius > area.Right) && (direction.X > 0.0f))
+			{
+				position.X = area.Right - radius;
+				direction.X = -direction.X;
+				wall = 2;
+			}
+			else if ((position.Y - radius < area.Top) && (direction.Y < 0.0f))
+			{
+				position.Y = area.Top + radius;
+				direction.Y = -direction.Y;
+				wall = 1;
+			}
+			else if ((ball.State == BallState.SecondChance) && (position.Y + radius > area.Bottom) && (direction.Y > 0.0f))
+			{
+				position.Y = area.Bottom - radius;
+				direction.Y = -direction.Y;
+				SetBallState(ball, BallState.Normal);
+				wall = 3;
+			}
+			else if (position.Y - radius > area.Bottom)
+			{
+				Remove(ball);
+				return;
+			}
+
+			ball.Position = position;
+			ball.Direction = direction;
+			if (wall >= 0)
+			{
+				ball.FromPlatform = false;
+				EventManager.OnBallCollided(new EventManager.BallCollisionEventArgs(ball, null, wall));
+			}
+		}
+
+		private void CollideBallWithPlatform(IBBall ball)
+		{
+			if ((ball.Direction.Y <= 0.0f) || (ball.Position.Y > m_Platform.Position.Y) ||
+			    (m_Platform.HitsCircle(ball.Position, ball.Radius) == false))
+			{
+				return;
+			}
+
+			float offset = MathHelper.Clamp((ball.Position.X - m_Platform.Position.X) / (m_Platform.Info.CellWidth / 2.0f), -1.0f, 1.0f);
+			float angle = MathHelper.ToRadians(MaxBounceAngle * offset);
+			ball.Direction = new Vector2((float)Math.Sin(angle), -(float)Math.Cos(angle));
+			ball.Position = new Vector2(ball.Position.X, m_Platform.Position.Y - m_Platform.Info.Origin.Y - ball.Radius);
+			ball.FromPlatform = true;
+
+			EventManager.OnBallCollided(new EventManager.BallCollisionEventArgs(ball, m_Platform, -1));
+		}
+
+		private void CollideBallWithBricks(IBBall ball, Vector2 previous)
+		{
+			List<IBObject> bricks = m_GameObjects[GameObjectType.Brick];
+			for (int i = 0; i < bricks.Count; i++)
+			{
+				IBBrick brick = bricks[i] as IBBrick;
+				if (brick.Active && brick.HitsCircle(ball.Position, ball.Radius))
+				{
+					bool smashThrough = (ball.State == BallState.Explode) && (brick.BrickType != BrickType.Eternal);
+					if (smashThrough == false)
+					{
+						Bounce(ball, brick.Bounds, previous);
+					}
+
+					if (ball.FromPlatform)
+					{
+						m_SkillXP += SkillShotXP;
+						ball.FromPlatform = false;
+					}
+
+					HitBrick(brick, ball.State == BallState.Explode, false);
+					return;
+				}
+			}
+		}
+
+		private void Bounce(IBBall ball, Rectangle bounds, Vector2 previous)
+		{
+			Vector2 centre = ball.Position;
+			float radius = ball.Radius;
+			Vector2 direction = ball.Direction;
+			float overlapX = Math.Min(centre.X + radius, bounds.Right) - Math.Max(centre.X - radius, bounds.Left);
+			float overlapY = Math.Min(centre.Y + radius, bounds.Bottom) - Math.Max(centre.Y - radius, bounds.Top);
+
+			if (overlapX < overlapY)
+			{
+				if ((direction.X > 0.0f) == (centre.X < bounds.Center.X))
+				{
+					direction.X = -direction.X;
+				}
+			}
+			else if ((direction.Y > 0.0f) == (centre.Y < bounds.Center.Y))
+			{
+				direction.Y = -direction.Y;
+			}
+
+			ball.Direction = direction;
+			ball.Position = previous;
+		}
+		#endregion
+
+		#region Bricks
+		private void HitBrick(IBBrick brick, bool smash, bool noSound)
+		{
+			if (brick.BrickType == BrickType.Eternal)
+			{
+				EventManager.OnBrickHit(new EventManager.BrickHitEventArgs(false, noSound));
+				return;
+			}
+
+			brick.HitPoints = smash ? 0 : brick.HitPoints - 1;
+			if (brick.HitPoints > 0)
+			{
+				AddScore(BrickHitScore);
+				EventManager.OnBrickHit(new EventManager.BrickHitEventArgs(false, noSound));
+				return;
+			}
+
+			SmashBrick(brick, noSound);
+		}
+
+		private void SmashBrick(IBBrick brick, bool noSound)
+		{
+			brick.Active = false;
+			brick.Enabled = false;
+			m_LevelXP += BrickXP;
+
+			AddScore(BrickSmashScore);
+			EventManager.OnBrickHit(new EventManager.BrickHitEventArgs(true, noSound));
+			EventManager.OnXPGained();
+
+			if ((brick.BrickType == BrickType.Key) &&
+			    (m_GameObjects[GameObjectType.Brick].Exists(b => b.Active && ((b as IBBrick).BrickType == BrickType.Key)) == false))
+			{
+				foreach (IBBrick eternal in m_GameObjects[GameObjectType.Brick].FindAll(b => b.Active && ((b as IBBrick).BrickType == BrickType.Eternal)))
+				{
+					SmashBrick(eternal, true);
+				}
+			}
+		}
+		#endregion
+
+		#region Score
+		private void AddScore(int points)
+		{
+			m_Score += points;
+			EventManager.OnScoreAdded(new EventManager.ScoreAddedEventArgs());
+
+			while (m_Score >= m_NextExtraLife)
+			{
+				m_Lives++;
+				m_NextExtraLife += ExtraLifeInterval;
+				PlaySound(SoundEffectType.ExtraLife);
+				EventManager.OnLifeStatusChange(new EventManager.LifeStatusChangeEventArgs(false, m_Platform.Position));
+			}
+		}
+		#endregion
+
+		#region Mutators
+		private void EndMutator(bool reset)
+		{
+		}
+
+		private void SetBallState(IBBall ball, BallState state)
+		{
+			ball.State = state;
+		}
+		#endregion
+
+		#region Helpers
+		private void Remove(IBObject obj)
+		{
+			obj.Active = false;
+			obj.Enabled = false;
+		}
+
+		private void PlaySound(SoundEffectType sound)
+		{
+			EventManager.OnPlaySound(new EventManager.PlaySoundEventArgs(sound));
+		}
+		#endregion
+	}
+}
