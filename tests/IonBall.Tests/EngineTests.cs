@@ -223,7 +223,7 @@ namespace IonBall.Tests
             EventHandler done = (s, e) => finished++;
             EventManager.LevelFinished += done;
             IBBall ball = engine.Play();
-            engine.Run(30.0);
+            engine.Run(15.0);
             foreach (IBBrick brick in engine.Bricks())
             {
                 ball.Launch(brick.Bounds.Center.X, brick.Bounds.Bottom + 13, 0, -1);
@@ -236,7 +236,7 @@ namespace IonBall.Tests
 
             Assert.Equal(1, finished);
             Assert.Equal(2, engine.Level);
-            Assert.Equal(65 * 2 + 20, engine.LevelXP);
+            Assert.Equal(65 * 2 + 25, engine.LevelXP);
             Assert.Equal(25, engine.PerfectRoundXP);
             Assert.Equal(engine.LevelXP + 25, engine.XP);
         }

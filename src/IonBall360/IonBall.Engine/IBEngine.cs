@@ -39,6 +39,21 @@ namespace IonBall.Engine
 		private const int PerfectXP = 25;
 		private const int TimeBonusXP = 30;
 		private const double TimeBonusTime = 90.0;
+
+		private const float MutatorFallSpeed = 150.0f;
+		private const double PositiveMutatorTime = 10.0;
+		private const double NegativeMutatorTime = 4.0;
+		private const int ShieldsMutatorShields = 3;
+
+		private const double HazardInterval = 20.0;
+		private const int MaxHazards = 2;
+		private const float HazardSpeed = 90.0f;
+		private const int HazardScore = 250;
+		private const int HazardXP = 5;
+
+		private const int BlossomPieces = 8;
+		private const float BlossomPieceSpeed = 180.0f;
+		private const int TrailProjectiles = 3;
 		#endregion
 
 		#region Nested types
@@ -88,6 +103,10 @@ namespace IonBall.Engine
 		private bool m_LifeLostInLevel;
 		private double m_TimeBonusLeft;
 		private int m_TotalBricks;
+		private double m_MutatorTime;
+		private double m_MutatorTimeLeft;
+		private double m_HazardTimer;
+		private float m_MutatorDropChance = 0.15f;
 		#endregion
 
 		#region Initialisation
@@ -344,7 +363,14 @@ namespace IonBall.Engine
 		/// <summary>Gets how much of the running mutator's time has passed, 0 to 1.</summary>
 		public double ActiveMutatorUnitTime
 		{
-			get { return 0.0; }
+			get { return MutatorActive ? 1.0 - m_MutatorTimeLeft / m_MutatorTime : 0.0; }
+		}
+
+		/// <summary>Gets or sets the chance of a smashed brick dropping a mutator, 0 to 1.</summary>
+		internal float MutatorDropChance
+		{
+			get { return m_MutatorDropChance; }
+			set { m_MutatorDropChance = value; }
 		}
 
 		private LevelData CurrentLevel
@@ -382,6 +408,7 @@ namespace IonBall.Engine
 			m_SkillXP = 0;
 			m_LifeLostInLevel = false;
 			m_TimeBonusLeft = TimeBonusTime;
+			m_HazardTimer = HazardInterval;
 
 			if (IsBossLevel == false)
 			{
@@ -605,6 +632,14 @@ namespace IonBall.Engine
 				}
 			}
 
+			UpdateMutators(elapsed);
+			UpdateHazards(elapsed);
+			UpdateProjectiles(elapsed);
+
+			if (m_Platform.Active == false)
+			{
+				return;
+			}
 			if ((IsBossLevel == false) && (BricksLeft == 0))
 			{
 				BeginLevelEnd();
@@ -614,9 +649,12 @@ namespace IonBall.Engine
 				LoseLife();
 			}
 
-			foreach (List<IBObject> list in m_GameObjects.Values)
+			foreach (KeyValuePair<GameObjectType, List<IBObject>> pair in m_GameObjects)
 			{
-				list.RemoveAll(o => (o.Active == false) && (o is IBBrick));
+				if ((pair.Key != GameObjectType.Ball) && (pair.Key != GameObjectType.Projectile) && (pair.Key != GameObjectType.Platform))
+				{
+					pair.Value.RemoveAll(o => o.Active == false);
+				}
 			}
 		}
 
@@ -665,6 +703,7 @@ namespace IonBall.Engine
 				{
 					CollideBallWithPlatform(ball);
 					CollideBallWithBricks(ball, previous);
+					CollideBallWithHazards(ball, previous);
 				}
 			}
 		}
@@ -732,6 +771,29 @@ namespace IonBall.Engine
 			ball.FromPlatform = true;
 
 			EventManager.OnBallCollided(new EventManager.BallCollisionEventArgs(ball, m_Platform, -1));
+
+			if ((m_Platform.CurrentMutator == Mutator.SecondChance) && (ball.State != BallState.SecondChance))
+			{
+				SetBallState(ball, BallState.SecondChance);
+				EventManager.OnSecondChance(new EventManager.IBEventArgs(ball));
+			}
+		}
+
+		private void CollideBallWithHazards(IBBall ball, Vector2 previous)
+		{
+			foreach (IBObject hazard in m_GameObjects[GameObjectType.Hazard])
+			{
+				if (hazard.Active && hazard.HitsCircle(ball.Position, ball.Radius))
+				{
+					Bounce(ball, hazard.Bounds, previous);
+					Remove(hazard);
+					m_LevelXP += HazardXP;
+					AddScore(HazardScore);
+					EventManager.OnHazardDestroyed(new EventManager.IBEventArgs(hazard));
+					EventManager.OnXPGained();
+					return;
+				}
+			}
 		}
 
 		private void CollideBallWithBricks(IBBall ball, Vector2 previous)
@@ -755,6 +817,10 @@ namespace IonBall.Engine
 					}
 
 					HitBrick(brick, ball.State == BallState.Explode, false);
+					if (m_Platform.CurrentMutator == Mutator.IonBall)
+					{
+						DischargeIonBall(brick);
+					}
 					return;
 				}
 			}
@@ -815,6 +881,24 @@ namespace IonBall.Engine
 			EventManager.OnBrickHit(new EventManager.BrickHitEventArgs(true, noSound));
 			EventManager.OnXPGained();
 
+			Vector2 centre = new Vector2(brick.Bounds.Center.X, brick.Bounds.Center.Y);
+			if (brick.BrickType == BrickType.DeathBlossom)
+			{
+				for (int i = 0; i < BlossomPieces; i++)
+				{
+					float angle = MathHelper.TwoPi * i / BlossomPieces;
+					IBProjectile piece = NewProjectile("BlossomPiece", false);
+					piece.ProjectileType = ProjectileType.BlossomPiece;
+					piece.Position = centre;
+					piece.Velocity = new Vector2((float)Math.Cos(angle), (float)Math.Sin(angle)) * BlossomPieceSpeed;
+				}
+			}
+			if (RandomHelper.GetRandomFloat(0.0f, 1.0f) < m_MutatorDropChance)
+			{
+				int count = Enum.GetValues(typeof(Mutator)).Length;
+				DropMutator((Mutator)Math.Min(count - 1, 1 + (int)RandomHelper.GetRandomFloat(0.0f, count - 1)), centre);
+			}
+
 			if ((brick.BrickType == BrickType.Key) &&
 			    (m_GameObjects[GameObjectType.Brick].Exists(b => b.Active && ((b as IBBrick).BrickType == BrickType.Key)) == false))
 			{
@@ -843,13 +927,256 @@ namespace IonBall.Engine
 		#endregion
 
 		#region Mutators
+		/// <summary>
+		/// Drops a mutator from a point.
+		/// </summary>
+		internal IBMutator DropMutator(Mutator mutatorType, Vector2 position)
+		{
+			IBMutator mutator = new IBMutator(m_Infos["Mutator" + mutatorType], mutatorType);
+			mutator.Position = position;
+			mutator.Velocity = new Vector2(0.0f, MutatorFallSpeed);
+			mutator.Active = true;
+			m_GameObjects[GameObjectType.Mutator].Add(mutator);
+			return mutator;
+		}
+
+		private void UpdateMutators(double elapsed)
+		{
+			if (MutatorActive)
+			{
+				m_MutatorTimeLeft -= elapsed;
+				if (m_MutatorTimeLeft <= 0.0)
+				{
+					EndMutator(false);
+				}
+			}
+
+			foreach (IBMutator mutator in m_GameObjects[GameObjectType.Mutator])
+			{
+				if (mutator.Active)
+				{
+					mutator.Update(elapsed);
+					if (mutator.Collides(m_Platform))
+					{
+						CatchMutator(mutator);
+					}
+					else if (mutator.Bounds.Top > IBGlobal.PlayArea.Bottom)
+					{
+						Remove(mutator);
+					}
+				}
+			}
+		}
+
+		private void CatchMutator(IBMutator mutator)
+		{
+			Remove(mutator);
+			EndMutator(true);
+			EventManager.OnMutatorCaught(new EventManager.IBEventArgs(mutator));
+
+			m_Platform.CurrentMutator = mutator.MutatorType;
+			m_MutatorTime = (mutator.MutatorType == Mutator.Freeze) ? NegativeMutatorTime
+			                : PositiveMutatorTime * m_ShopUpgrades[UpgradeType.MutatorTime].Modifier;
+			m_MutatorTimeLeft = m_MutatorTime;
+
+			switch (mutator.MutatorType)
+			{
+				case Mutator.BulkUp:
+					SetPlatformInfo("PlatformBulkUp");
+					break;
+				case Mutator.ExplosiveBall:
+					foreach (IBBall ball in Balls)
+					{
+						SetBallState(ball, BallState.Explode);
+					}
+					break;
+				case Mutator.Freeze:
+					m_Platform.Frozen = true;
+					break;
+				case Mutator.Shields:
+					m_Platform.Shields += ShieldsMutatorShields;
+					break;
+			}
+		}
+
+		/// <summary>
+		/// Ends the running mutator: it ran out (MutatorLost) or is set back (MutatorReset).
+		/// </summary>
 		private void EndMutator(bool reset)
 		{
+			if (MutatorActive == false)
+			{
+				return;
+			}
+
+			if (reset)
+			{
+				EventManager.OnMutatorReset(new EventManager.IBEventArgs(m_Platform));
+			}
+			else
+			{
+				EventManager.OnMutatorLost(new EventManager.IBEventArgs(m_Platform));
+			}
+
+			switch (m_Platform.CurrentMutator)
+			{
+				case Mutator.BulkUp:
+					SetPlatformInfo("Platform");
+					break;
+				case Mutator.ExplosiveBall:
+					foreach (IBBall ball in Balls)
+					{
+						if (ball.State == BallState.Explode)
+						{
+							SetBallState(ball, BallState.Normal);
+						}
+					}
+					break;
+				case Mutator.Freeze:
+					m_Platform.Frozen = false;
+					break;
+			}
+			m_Platform.CurrentMutator = Mutator.None;
+		}
+
+		private void SetPlatformInfo(string key)
+		{
+			m_Platform.SetInfo(m_Infos[key]);
+			m_Platform.Update(0.0);
+			EventManager.OnPlatformStateChanged(new EventManager.IBEventArgs(m_Platform));
 		}
 
 		private void SetBallState(IBBall ball, BallState state)
 		{
 			ball.State = state;
+			ball.SetInfo(m_Infos[(state == BallState.Normal) ? "Ball" : "Ball" + state]);
+		}
+
+		/// <summary>
+		/// Discharges the ion ball into the bricks around the one struck.
+		/// </summary>
+		private void DischargeIonBall(IBBrick struck)
+		{
+			EventManager.OnIonBall(new EventManager.IBEventArgs(struck));
+
+			Rectangle area = struck.Bounds;
+			area.Inflate(area.Width, area.Height);
+			foreach (IBBrick brick in m_GameObjects[GameObjectType.Brick].FindAll(b => b.Active && (b != struck)))
+			{
+				if ((brick.BrickType != BrickType.Eternal) && area.Contains(brick.Bounds.Center))
+				{
+					SmashBrick(brick, true);
+				}
+			}
+		}
+		#endregion
+
+		#region Hazards
+		private void UpdateHazards(double elapsed)
+		{
+			List<IBObject> hazards = m_GameObjects[GameObjectType.Hazard];
+			Rectangle area = IBGlobal.PlayArea;
+			area.Inflate(-40, 0);
+			area.Height -= 200;
+
+			if ((IsBossLevel == false) && (hazards.Count < MaxHazards))
+			{
+				m_HazardTimer -= elapsed;
+				if (m_HazardTimer <= 0.0)
+				{
+					m_HazardTimer = HazardInterval;
+					IBHazard hazard = new IBHazard(m_Infos["Mechanoid"]);
+					float angle = MathHelper.ToRadians(RandomHelper.GetRandomFloat(30.0f, 150.0f));
+					hazard.Position = new Vector2(RandomHelper.GetRandomFloat(area.Left, area.Right), area.Top);
+					hazard.Velocity = new Vector2((float)Math.Cos(angle), (float)Math.Sin(angle)) * HazardSpeed;
+					hazard.Active = true;
+					hazards.Add(hazard);
+				}
+			}
+
+			foreach (IBHazard hazard in hazards)
+			{
+				if (hazard.Active)
+				{
+					hazard.Update(elapsed, area);
+				}
+			}
+		}
+		#endregion
+
+		#region Projectiles
+		/// <summary>
+		/// Takes a free projectile; those with trails only from the first few, for which trail effects exist.
+		/// </summary>
+		private IBProjectile NewProjectile(string key, bool trail)
+		{
+			IBProjectile projectile = null;
+			for (int i = trail ? 0 : TrailProjectiles; (i < Projectiles.Count) && (projectile == null); i++)
+			{
+				if ((Projectiles[i].Active == false) && ((trail == false) || (i < TrailProjectiles)))
+				{
+					projectile = Projectiles[i] as IBProjectile;
+				}
+			}
+			if (projectile == null)
+			{
+				if (trail && (Projectiles.Count >= TrailProjectiles))
+				{
+					return null;
+				}
+				projectile = new IBProjectile(m_Infos[key]);
+				Projectiles.Add(projectile);
+			}
+
+			projectile.SetInfo(m_Infos[key]);
+			projectile.HasTrail = trail;
+			projectile.Deflected = false;
+			projectile.Rotation = 0.0f;
+			projectile.Active = true;
+			projectile.Enabled = true;
+			return projectile;
+		}
+
+		private void UpdateProjectiles(double elapsed)
+		{
+			Rectangle area = IBGlobal.PlayArea;
+			foreach (IBProjectile projectile in Projectiles)
+			{
+				if (projectile.Active == false)
+				{
+					continue;
+				}
+
+				projectile.Update(elapsed);
+				if ((projectile.Deflected == false) && m_Platform.Active && projectile.Collides(m_Platform))
+				{
+					ProjectileHitPlatform(projectile);
+				}
+				else if ((projectile.Position.X < area.Left) || (projectile.Position.X > area.Right))
+				{
+					Remove(projectile);
+					EventManager.OnProjectileHitWall(new EventManager.ProjectileHitWallEventArgs(projectile, (projectile.Position.X < area.Left) ? 0 : 2));
+				}
+				else if ((projectile.Position.Y < area.Top) || (projectile.Position.Y > area.Bottom))
+				{
+					Remove(projectile);
+				}
+			}
+		}
+
+		private void ProjectileHitPlatform(IBProjectile projectile)
+		{
+			Remove(projectile);
+			if (m_Platform.Shields > 0)
+			{
+				m_Platform.Shields--;
+				m_Platform.Hit();
+				EventManager.OnProjectileHitPlatformShield(new EventManager.IBEventArgs(m_Platform));
+			}
+			else
+			{
+				LoseLife();
+			}
 		}
 		#endregion
 
