@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 
@@ -12,6 +13,13 @@ namespace IonBall.Engine
 		private List<CompositeObjectPartData> m_PartDatas = new List<CompositeObjectPartData>();
 		private int m_HitPoints;
 		private int m_MaxHitPoints;
+		private double m_FlashTimer;
+
+		/// <summary>Seconds the boss shows its alternate look after a hit.</summary>
+		public const double FlashTime = 0.2;
+
+		/// <summary>Degrees per second a weapon turns.</summary>
+		public const float WeaponTurnRate = 60.0f;
 
 		/// <summary>
 		/// Creates a boss of a design.
@@ -43,8 +51,11 @@ namespace IonBall.Engine
 			get { return m_PartInfos; }
 		}
 
-		/// <summary>Gets or sets whether the alternate texture is drawn (while the boss flashes from a hit).</summary>
-		public bool UseAltTexture { get; set; }
+		/// <summary>Gets whether the alternate texture is drawn (while the boss flashes from a hit).</summary>
+		public bool UseAltTexture
+		{
+			get { return m_FlashTimer > 0.0; }
+		}
 
 		/// <summary>Gets or sets the hits left.</summary>
 		public int HitPoints
@@ -74,6 +85,82 @@ namespace IonBall.Engine
 				}
 				return area;
 			}
+		}
+
+		/// <summary>
+		/// Takes a hit: loses a hit point and flashes.
+		/// </summary>
+		public void Hit()
+		{
+			m_HitPoints--;
+			m_FlashTimer = FlashTime;
+		}
+
+		/// <summary>
+		/// Moves the boss, turns its weapons towards a target within their angles and places its parts.
+		/// </summary>
+		/// <param name="elapsed">Seconds since the last frame</param>
+		/// <param name="target">Where the weapons aim</param>
+		public void Update(double elapsed, Vector2 target)
+		{
+			base.Update(elapsed);
+			m_FlashTimer -= elapsed;
+
+			for (int i = 0; i < m_PartInfos.Count; i++)
+			{
+				CompositeObjectPartInfo info = m_PartInfos[i];
+				CompositeObjectPartData data = m_PartDatas[i];
+				data.Position = (info.ParentIndex < 0) ? Position : m_PartDatas[info.ParentIndex].Position + info.HandleOffset;
+
+				if (info.WeaponProjection > 0)
+				{
+					Vector2 aim = target - data.Position;
+					float wanted = MathHelper.ToDegrees((float)Math.Atan2(aim.Y, aim.X)) - info.WeaponRotationOffset;
+					if (info.MaxAngle - info.MinAngle < 360.0f)
+					{
+						wanted = MathHelper.Clamp(wanted, info.MinAngle, info.MaxAngle);
+					}
+					float current = MathHelper.ToDegrees(data.Rotation);
+					float turn = WeaponTurnRate * (float)elapsed;
+					data.Rotation = MathHelper.ToRadians(current + MathHelper.Clamp(wanted - current, -turn, turn));
+				}
+			}
+		}
+
+		/// <summary>
+		/// Gets the direction a weapon part fires in.
+		/// </summary>
+		/// <param name="index">Index of the part</param>
+		public Vector2 WeaponDirection(int index)
+		{
+			float angle = m_PartDatas[index].Rotation + MathHelper.ToRadians(m_PartInfos[index].WeaponRotationOffset);
+			return new Vector2((float)Math.Cos(angle), (float)Math.Sin(angle));
+		}
+
+		/// <summary>
+		/// Finds the part a circle touches.
+		/// </summary>
+		/// <param name="centre">Centre of the circle</param>
+		/// <param name="radius">Radius of the circle</param>
+		/// <param name="normal">Direction from the part's collision circle to the circle</param>
+		/// <returns>Index of the part, -1 for none</returns>
+		public int HitPart(Vector2 centre, float radius, out Vector2 normal)
+		{
+			for (int i = 0; i < m_PartInfos.Count; i++)
+			{
+				foreach (CollisionCircle circle in m_PartInfos[i].Circles)
+				{
+					float angle = m_PartDatas[i].Rotation + MathHelper.ToRadians(circle.RotationOffset);
+					Vector2 circleCentre = m_PartDatas[i].Position + new Vector2((float)Math.Cos(angle), (float)Math.Sin(angle)) * circle.Projection;
+					if (Vector2.Distance(circleCentre, centre) <= circle.Radius + radius)
+					{
+						normal = (centre == circleCentre) ? -Vector2.UnitY : Vector2.Normalize(centre - circleCentre);
+						return i;
+					}
+				}
+			}
+			normal = Vector2.Zero;
+			return -1;
 		}
 	}
 }

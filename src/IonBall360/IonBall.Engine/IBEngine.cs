@@ -54,6 +54,16 @@ namespace IonBall.Engine
 		private const int BlossomPieces = 8;
 		private const float BlossomPieceSpeed = 180.0f;
 		private const int TrailProjectiles = 3;
+
+		private const string BossBallKey = "BossBall";
+		private const float BossSpeed = 80.0f;
+		private const int BossBaseHitPoints = 8;
+		private const double BossFireMinTime = 1.5;
+		private const double BossFireMaxTime = 3.0;
+		private const double BossDestructionTime = 3.0;
+		private const int BossHitScore = 500;
+		private const int BossDestroyedScore = 5000;
+		private const int BossXP = 40;
 		#endregion
 
 		#region Nested types
@@ -107,6 +117,9 @@ namespace IonBall.Engine
 		private double m_MutatorTimeLeft;
 		private double m_HazardTimer;
 		private float m_MutatorDropChance = 0.15f;
+		private IBBoss m_Boss;
+		private double m_BossFireTimer;
+		private bool m_BossDestroying;
 		#endregion
 
 		#region Initialisation
@@ -403,6 +416,8 @@ namespace IonBall.Engine
 				}
 			}
 
+			m_Boss = null;
+			m_BossDestroying = false;
 			m_LevelXP = 0;
 			m_PerfectRoundXP = 0;
 			m_SkillXP = 0;
@@ -423,6 +438,12 @@ namespace IonBall.Engine
 
 			PlaySound(SoundEffectType.PlatformDoor_Down);
 			EventManager.OnLevelSequenceStarted();
+
+			if (IsBossLevel)
+			{
+				CreateBoss();
+				EventManager.OnBossLevelStart();
+			}
 		}
 
 		/// <summary>
@@ -473,6 +494,11 @@ namespace IonBall.Engine
 			m_Platform.Shields = m_ShopUpgrades[UpgradeType.PlatformShields].BoughtLevel;
 
 			Balls.Clear();
+			HoldNewBall();
+		}
+
+		private void HoldNewBall()
+		{
 			IBBall ball = new IBBall(m_Infos["Ball"]);
 			ball.Held = true;
 			ball.Active = true;
@@ -615,6 +641,14 @@ namespace IonBall.Engine
 			UpdateTimeBonus(elapsed);
 
 			m_Platform.Update(elapsed);
+			if (m_Boss != null)
+			{
+				UpdateBoss(elapsed);
+				if (m_BossDestroying)
+				{
+					return;
+				}
+			}
 
 			for (int i = 0; i < Balls.Count; i++)
 			{
@@ -644,7 +678,7 @@ namespace IonBall.Engine
 			{
 				BeginLevelEnd();
 			}
-			else if (Balls.FindAll(b => b.Active).Count == 0)
+			else if ((m_BossDestroying == false) && (Balls.FindAll(b => b.Active).Count == 0))
 			{
 				LoseLife();
 			}
@@ -704,6 +738,7 @@ namespace IonBall.Engine
 					CollideBallWithPlatform(ball);
 					CollideBallWithBricks(ball, previous);
 					CollideBallWithHazards(ball, previous);
+					CollideBallWithBoss(ball, previous);
 				}
 			}
 		}
@@ -1152,20 +1187,53 @@ namespace IonBall.Engine
 				{
 					ProjectileHitPlatform(projectile);
 				}
-				else if ((projectile.Position.X < area.Left) || (projectile.Position.X > area.Right))
+				else if (((projectile.Position.X < area.Left) && (projectile.Velocity.X < 0.0f)) ||
+				         ((projectile.Position.X > area.Right) && (projectile.Velocity.X > 0.0f)))
 				{
-					Remove(projectile);
+					// balls bounce off the walls, the rest end there
+					if (projectile.ProjectileType == ProjectileType.Ball)
+					{
+						projectile.Velocity = new Vector2(-projectile.Velocity.X, projectile.Velocity.Y);
+					}
+					else
+					{
+						Remove(projectile);
+					}
 					EventManager.OnProjectileHitWall(new EventManager.ProjectileHitWallEventArgs(projectile, (projectile.Position.X < area.Left) ? 0 : 2));
 				}
 				else if ((projectile.Position.Y < area.Top) || (projectile.Position.Y > area.Bottom))
 				{
 					Remove(projectile);
 				}
+				else if (projectile.Deflected && (m_Boss != null))
+				{
+					Vector2 normal;
+					int part = m_Boss.HitPart(projectile.Position, projectile.Info.CellWidth / 2.0f, out normal);
+					if (part >= 0)
+					{
+						Remove(projectile);
+						if (m_Boss.PartInfos[part].Shielded == false)
+						{
+							HitBoss();
+						}
+					}
+				}
 			}
 		}
 
 		private void ProjectileHitPlatform(IBProjectile projectile)
 		{
+			if (projectile.ProjectileType == ProjectileType.Ball)
+			{
+				// the boss's own balls are deflected back up by the platform
+				float offset = MathHelper.Clamp((projectile.Position.X - m_Platform.Position.X) / (m_Platform.Info.CellWidth / 2.0f), -1.0f, 1.0f);
+				float angle = MathHelper.ToRadians(MaxBounceAngle * offset);
+				projectile.Velocity = new Vector2((float)Math.Sin(angle), -(float)Math.Cos(angle)) * projectile.Velocity.Length();
+				projectile.Deflected = true;
+				EventManager.OnBallCollided(new EventManager.BallCollisionEventArgs(projectile, m_Platform, -1));
+				return;
+			}
+
 			Remove(projectile);
 			if (m_Platform.Shields > 0)
 			{
@@ -1176,6 +1244,155 @@ namespace IonBall.Engine
 			else
 			{
 				LoseLife();
+			}
+		}
+		#endregion
+
+		#region Boss
+		private void CreateBoss()
+		{
+			LevelData level = CurrentLevel;
+			List<CompositeObjectPartInfo> parts = m_CompositeInfos[level.Design];
+			IBObjectInfo info = new IBObjectInfo(level.Design, new List<BitArray>(), new List<CollisionCircle>(), 0, 0,
+			                                     Rectangle.Empty, Vector2.Zero, 1, 0, false);
+
+			m_Boss = new IBBoss(info, parts, BossBaseHitPoints + 2 * (m_Level / BaseBossLevel - 1));
+			m_Boss.Position = new Vector2(IBGlobal.PlayArea.Center.X, IBGlobal.PlayArea.Top + parts[0].TopOffset + parts[0].Handle.Y);
+			m_Boss.Velocity = new Vector2(BossSpeed, 0.0f);
+			m_Boss.Active = true;
+			m_Boss.Update(0.0, m_Platform.Position);
+			m_GameObjects[GameObjectType.Boss].Add(m_Boss);
+
+			m_BossFireTimer = BossFireMaxTime;
+			m_BossDestroying = false;
+		}
+
+		/// <summary>
+		/// Gets whether the boss smashes balls and fires its own.
+		/// </summary>
+		private bool BossSmashesBalls
+		{
+			get { return m_Boss.PartInfos.Exists(p => p.ProjectileTexture == BossBallKey); }
+		}
+
+		private void UpdateBoss(double elapsed)
+		{
+			if (m_BossDestroying)
+			{
+				m_StateTimer -= elapsed;
+				if (m_StateTimer <= 0.0)
+				{
+					IBBoss boss = m_Boss;
+					m_Boss = null;
+					Remove(boss);
+					EventManager.OnBossLevelCompleted(new EventManager.IBEventArgs(boss));
+					BeginLevelEnd();
+				}
+				return;
+			}
+
+			Rectangle area = m_Boss.DestructionArea;
+			if (((area.Left < IBGlobal.PlayArea.Left) && (m_Boss.Velocity.X < 0.0f)) ||
+			    ((area.Right > IBGlobal.PlayArea.Right) && (m_Boss.Velocity.X > 0.0f)))
+			{
+				m_Boss.Velocity = -m_Boss.Velocity;
+				PlaySound(SoundEffectType.BossMoveEnd);
+			}
+			m_Boss.Update(elapsed, m_Platform.Position);
+
+			m_BossFireTimer -= elapsed;
+			if (m_BossFireTimer <= 0.0)
+			{
+				m_BossFireTimer = RandomHelper.GetRandomFloat((float)BossFireMinTime, (float)BossFireMaxTime);
+				FireBossWeapons();
+			}
+		}
+
+		private void FireBossWeapons()
+		{
+			for (int i = 0; i < m_Boss.PartInfos.Count; i++)
+			{
+				CompositeObjectPartInfo info = m_Boss.PartInfos[i];
+				if (info.WeaponProjection > 0)
+				{
+					IBProjectile projectile = NewProjectile(info.ProjectileTexture, true);
+					if (projectile == null)
+					{
+						return;
+					}
+
+					Vector2 direction = m_Boss.WeaponDirection(i);
+					projectile.ProjectileType = (info.ProjectileTexture == BossBallKey) ? ProjectileType.Ball : ProjectileType.Laser;
+					projectile.Position = m_Boss.PartDatasList[i].Position + direction * info.WeaponProjection;
+					projectile.Velocity = direction * info.ProjectileVelocity * 60.0f;
+					projectile.Rotation = m_Boss.PartDatasList[i].Rotation;
+					if (projectile.ProjectileType == ProjectileType.Laser)
+					{
+						PlaySound(SoundEffectType.BossLaserFire);
+					}
+				}
+			}
+		}
+
+		private void CollideBallWithBoss(IBBall ball, Vector2 previous)
+		{
+			Vector2 normal = Vector2.Zero;
+			int part = (m_Boss == null) ? -1 : m_Boss.HitPart(ball.Position, ball.Radius, out normal);
+			if (part < 0)
+			{
+				return;
+			}
+
+			if (m_Boss.PartInfos[part].Shielded)
+			{
+				PlaySound(SoundEffectType.MetallicHit);
+			}
+			else if (BossSmashesBalls)
+			{
+				// the ball is smashed, the boss fires its own and a new ball waits on the platform
+				EventManager.OnBallSmashed(new EventManager.IBEventArgs(ball));
+				Remove(ball);
+				Balls.Remove(ball);
+				HoldNewBall();
+				m_BossFireTimer = Math.Min(m_BossFireTimer, BossFireMinTime);
+				return;
+			}
+			else
+			{
+				HitBoss();
+			}
+
+			if (Vector2.Dot(ball.Direction, normal) < 0.0f)
+			{
+				ball.Direction = Vector2.Reflect(ball.Direction, normal);
+			}
+			ball.Position = previous;
+			ball.FromPlatform = false;
+			EventManager.OnBallCollided(new EventManager.BallCollisionEventArgs(ball, m_Boss, -1));
+		}
+
+		private void HitBoss()
+		{
+			m_Boss.Hit();
+			AddScore(BossHitScore);
+			EventManager.OnBossHit(new EventManager.BossHitEventArgs(m_Boss));
+
+			if (m_Boss.HitPoints <= 0)
+			{
+				m_BossDestroying = true;
+				m_StateTimer = BossDestructionTime;
+				m_Boss.Velocity = Vector2.Zero;
+				m_LevelXP += BossXP;
+				AddScore(BossDestroyedScore);
+				foreach (IBObject obj in Balls)
+				{
+					Remove(obj);
+				}
+				foreach (IBObject obj in Projectiles)
+				{
+					Remove(obj);
+				}
+				EventManager.OnBossDestructionSequence(new EventManager.IBEventArgs(m_Boss));
 			}
 		}
 		#endregion
