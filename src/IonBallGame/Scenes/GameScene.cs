@@ -140,7 +140,7 @@ namespace IonBall
         void Manager_SequenceFinished(object sender, SceneManager.SequenceFinishedEventArgs e)
         {
             // check which Sequencer key for feedback
-            if (e.SequenceKey == SequenceKey.InitialScreen)
+            if ((e.SequenceKey == SequenceKey.InitialScreen) || (e.SequenceKey == SequenceKey.NewPlatform))
             {
                 // reset the platform
                 m_Engine.ResetPlatform();
