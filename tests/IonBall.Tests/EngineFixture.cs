@@ -42,7 +42,7 @@ namespace IonBall.Tests
                         (string)p.Attribute("projectiletexture") ?? "", F(p, "minangle"), p.Attribute("maxangle") == null ? 360 : F(p, "maxangle"), (string)p.Attribute("shielded") == "1");
                 }).ToList());
             }
-            engine.InitialiseEngine("Data/Levels.xml");
+            engine.InitialiseEngine("Data\\Levels.xml");
             return engine;
         }
 
