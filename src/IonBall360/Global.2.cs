@@ -7,6 +7,7 @@ namespace IonBall
     public static class Global
     {
         public static readonly IntVector2 Resolution = new IntVector2(1280, 720);
+        public static readonly float ResFactor = 1.0f;
 
         public static readonly Vector2 MenuWheelProjection = new Vector2(50.0f, 140.0f);
 

@@ -38,7 +38,7 @@ namespace IonBall
 
 				if (!m_Layers[i].StaticImage)
 				{
-					if (e.TargetAxis == EffectAxis.XAxis)
+					if (e.TargetAxis == Axis.XAxis)
 					{
 						m_Layers[i].ScrollLayer(e.TargetAxis, e.Target, ScrollTimeHorizontal);
 					}

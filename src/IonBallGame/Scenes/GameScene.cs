@@ -1329,7 +1329,7 @@ namespace IonBall
             emitter5.MaxDegrees = 330;
             emitter5.RotationTime = 2.5f;
             emitter5.SpawnRate = 1;
-            m_ParticleSystem.AddEmitterSet(ParticleEffect.PlatformShield, SoundEffectType.PlatformShield,
+            m_ParticleSystem.AddEmitterSet(ParticleEffect.PlatformShield, SoundEffectType.PlatformShieldHit,
                                            emitter3, emitter4, emitter5);
 
             //
@@ -1350,7 +1350,7 @@ namespace IonBall
                 emitter6.RotationTime = 0.5f;
                 emitter6.GravityDirectionalForce = new Vector2(0.0f, 100.0f);
                 emitter6.SpawnRate = 50;
-                m_ParticleSystem.AddEmitterSet(ParticleEffect.LostBall, SoundEffectType.PlatformSplat, emitter6);
+                m_ParticleSystem.AddEmitterSet(ParticleEffect.LostBall, SoundEffectType.LostBall, emitter6);
             }
 
             //
@@ -1529,7 +1529,7 @@ namespace IonBall
                 emitter19.RotationTime = 1.25f;
                 emitter19.SpawnTime = 0.015f;
                 emitter19.SpawnRate = 5;
-                m_ParticleSystem.AddEmitterSet(ParticleEffect.LowzorPower, SoundEffectType.None, emitter19);
+                m_ParticleSystem.AddEmitterSet(ParticleEffect.ProjectileTrail, SoundEffectType.None, emitter19);
             }
 
             //

@@ -302,7 +302,7 @@ namespace IonBall
             };
 
             // add emitter set
-            m_ParticleSystem.AddEmitterSet(ParticleEffect.TitleBallSparks, SoundEffectType.Nothing, coreSparks, mainGlow);
+            m_ParticleSystem.AddEmitterSet(ParticleEffect.TitleBallSparks, SoundEffectType.None, coreSparks, mainGlow);
 
             // menu buton particle effect emitters
             for (int i = 0; i < 2; i++)
@@ -326,7 +326,7 @@ namespace IonBall
                 };
 
                 // add emitter set
-                m_ParticleSystem.AddEmitterSet(ParticleEffect.TitleMenuButton, SoundEffectType.Nothing, sparks);
+                m_ParticleSystem.AddEmitterSet(ParticleEffect.TitleMenuButton, SoundEffectType.None, sparks);
             }
 
             // Set bloom settings

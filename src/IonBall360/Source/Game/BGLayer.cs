@@ -12,6 +12,16 @@ namespace IonBall
 
 	public class BGLayer
 	{
+        /// <summary>
+        /// Margin at either side of the screen: the game background starts here and the wall strips end here.
+        /// </summary>
+        public const int BoundarySide = 40;
+
+        /// <summary>
+        /// Width of each wall strip: the left and right halves of the walls texture.
+        /// </summary>
+        public const int HorizontalWidth = 131;
+
 		SceneManager m_Manager;
 		bool m_RaiseScrollFinishedEvent;
 		bool m_StaticImage;

@@ -85,7 +85,10 @@ namespace IonBall
         ExtraLife,
         BallTrail,
         ProjectileTrail,
-        BossSparks
+        BossSparks,
+        ScoreBonus,
+        ProjectileHitShield,
+        HazardCollide
 	}
 
     /// <summary>
@@ -192,6 +195,11 @@ namespace IonBall
     {
         NewPlatform,
 
+        /// <summary>
+        /// The new platform screen, as GameScene names it when it has finished: play goes on after it.
+        /// </summary>
+        InitialScreen = NewPlatform,
+
         LightOrangeBulb,
         LightBlueBulb,
 
@@ -257,7 +265,12 @@ namespace IonBall
         Clang,
         ExtraLife,
         Upgrade,
-        Intro
+        Intro,
+
+        BallSmashed,
+        ScoreBonus,
+        ProjectileHitShield,
+        HazardCollide
     }
 
     /// <summary>
