@@ -1,0 +1,188 @@
+using System;
+using System.Reflection;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using IonBall.Engine;
+using Xunit;
+
+namespace IonBall.Tests
+{
+    /// <summary>
+    /// The HUD of a started game: its sequences on the composite textures, its counters, and the helpers they rest on.
+    /// </summary>
+    public class HudTests
+    {
+        private static T Field<T>(object o, string name)
+        {
+            return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+        }
+
+        private static void SetField(object o, string name, object value)
+        {
+            o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(o, value);
+        }
+
+        /// <summary>
+        /// A game scene in play, started as the title's New Game starts one.
+        /// </summary>
+        private static GameScene Playing()
+        {
+            GameHost game = GameHost.Game;
+            if (game.Scene<GameScene>() == null)
+            {
+                LoadingScene.Load(game.Manager, false, new GameBackgroundScene(game.Manager), new GameScene(game.Manager));
+            }
+            Assert.True(game.RunUntil(() => game.Scene<GameScene>() != null && game.Scene<LoadingScene>() == null
+                && Field<GameMode>(game.Scene<GameScene>(), "m_Mode") == GameMode.Playing, 30));
+            return game.Scene<GameScene>();
+        }
+
+        private static CompositeDrawInfo Part(GameScene scene, CompositeType composite, string key, int index)
+        {
+            return Field<CompositeTextureRenderer>(scene, "m_CompositeRenderer").GetDrawInfo(composite, key, index);
+        }
+
+        [Fact]
+        public void BulbsLightOneByOneAsXPRises()
+        {
+            GameScene scene = Playing();
+            int lit = Field<int>(scene, "m_BulbIndex");
+            SetField(scene, "m_TargetBulbIndex", lit + 2);
+
+            // the orange bulbs light from the bottom (draw info 9), the next only when the last is lit
+            Assert.True(GameHost.Game.RunUntil(() => Part(scene, CompositeType.HUD, "Bulb_Orange", 9 - lit).Alpha == 1f, 3));
+            Assert.NotEqual(1f, Part(scene, CompositeType.HUD, "Bulb_Orange", 8 - lit).Alpha);
+            Assert.True(GameHost.Game.RunUntil(() => Part(scene, CompositeType.HUD, "Bulb_Orange", 8 - lit).Alpha == 1f, 3));
+            Assert.Equal(lit + 2, Field<int>(scene, "m_BulbIndex"));
+        }
+
+        [Fact]
+        public void WallLightsWhereTheBallStrikesThenDims()
+        {
+            GameScene scene = Playing();
+            Sequencer wall = Field<Sequencer>(scene, "m_LeftWallSequencer");
+            wall.ExecuteSequence(CompositeType.HUD, SequenceKey.LightLeftWall, true);
+            wall.LinkedPosition = new Vector2(-1, 300);
+
+            for (int i = 0; i < 3; i++)
+            {
+                GameHost.Game.Step();
+            }
+            CompositeDrawInfo glow = Part(scene, CompositeType.HUD, "Wall_LeftGlow", 0);
+            Assert.Equal(new Vector2(70, 300), glow.Position);
+            Assert.Equal(1f, glow.Alpha);
+
+            // the scene dims the wall when the light sequence tells the manager it has finished
+            Assert.True(GameHost.Game.RunUntil(() => wall.Executing == false, 1));
+            Assert.Equal(0f, Part(scene, CompositeType.HUD, "Wall_LeftGlow", 0).Alpha);
+        }
+
+        [Fact]
+        public void NewPlatformTextShowsThenPlayGoesOn()
+        {
+            GameScene scene = Playing();
+            SetField(scene, "m_Mode", GameMode.NewPlatform);
+            Field<Sequencer>(scene, "m_GeneralSequencer").ExecuteSequence(CompositeType.HUD, SequenceKey.NewPlatform);
+
+            GameHost.Game.Run(1);
+            Assert.Equal(360, Part(scene, CompositeType.HUD, "Text_NewPlatform", 0).Position.Y);
+            Assert.Equal(GameMode.NewPlatform, Field<GameMode>(scene, "m_Mode"));
+
+            Assert.True(GameHost.Game.RunUntil(() => Field<GameMode>(scene, "m_Mode") == GameMode.Playing, 2));
+            Assert.Equal(-100, Part(scene, CompositeType.HUD, "Text_NewPlatform", 0).Position.Y);
+        }
+
+        [Fact]
+        public void InfoPlatesSwapForABossLevelAndBack()
+        {
+            GameScene scene = Playing();
+            Sequencer plates = Field<Sequencer>(scene, "m_InfoPlateSequencer");
+            plates.ExecuteSequence(CompositeType.HUD, SequenceKey.SwapLevelBossInfo, true);
+            Assert.True(GameHost.Game.RunUntil(() => plates.Executing == false, 2));
+            Assert.Equal(new Vector2(1090, 117), Part(scene, CompositeType.HUD, "InfoPlate_Boss", 0).Position);
+
+            plates.ExecuteSequence(CompositeType.HUD, SequenceKey.SwapBossLevelInfo, true);
+            Assert.True(GameHost.Game.RunUntil(() => plates.Executing == false, 2));
+            Assert.Equal(new Vector2(1090, 117), Part(scene, CompositeType.HUD, "InfoPlate_Level", 0).Position);
+        }
+
+        [Fact]
+        public void StepTimesFollowOverrideStepTime()
+        {
+            GameScene scene = Playing();
+            Sequencer bulb = Field<Sequencer[]>(scene, "m_BulbSequencer")[0];
+            bulb.OverrideStepTime = 0.375;
+            bulb.ExecuteSequence(CompositeType.HUD, SequenceKey.LightOrangeBulbSmall, 0);
+
+            // 0.125 s of the data plus 0.375 s: half way after 0.25 s
+            bulb.Update(0.25);
+            Assert.Equal(0.2f, Part(scene, CompositeType.HUD, "Bulb_Orange", 0).Alpha, 3);
+            bulb.Update(0.2499);
+            Assert.True(bulb.Executing);
+            bulb.Update(0.0002);
+            Assert.False(bulb.Executing);
+        }
+
+        [Fact]
+        public void RunningSequenceIsOnlyCutShortWhenAsked()
+        {
+            GameScene scene = Playing();
+            Sequencer bar = Field<Sequencer>(scene, "m_EnergyBarSequencer");
+            bar.ExecuteSequence(CompositeType.HUD, SequenceKey.ScaleInEnergyBar, true);
+            bar.Update(0.25);
+
+            bar.ExecuteSequence(CompositeType.HUD, SequenceKey.ScaleOutEnergyBar);
+            bar.Update(0.25);
+            Assert.Equal(1f, Part(scene, CompositeType.HUD, "EnergyBar", 0).Scale.X);
+
+            bar.ExecuteSequence(CompositeType.HUD, SequenceKey.ScaleOutEnergyBar, true);
+            bar.Update(0.5);
+            Assert.Equal(0f, Part(scene, CompositeType.HUD, "EnergyBar", 0).Scale.X);
+        }
+
+        [Fact]
+        public void GameOverTextSlidesInThenTheContinueHintShows()
+        {
+            GameScene scene = Playing();
+            SetField(scene, "m_Mode", GameMode.GameOver);
+            Sequencer text = Field<Sequencer>(scene, "m_GameTextSequencer");
+            text.ExecuteSequence(CompositeType.GameOver, SequenceKey.GameOver);
+
+            Assert.True(GameHost.Game.RunUntil(() => text.Executing == false, 2));
+            Assert.Equal(300, Part(scene, CompositeType.GameOver, "Text_GameOver", 0).Position.Y);
+            Assert.False(Field<ControllerHint>(scene, "m_AHint").Hidden);
+
+            // A returns to the title
+            GameHost.Game.Press(Buttons.A);
+            Assert.True(GameHost.Game.RunUntil(() => GameHost.Game.Scene<TitleScene>() != null, 30));
+        }
+
+        [Fact]
+        public void ShopTotalCounterFollowsTheAddedLevels()
+        {
+            GameHost game = GameHost.Game;
+            GameScene scene = Playing();
+            game.Manager.AddScene(new ShopScene(game.Manager, Field<IBEngine>(scene, "m_Engine")));
+            ShopScene shop = game.Scene<ShopScene>();
+            Assert.True(game.RunUntil(() => shop.State == SceneState.Active, 5));
+
+            game.Press(Buttons.Y);
+            int total = Field<ShopWindow>(shop, "m_ItemsWindow").TotalCost;
+            Assert.NotEqual(0, total);
+            Assert.Equal(total.ToString("00000"), Field<string>(Field<FontRenderer>(shop, "m_TotalFR"), "m_Text"));
+
+            game.Press(Buttons.B);
+        }
+
+        [Fact]
+        public void MenuNamesAreWordsTheTitleParsesBack()
+        {
+            System.Collections.Generic.List<string> names = FunctionHelper.GetNames(typeof(TitleMenu), true);
+            Assert.Equal("new game", names[0]);
+            for (int i = 0; i < names.Count; i++)
+            {
+                Assert.Equal(i, (int)Enum.Parse(typeof(TitleMenu), names[i].Replace(" ", ""), true));
+            }
+        }
+    }
+}
