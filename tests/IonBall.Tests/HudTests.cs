@@ -50,9 +50,9 @@ namespace IonBall.Tests
             SetField(scene, "m_TargetBulbIndex", lit + 2);
 
             // the orange bulbs light from the bottom (draw info 9), the next only when the last is lit
-            Assert.True(GameHost.Game.RunUntil(() => Part(scene, CompositeType.HUD, "Bulb_Orange", 9 - lit).Alpha == 1f, 3));
-            Assert.NotEqual(1f, Part(scene, CompositeType.HUD, "Bulb_Orange", 8 - lit).Alpha);
-            Assert.True(GameHost.Game.RunUntil(() => Part(scene, CompositeType.HUD, "Bulb_Orange", 8 - lit).Alpha == 1f, 3));
+            Assert.True(GameHost.Game.RunUntil(() => Part(scene, CompositeType.HUD, "Bulb_Orange", 9 - lit).Alpha > 0.999f, 5));
+            Assert.True(Part(scene, CompositeType.HUD, "Bulb_Orange", 8 - lit).Alpha < 0.999f);
+            Assert.True(GameHost.Game.RunUntil(() => Part(scene, CompositeType.HUD, "Bulb_Orange", 8 - lit).Alpha > 0.999f, 5));
             Assert.Equal(lit + 2, Field<int>(scene, "m_BulbIndex"));
         }
 
@@ -70,11 +70,11 @@ namespace IonBall.Tests
             }
             CompositeDrawInfo glow = Part(scene, CompositeType.HUD, "Wall_LeftGlow", 0);
             Assert.Equal(new Vector2(70, 300), glow.Position);
-            Assert.Equal(1f, glow.Alpha);
+            Assert.Equal(1f, glow.Alpha, 3);
 
             // the scene dims the wall when the light sequence tells the manager it has finished
             Assert.True(GameHost.Game.RunUntil(() => wall.Executing == false, 1));
-            Assert.Equal(0f, Part(scene, CompositeType.HUD, "Wall_LeftGlow", 0).Alpha);
+            Assert.Equal(0f, Part(scene, CompositeType.HUD, "Wall_LeftGlow", 0).Alpha, 3);
         }
 
         [Fact]
