@@ -195,11 +195,6 @@ namespace IonBall
     {
         NewPlatform,
 
-        /// <summary>
-        /// The new platform screen, as GameScene names it when it has finished: play goes on after it.
-        /// </summary>
-        InitialScreen = NewPlatform,
-
         LightOrangeBulb,
         LightBlueBulb,
 
@@ -224,7 +219,9 @@ namespace IonBall
         GameOver,
 
         SwapLevelBossInfo,
-        SwapBossLevelInfo
+        SwapBossLevelInfo,
+
+        InitialScreen
     }
 
     /// <summary>
