@@ -85,7 +85,10 @@ namespace IonBall
         ExtraLife,
         BallTrail,
         ProjectileTrail,
-        BossSparks
+        BossSparks,
+        ScoreBonus,
+        ProjectileHitShield,
+        HazardCollide
 	}
 
     /// <summary>
@@ -216,7 +219,9 @@ namespace IonBall
         GameOver,
 
         SwapLevelBossInfo,
-        SwapBossLevelInfo
+        SwapBossLevelInfo,
+
+        InitialScreen
     }
 
     /// <summary>
@@ -257,7 +262,12 @@ namespace IonBall
         Clang,
         ExtraLife,
         Upgrade,
-        Intro
+        Intro,
+
+        BallSmashed,
+        ScoreBonus,
+        ProjectileHitShield,
+        HazardCollide
     }
 
     /// <summary>
