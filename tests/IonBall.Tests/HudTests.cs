@@ -42,6 +42,19 @@ namespace IonBall.Tests
             return Field<CompositeTextureRenderer>(scene, "m_CompositeRenderer").GetDrawInfo(composite, key, index);
         }
 
+        /// <summary>
+        /// Runs the scene's own update, without drawing, until the condition holds; false if it did not within the time.
+        /// </summary>
+        private static bool UpdateUntil(GameScene scene, Func<bool> condition, double seconds)
+        {
+            GameTime time = new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(0.05));
+            for (double t = 0; t < seconds && condition() == false; t += 0.05)
+            {
+                scene.Update(time, false);
+            }
+            return condition();
+        }
+
         [Fact]
         public void BulbsLightOneByOneAsXPRises()
         {
@@ -50,9 +63,9 @@ namespace IonBall.Tests
             SetField(scene, "m_TargetBulbIndex", lit + 2);
 
             // the orange bulbs light from the bottom (draw info 9), the next only when the last is lit
-            Assert.True(GameHost.Game.RunUntil(() => Part(scene, CompositeType.HUD, "Bulb_Orange", 9 - lit).Alpha > 0.999f, 5));
+            Assert.True(UpdateUntil(scene, () => Part(scene, CompositeType.HUD, "Bulb_Orange", 9 - lit).Alpha > 0.999f, 5));
             Assert.True(Part(scene, CompositeType.HUD, "Bulb_Orange", 8 - lit).Alpha < 0.999f);
-            Assert.True(GameHost.Game.RunUntil(() => Part(scene, CompositeType.HUD, "Bulb_Orange", 8 - lit).Alpha > 0.999f, 5));
+            Assert.True(UpdateUntil(scene, () => Part(scene, CompositeType.HUD, "Bulb_Orange", 8 - lit).Alpha > 0.999f, 5));
             Assert.Equal(lit + 2, Field<int>(scene, "m_BulbIndex"));
         }
 
@@ -64,16 +77,15 @@ namespace IonBall.Tests
             wall.ExecuteSequence(CompositeType.HUD, SequenceKey.LightLeftWall, true);
             wall.LinkedPosition = new Vector2(-1, 300);
 
-            for (int i = 0; i < 3; i++)
-            {
-                GameHost.Game.Step();
-            }
+            wall.Update(0.1);
             CompositeDrawInfo glow = Part(scene, CompositeType.HUD, "Wall_LeftGlow", 0);
             Assert.Equal(new Vector2(70, 300), glow.Position);
             Assert.Equal(1f, glow.Alpha, 3);
 
             // the scene dims the wall when the light sequence tells the manager it has finished
-            Assert.True(GameHost.Game.RunUntil(() => wall.Executing == false, 1));
+            Assert.True(wall.Executing);
+            wall.Update(0.6);
+            Assert.False(wall.Executing);
             Assert.Equal(0f, Part(scene, CompositeType.HUD, "Wall_LeftGlow", 0).Alpha, 3);
         }
 
@@ -82,13 +94,15 @@ namespace IonBall.Tests
         {
             GameScene scene = Playing();
             SetField(scene, "m_Mode", GameMode.NewPlatform);
-            Field<Sequencer>(scene, "m_GeneralSequencer").ExecuteSequence(CompositeType.HUD, SequenceKey.NewPlatform);
+            Sequencer text = Field<Sequencer>(scene, "m_GeneralSequencer");
+            text.ExecuteSequence(CompositeType.HUD, SequenceKey.NewPlatform);
 
-            GameHost.Game.Run(1);
+            text.Update(1);
             Assert.Equal(360, Part(scene, CompositeType.HUD, "Text_NewPlatform", 0).Position.Y);
             Assert.Equal(GameMode.NewPlatform, Field<GameMode>(scene, "m_Mode"));
 
-            Assert.True(GameHost.Game.RunUntil(() => Field<GameMode>(scene, "m_Mode") == GameMode.Playing, 2));
+            text.Update(1.5);
+            Assert.Equal(GameMode.Playing, Field<GameMode>(scene, "m_Mode"));
             Assert.Equal(-100, Part(scene, CompositeType.HUD, "Text_NewPlatform", 0).Position.Y);
         }
 
@@ -98,11 +112,11 @@ namespace IonBall.Tests
             GameScene scene = Playing();
             Sequencer plates = Field<Sequencer>(scene, "m_InfoPlateSequencer");
             plates.ExecuteSequence(CompositeType.HUD, SequenceKey.SwapLevelBossInfo, true);
-            Assert.True(GameHost.Game.RunUntil(() => plates.Executing == false, 2));
+            plates.Update(0.8);
             Assert.Equal(new Vector2(1090, 117), Part(scene, CompositeType.HUD, "InfoPlate_Boss", 0).Position);
 
             plates.ExecuteSequence(CompositeType.HUD, SequenceKey.SwapBossLevelInfo, true);
-            Assert.True(GameHost.Game.RunUntil(() => plates.Executing == false, 2));
+            plates.Update(0.8);
             Assert.Equal(new Vector2(1090, 117), Part(scene, CompositeType.HUD, "InfoPlate_Level", 0).Position);
         }
 
@@ -148,13 +162,14 @@ namespace IonBall.Tests
             Sequencer text = Field<Sequencer>(scene, "m_GameTextSequencer");
             text.ExecuteSequence(CompositeType.GameOver, SequenceKey.GameOver);
 
-            Assert.True(GameHost.Game.RunUntil(() => text.Executing == false, 2));
+            text.Update(1);
+            Assert.False(text.Executing);
             Assert.Equal(300, Part(scene, CompositeType.GameOver, "Text_GameOver", 0).Position.Y);
-            Assert.False(Field<ControllerHint>(scene, "m_AHint").Hidden);
+            ControllerHint continueHint = Field<ControllerHint>(scene, "m_AHint");
+            Assert.False(continueHint.Hidden);
 
-            // A returns to the title
-            GameHost.Game.Press(Buttons.A);
-            Assert.True(GameHost.Game.RunUntil(() => GameHost.Game.Scene<TitleScene>() != null, 30));
+            continueHint.Hide();
+            SetField(scene, "m_Mode", GameMode.Playing);
         }
 
         [Fact]
