@@ -29,6 +29,12 @@ namespace IonBall.Tests
             {
                 if (m_Game == null)
                 {
+                    string storage = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "IonBallTests");
+                    if (System.IO.Directory.Exists(storage))
+                    {
+                        System.IO.Directory.Delete(storage, true);
+                    }
+                    Environment.SetEnvironmentVariable("IONBALL_STORAGE", storage);
                     m_Game = new GameHost();
                     m_Game.Start();
                 }
@@ -64,16 +70,18 @@ namespace IonBall.Tests
         }
 
         /// <summary>
-        /// One frame: SDL's events, then Update and Draw, as the game loop does.
+        /// One frame: SDL's events, then Update and Draw, as the game loop does
+        /// (drawing is slow on a software renderer: runs of frames draw every tenth).
         /// </summary>
-        public void Step(double seconds = 1.0 / 30.0)
+        public void Step(bool draw = true)
         {
+            double seconds = 1.0 / 30.0;
             m_PumpEvents.Invoke(m_Platform, null);
             TimeSpan elapsed = TimeSpan.FromSeconds(seconds);
             m_Total += elapsed;
             GameTime gameTime = new GameTime(m_Total, elapsed);
             Update(gameTime);
-            if (BeginDraw())
+            if (draw && BeginDraw())
             {
                 Draw(gameTime);
                 EndDraw();
@@ -82,9 +90,9 @@ namespace IonBall.Tests
 
         public void Run(double seconds)
         {
-            for (double t = 0; t < seconds; t += 1.0 / 30.0)
+            for (int i = 0; i < seconds * 30; i++)
             {
-                Step();
+                Step(i % 10 == 0);
             }
         }
 
@@ -93,13 +101,13 @@ namespace IonBall.Tests
         /// </summary>
         public bool RunUntil(Func<bool> condition, double seconds)
         {
-            for (double t = 0; t < seconds; t += 1.0 / 30.0)
+            for (int i = 0; i < seconds * 30; i++)
             {
                 if (condition())
                 {
                     return true;
                 }
-                Step();
+                Step(i % 10 == 0);
             }
             return condition();
         }

@@ -139,6 +139,9 @@ namespace IonBall
 
             device.Textures[1] = resolveTarget;
 
+            // The back buffer keeps the scene where the combined result does not cover it.
+            DrawFullscreenQuad(resolveTarget, 0, 0, viewport.Width, viewport.Height, null, IntermediateBuffer.PreBloom);
+
             DrawFullscreenQuad(renderTarget1,
                 viewport.X, viewport.Y, viewport.Width, viewport.Height,
                 bloomCombineEffect,
