@@ -1,0 +1,247 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using IonBall.Engine;
+using Xunit;
+
+namespace IonBall.Tests
+{
+    /// <summary>
+    /// The real game, started and played with the pad, for the jobs of the tests that follow.
+    /// </summary>
+    internal static class Play
+    {
+        public static GameHost G
+        {
+            get { return GameHost.Game; }
+        }
+
+        public static T Field<T>(object o, string name)
+        {
+            return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+        }
+
+        public static void SetField(object o, string name, object value)
+        {
+            o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(o, value);
+        }
+
+        public static GameMode Mode(GameScene scene)
+        {
+            return Field<GameMode>(scene, "m_Mode");
+        }
+
+        public static IBEngine Engine(GameScene scene)
+        {
+            return Field<IBEngine>(scene, "m_Engine");
+        }
+
+        /// <summary>
+        /// Steps frames until the condition holds, drawing only when a loading screen stands alone (it loads on its draw).
+        /// </summary>
+        public static bool Until(Func<bool> condition, double seconds)
+        {
+            for (int i = 0; i < seconds * 30; i++)
+            {
+                if (condition())
+                {
+                    return true;
+                }
+                G.Step(G.Manager.Scenes.Count == 1 && G.Scene<LoadingScene>() != null);
+            }
+            return condition();
+        }
+
+        public static bool Loaded<T>() where T : Scene
+        {
+            return G.Scene<T>() != null && G.Scene<LoadingScene>() == null;
+        }
+
+        /// <summary>
+        /// Loads a game as the title's New Game (or Continue Game) loads it; it stands at the start of its background scroll.
+        /// </summary>
+        public static GameScene NewGame()
+        {
+            LoadingScene.Load(G.Manager, true, new GameBackgroundScene(G.Manager), new GameScene(G.Manager));
+            Assert.True(Until(Loaded<GameScene>, 30));
+            return G.Scene<GameScene>();
+        }
+
+        /// <summary>
+        /// A game in play: the one running if it is, else a new one.
+        /// </summary>
+        public static GameScene Playing()
+        {
+            GameScene scene = G.Scene<GameScene>();
+            if (scene == null || G.Manager.Scenes.Last() != scene || Mode(scene) != GameMode.Playing || Engine(scene).Lives < 2)
+            {
+                scene = NewGame();
+            }
+            Assert.True(Until(() => Mode(scene) == GameMode.Playing, 15));
+            return scene;
+        }
+
+        /// <summary>
+        /// Leaves one brick, the one nearest the platform, and a ball on its way to it.
+        /// </summary>
+        public static IBBrick LastBrick(IBEngine engine)
+        {
+            IBBrick last = engine.Bricks().Where(b => b.BrickType != BrickType.Eternal).OrderBy(b => b.Position.Y).Last();
+            engine.Bricks().Where(b => b != last).ToList().ForEach(b => b.Active = false);
+            ((IBBall)engine.Balls[0]).Launch(last.Bounds.Center.X, last.Bounds.Bottom + 60, 0, -1);
+            return last;
+        }
+    }
+
+    /// <summary>
+    /// Issue 4: a new game from the title, played with the pad through its levels.
+    /// </summary>
+    public class PlayTests
+    {
+        [Fact]
+        public void NewGameOnTheTitleLoadsALevelWithBricksPlatformAndBall()
+        {
+            GameHost g = Play.G;
+            LoadingScene.Load(g.Manager, false, new TitleScene(g.Manager));
+            Assert.True(Play.Until(() => Play.Loaded<TitleScene>() && g.Scene<TitleScene>().State == SceneState.Active, 30));
+            if (Global.GettingActiveController)
+            {
+                g.Press(Buttons.A);
+                g.Run(0.5);
+            }
+
+            g.Press(Buttons.A);
+            Assert.NotNull(g.Scene<LoadingScene>());
+            Assert.True(Play.Until(Play.Loaded<GameScene>, 30));
+            GameScene scene = g.Scene<GameScene>();
+            Assert.NotNull(g.Scene<GameBackgroundScene>());
+            Assert.True(Play.Until(() => Play.Mode(scene) == GameMode.Playing, 15));
+
+            IBEngine engine = Play.Engine(scene);
+            Assert.Equal(1, engine.Level);
+            Assert.True(engine.Bricks().Count > 20 && engine.Bricks().All(b => b.Active && b.Enabled));
+            Assert.True(engine.Platform.Enabled && engine.Balls.Single().Enabled);
+            g.Step();
+        }
+
+        [Fact]
+        public void LeftStickMovesThePlatformAndTheBackgroundFollows()
+        {
+            GameHost g = Play.G;
+            GameScene scene = Play.Playing();
+            IBPlatform platform = Play.Engine(scene).Platform;
+            BGLayer rightWall = Play.Field<BGLayer[]>(g.Scene<GameBackgroundScene>(), "m_Layers")[6];
+            float x = platform.Position.X, wallX = rightWall.Position.X;
+
+            g.Axis(0, -1);
+            g.Run(0.3);
+            g.Axis(0, 0);
+            Assert.True(x - platform.Position.X > 100);
+            g.Run(1);
+            Assert.NotEqual(wallX, rightWall.Position.X);
+        }
+
+        [Fact]
+        public void TriggerReleasesTheBallAtTheAngleOfItsPressure()
+        {
+            GameHost g = Play.G;
+            GameScene scene = Play.Playing();
+            IBEngine engine = Play.Engine(scene);
+            engine.ResetPlatform();
+            g.Step();
+
+            // a half pull of the left trigger (the pad's -1..1): up and to the left, 42.5 degrees from upright
+            g.Axis(4, 0);
+            g.Step();
+            g.Axis(4, -1);
+            IBBall ball = (IBBall)engine.Balls[0];
+            Assert.False(ball.Held);
+            Assert.Equal(-42.5, MathHelper.ToDegrees((float)Math.Atan2(ball.Direction.X, -ball.Direction.Y)), 0);
+        }
+
+        [Fact]
+        public void BallSmashesBricksAndScoreAndXPRise()
+        {
+            GameHost g = Play.G;
+            GameScene scene = Play.Playing();
+            IBEngine engine = Play.Engine(scene);
+            engine.ResetPlatform();
+            g.Step();
+            int score = engine.Score, bricks = engine.BricksLeft;
+
+            g.Axis(5, -0.8f);
+            g.Step();
+            g.Axis(5, -1);
+            Assert.True(Play.Until(() => engine.BricksLeft < bricks, 5));
+            Assert.True(engine.Score > score);
+            Assert.True(engine.LevelXP > 0);
+            Assert.True(Play.Until(() => Play.Field<int>(scene, "m_ExtBulbIndex") < 15, 2));
+            Assert.Equal(engine.Score.ToString("000000"), Play.Field<string>(Play.Field<FontRenderer>(scene, "m_ScoreFR"), "m_Text"));
+        }
+
+        [Fact]
+        public void LostBallCostsALifeAndBringsANewPlatform()
+        {
+            GameHost g = Play.G;
+            GameScene scene = Play.Playing();
+            IBEngine engine = Play.Engine(scene);
+            int lives = engine.Lives;
+            ((IBBall)engine.Balls[0]).Launch(engine.Platform.Position.X - 200, 700, 0, 1);
+
+            Assert.True(Play.Until(() => Play.Mode(scene) == GameMode.NewPlatform, 1));
+            Assert.Equal(lives - 1, engine.Lives);
+            Assert.False(engine.Platform.Active);
+            Assert.True(Play.Until(() => Play.Mode(scene) == GameMode.Playing, 5));
+            Assert.True(engine.Platform.Active && ((IBBall)engine.Balls.Single()).Held);
+            Assert.Equal((lives - 1).ToString(), Play.Field<string>(Play.Field<FontRenderer>(scene, "m_LivesFR"), "m_Text"));
+        }
+
+        [Fact]
+        public void LosingTheLastLifeShowsGameOverAndAReturnsToTheTitle()
+        {
+            GameHost g = Play.G;
+            GameScene scene = Play.Playing();
+            IBEngine engine = Play.Engine(scene);
+            Play.SetField(engine, "m_Lives", 1);
+            ((IBBall)engine.Balls[0]).Launch(engine.Platform.Position.X - 200, 700, 0, 1);
+
+            Assert.True(Play.Until(() => Play.Mode(scene) == GameMode.GameOver, 1));
+            g.Step();
+            Assert.True(Play.Until(() => !Play.Field<ControllerHint>(scene, "m_AHint").Hidden, 3));
+            g.Press(Buttons.A);
+            Assert.True(Play.Until(() => Play.Loaded<TitleScene>(), 30));
+            Assert.Null(g.Scene<GameScene>());
+        }
+
+        [Fact]
+        public void ClearingALevelShowsTheXPStatsThenTheShopThenTheNextLevel()
+        {
+            GameHost g = Play.G;
+            GameScene scene = Play.Playing();
+            IBEngine engine = Play.Engine(scene);
+            int level = engine.Level, xp = engine.XP;
+            Play.LastBrick(engine);
+
+            Assert.True(Play.Until(() => g.Scene<XPStatScene>() != null, 60));
+            Assert.Equal(0, engine.BricksLeft);
+            Assert.True(engine.XP > xp);
+            g.Step();
+            g.Press(Buttons.A);
+            Assert.NotNull(g.Scene<XPStatScene>());
+            Assert.True(Play.Until(() => g.Scene<XPStatScene>().State == SceneState.Active && Play.Field<double>(g.Scene<XPStatScene>(), "m_TotalXPTimer") >= 2.5, 5));
+            g.Press(Buttons.A);
+            Assert.True(Play.Until(() => g.Scene<ShopScene>() != null && g.Scene<ShopScene>().State == SceneState.Active, 5));
+            Assert.Null(g.Scene<XPStatScene>());
+            g.Step();
+            g.Press(Buttons.B);
+
+            Assert.True(Play.Until(() => Play.Mode(scene) == GameMode.StartingSequence, 3));
+            Assert.Equal(level + 1, engine.Level);
+            Assert.True(Play.Until(() => Play.Mode(scene) == GameMode.Playing, 8));
+            Assert.True(engine.BricksLeft > 0);
+            Assert.Equal(engine.LevelUnitValue, Play.Field<BGLayer[]>(g.Scene<GameBackgroundScene>(), "m_Layers")[4].NormalY);
+        }
+    }
+}
