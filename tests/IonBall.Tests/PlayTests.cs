@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using IonBall.Engine;
 using Xunit;
@@ -54,19 +55,59 @@ namespace IonBall.Tests
             return condition();
         }
 
+        /// <summary>
+        /// Whether a scene of the kind is loaded and has come on.
+        /// </summary>
         public static bool Loaded<T>() where T : Scene
         {
-            return G.Scene<T>() != null && G.Scene<LoadingScene>() == null;
+            return G.Scene<LoadingScene>() == null && G.Manager.Scenes.OfType<T>().Any(s => s.State == SceneState.Active);
+        }
+
+        /// <summary>
+        /// Loads scenes through the loading screen; once the scenes before have gone, the game is the trial or the full one.
+        /// </summary>
+        public static void Load(bool slow, bool trial, params Scene[] scenes)
+        {
+            LoadingScene.Load(G.Manager, slow, scenes);
+            Assert.True(Until(() => G.Manager.Scenes.Count == 1, 10));
+            Guide.SimulateTrialMode = trial;
         }
 
         /// <summary>
         /// Loads a game as the title's New Game (or Continue Game) loads it; it stands at the start of its background scroll.
         /// </summary>
-        public static GameScene NewGame()
+        public static GameScene NewGame(bool trial = true)
         {
-            LoadingScene.Load(G.Manager, true, new GameBackgroundScene(G.Manager), new GameScene(G.Manager));
+            Load(true, trial, new GameBackgroundScene(G.Manager), new GameScene(G.Manager));
             Assert.True(Until(Loaded<GameScene>, 30));
             return G.Scene<GameScene>();
+        }
+
+        /// <summary>
+        /// The title, loaded afresh, with the pad made the controlling one.
+        /// </summary>
+        public static TitleScene Title(bool trial = true)
+        {
+            Load(false, trial, new TitleScene(G.Manager));
+            Assert.True(Until(Loaded<TitleScene>, 30));
+            if (Global.GettingActiveController)
+            {
+                G.Press(Buttons.A);
+            }
+            return G.Scene<TitleScene>();
+        }
+
+        /// <summary>
+        /// Turns the title's menu wheel down to an item and presses A on it.
+        /// </summary>
+        public static void Choose(TitleMenu item)
+        {
+            for (int i = 0; i < (int)item; i++)
+            {
+                G.Press(Buttons.DPadDown);
+                Until(() => Field<int>(G.Scene<TitleScene>(), "m_RotateWheelDir") == 0, 1);
+            }
+            G.Press(Buttons.A);
         }
 
         /// <summary>
@@ -104,15 +145,8 @@ namespace IonBall.Tests
         public void NewGameOnTheTitleLoadsALevelWithBricksPlatformAndBall()
         {
             GameHost g = Play.G;
-            LoadingScene.Load(g.Manager, false, new TitleScene(g.Manager));
-            Assert.True(Play.Until(() => Play.Loaded<TitleScene>() && g.Scene<TitleScene>().State == SceneState.Active, 30));
-            if (Global.GettingActiveController)
-            {
-                g.Press(Buttons.A);
-                g.Run(0.5);
-            }
-
-            g.Press(Buttons.A);
+            Play.Title();
+            Play.Choose(TitleMenu.NewGame);
             Assert.NotNull(g.Scene<LoadingScene>());
             Assert.True(Play.Until(Play.Loaded<GameScene>, 30));
             GameScene scene = g.Scene<GameScene>();
