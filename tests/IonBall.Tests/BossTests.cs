@@ -113,7 +113,7 @@ namespace IonBall.Tests
                 Assert.True(Play.Until(Play.Loaded<EndDemoScene>, 60));
                 Assert.True(Play.Until(() => g.Scene<EndDemoScene>().State == SceneState.Active, 2));
                 g.Step();
-                g.Press(Buttons.A);
+                Play.Press(Buttons.A);
                 Assert.True(Play.Until(Play.Loaded<TitleScene>, 30));
             }
             finally
@@ -143,7 +143,7 @@ namespace IonBall.Tests
                 Assert.True(IBEngine.ShopUpgrades.Values.All(u => u.Level == 0));
 
                 Assert.True(Play.Until(() => g.Scene<ShopScene>() != null && g.Scene<ShopScene>().State == SceneState.Active, 15));
-                g.Press(Buttons.B);
+                Play.Press(Buttons.B);
                 Assert.True(Play.Until(() => Play.Mode(scene) == GameMode.Playing, 8));
                 Assert.Equal(11, engine.Level);
                 Assert.False(Global.Continuing);
@@ -170,7 +170,7 @@ namespace IonBall.Tests
                 Assert.True(Play.Until(Play.Loaded<GameScene>, 30));
                 GameScene scene = g.Scene<GameScene>();
                 Assert.True(Play.Until(() => g.Scene<ShopScene>() != null && g.Scene<ShopScene>().State == SceneState.Active, 15));
-                g.Press(Buttons.B);
+                Play.Press(Buttons.B);
                 Assert.True(Play.Until(() => Play.Mode(scene) == GameMode.Playing, 8));
                 Assert.Equal(1, Play.Engine(scene).Level);
             }
@@ -195,17 +195,17 @@ namespace IonBall.Tests
 
                 // A only once the scroll has ended
                 g.Step();
-                g.Press(Buttons.A);
+                Play.Press(Buttons.A);
                 Assert.Null(g.Scene<LoadingScene>());
                 Assert.True(Play.Until(() => Play.Field<BGLayer[]>(g.Scene<EndSequenceScene>(), "m_Layers")[0].NormalY == 0.9f, 60));
-                g.Press(Buttons.A);
+                Play.Press(Buttons.A);
                 Assert.True(Play.Until(Play.Loaded<TitleScene>, 30));
 
                 // the title's Credit Sequence opens it now; Back leaves it
                 Play.Choose(TitleMenu.CreditSequence);
                 Assert.True(Play.Until(Play.Loaded<EndSequenceScene>, 30));
                 g.Step();
-                g.Press(Buttons.Back);
+                Play.Press(Buttons.Back);
                 Assert.True(Play.Until(Play.Loaded<TitleScene>, 30));
             }
             finally

@@ -56,6 +56,17 @@ namespace IonBall.Tests
         }
 
         /// <summary>
+        /// Presses and releases a button over two frames, without drawing them.
+        /// </summary>
+        public static void Press(Buttons button)
+        {
+            G.Hold(button, true);
+            G.Step(false);
+            G.Hold(button, false);
+            G.Step(false);
+        }
+
+        /// <summary>
         /// Whether a scene of the kind is loaded and has come on.
         /// </summary>
         public static bool Loaded<T>() where T : Scene
@@ -92,7 +103,7 @@ namespace IonBall.Tests
             Assert.True(Until(Loaded<TitleScene>, 30));
             if (Global.GettingActiveController)
             {
-                G.Press(Buttons.A);
+                Press(Buttons.A);
             }
             return G.Scene<TitleScene>();
         }
@@ -104,10 +115,10 @@ namespace IonBall.Tests
         {
             for (int i = 0; i < (int)item; i++)
             {
-                G.Press(Buttons.DPadDown);
+                Press(Buttons.DPadDown);
                 Until(() => Field<int>(G.Scene<TitleScene>(), "m_RotateWheelDir") == 0, 1);
             }
-            G.Press(Buttons.A);
+            Press(Buttons.A);
         }
 
         /// <summary>
@@ -244,7 +255,7 @@ namespace IonBall.Tests
             Assert.True(Play.Until(() => Play.Mode(scene) == GameMode.GameOver, 1));
             g.Step();
             Assert.True(Play.Until(() => !Play.Field<ControllerHint>(scene, "m_AHint").Hidden, 3));
-            g.Press(Buttons.A);
+            Play.Press(Buttons.A);
             Assert.True(Play.Until(() => Play.Loaded<TitleScene>(), 30));
             Assert.Null(g.Scene<GameScene>());
         }
@@ -262,14 +273,14 @@ namespace IonBall.Tests
             Assert.Equal(0, engine.BricksLeft);
             Assert.True(engine.XP > xp);
             g.Step();
-            g.Press(Buttons.A);
+            Play.Press(Buttons.A);
             Assert.NotNull(g.Scene<XPStatScene>());
             Assert.True(Play.Until(() => g.Scene<XPStatScene>().State == SceneState.Active && Play.Field<double>(g.Scene<XPStatScene>(), "m_TotalXPTimer") >= 2.5, 5));
-            g.Press(Buttons.A);
+            Play.Press(Buttons.A);
             Assert.True(Play.Until(() => g.Scene<ShopScene>() != null && g.Scene<ShopScene>().State == SceneState.Active, 5));
             Assert.Null(g.Scene<XPStatScene>());
             g.Step();
-            g.Press(Buttons.B);
+            Play.Press(Buttons.B);
 
             Assert.True(Play.Until(() => Play.Mode(scene) == GameMode.StartingSequence, 3));
             Assert.Equal(level + 1, engine.Level);
