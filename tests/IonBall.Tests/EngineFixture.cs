@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using System.Xml.Linq;
 using Microsoft.Xna.Framework;
 using IonBall.Engine;
@@ -18,6 +19,13 @@ namespace IonBall.Tests
 
         public static IBEngine Create(bool trial = false, Difficulty difficulty = Difficulty.Normal, AutoAssistLevel assist = AutoAssistLevel.Off)
         {
+            // a game scene of the running game listens to the same static engine events: send the game back to its title
+            GameHost game = (GameHost)typeof(GameHost).GetField("m_Game", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            if (game != null && game.Scene<GameScene>() != null)
+            {
+                Tests.Play.Title();
+            }
+
             IBEngine engine = new IBEngine(trial, difficulty, assist);
             XDocument doc = XDocument.Load(System.IO.Path.Combine(AppContext.BaseDirectory, "Data", "ObjectTexture_Info.xml"));
             foreach (XElement t in doc.Root.Elements("texture"))
