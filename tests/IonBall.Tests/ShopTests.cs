@@ -46,6 +46,20 @@ namespace IonBall.Tests
         }
 
         [Fact]
+        public void CaughtShieldsShowOnTheHUDsShieldCounter()
+        {
+            GameScene scene = Play.Playing();
+            IBEngine engine = Play.Engine(scene);
+            engine.ResetPlatform();
+            int shields = engine.Platform.Shields;
+            engine.DropMutator(Mutator.Shields, engine.Platform.Position - new Vector2(0, 100));
+
+            Assert.True(Play.Until(() => engine.MutatorActive, 3));
+            Assert.Equal(shields + 3, engine.Platform.Shields);
+            Assert.Equal(engine.Platform.Shields.ToString(), Text(scene, "m_ShieldFR"));
+        }
+
+        [Fact]
         public void MechanoidMovesAndTheBallDestroysIt()
         {
             GameHost g = Play.G;

@@ -1030,6 +1030,7 @@ namespace IonBall.Engine
 					break;
 				case Mutator.Shields:
 					m_Platform.Shields += ShieldsMutatorShields;
+					EventManager.OnPlatformStateChanged(new EventManager.IBEventArgs(m_Platform));
 					break;
 			}
 		}
