@@ -11,7 +11,7 @@ namespace IonBall.Tests
     /// <summary>
     /// Issue 6 (and the demo's end of issue 4): boss levels, projectiles, continuing a game and the end of the game.
     /// </summary>
-    public class BossTests
+    public class BossTests : IClassFixture<TitleAfterwards>
     {
         /// <summary>
         /// A new game whose first level is set, while the background scrolls, to the one given; in play.
@@ -203,7 +203,7 @@ namespace IonBall.Tests
 
                 // the title's Credit Sequence opens it now; Back leaves it
                 Play.Choose(TitleMenu.CreditSequence);
-                Assert.True(Play.Until(Play.Loaded<EndSequenceScene>, 30));
+                Assert.True(Play.Until(Play.Loaded<EndSequenceScene>, 30), string.Join(",", g.Manager.Scenes.Select(s => s.GetType().Name + ":" + s.State)) + Global.GameData.GameHasBeenCompleted + " idx " + (g.Scene<TitleScene>() == null ? -1 : Play.Field<int>(g.Scene<TitleScene>(), "m_MenuIndex")) + " " + Global.GettingActiveController);
                 g.Step();
                 Play.Press(Buttons.Back);
                 Assert.True(Play.Until(Play.Loaded<TitleScene>, 30));

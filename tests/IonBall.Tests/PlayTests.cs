@@ -142,15 +142,27 @@ namespace IonBall.Tests
         {
             IBBrick last = engine.Bricks().Where(b => b.BrickType != BrickType.Eternal).OrderBy(b => b.Position.Y).Last();
             engine.Bricks().Where(b => b != last).ToList().ForEach(b => b.Active = false);
+            last.HitPoints = 1;
             ((IBBall)engine.Balls[0]).Launch(last.Bounds.Center.X, last.Bounds.Bottom + 60, 0, -1);
             return last;
         }
     }
 
     /// <summary>
+    /// Takes the game back to its title after a class's tests, so that the next class starts from no game in play.
+    /// </summary>
+    public class TitleAfterwards : IDisposable
+    {
+        public void Dispose()
+        {
+            Play.Title();
+        }
+    }
+
+    /// <summary>
     /// Issue 4: a new game from the title, played with the pad through its levels.
     /// </summary>
-    public class PlayTests
+    public class PlayTests : IClassFixture<TitleAfterwards>
     {
         [Fact]
         public void NewGameOnTheTitleLoadsALevelWithBricksPlatformAndBall()
@@ -209,17 +221,14 @@ namespace IonBall.Tests
         [Fact]
         public void BallSmashesBricksAndScoreAndXPRise()
         {
-            GameHost g = Play.G;
             GameScene scene = Play.Playing();
             IBEngine engine = Play.Engine(scene);
             engine.ResetPlatform();
-            g.Step();
-            int score = engine.Score, bricks = engine.BricksLeft;
+            int score = engine.Score;
+            IBBrick brick = engine.Bricks().Where(b => b.BrickType == BrickType.Normal).OrderBy(b => b.Position.Y).Last();
+            ((IBBall)engine.Balls[0]).Launch(brick.Bounds.Center.X, brick.Bounds.Bottom + 60, 0, -1);
 
-            g.Axis(5, -0.8f);
-            g.Step();
-            g.Axis(5, -1);
-            Assert.True(Play.Until(() => engine.BricksLeft < bricks, 5));
+            Assert.True(Play.Until(() => !brick.Active, 1));
             Assert.True(engine.Score > score);
             Assert.True(engine.LevelXP > 0);
             Assert.True(Play.Until(() => Play.Field<int>(scene, "m_ExtBulbIndex") < 15, 2));

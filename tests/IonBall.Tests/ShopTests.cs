@@ -11,7 +11,7 @@ namespace IonBall.Tests
     /// <summary>
     /// Issue 5: mutators and mechanoids in a game in play, and the shop that sells the upgrades.
     /// </summary>
-    public class ShopTests
+    public class ShopTests : IClassFixture<TitleAfterwards>
     {
         private static string Text(object scene, string counter)
         {
@@ -74,7 +74,9 @@ namespace IonBall.Tests
             Assert.NotEqual(position, hazard.Position);
 
             int score = engine.Score;
-            ((IBBall)engine.Balls[0]).Launch(hazard.Position.X, hazard.Position.Y + 60, 0, -1);
+            // clear of the bricks, with the ball coming up at it
+            hazard.Position = new Vector2(IBGlobal.PlayArea.Center.X, 400);
+            ((IBBall)engine.Balls[0]).Launch(hazard.Position.X, 460, 0, -1);
             Assert.True(Play.Until(() => !hazard.Active, 1));
             Assert.True(engine.Score > score);
             g.Step();
