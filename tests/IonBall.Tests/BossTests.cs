@@ -25,18 +25,15 @@ namespace IonBall.Tests
             return scene;
         }
 
-        private static IBBoss Boss(IBEngine engine)
-        {
-            return (IBBoss)engine.GameObjects[GameObjectType.Boss].Single();
-        }
+        private static IBBoss Boss(IBEngine engine) => (IBBoss)engine.GameObjects[GameObjectType.Boss].Single();
 
         /// <summary>
-        /// Leaves the boss one hit point and sends the ball into its body beside its shield.
+        /// Leaves the boss the hit points given and sends the ball into its body beside its shield.
         /// </summary>
-        private static void LastHit(IBEngine engine)
+        private static void Hit(IBEngine engine, int hitPoints = 1)
         {
             IBBoss boss = Boss(engine);
-            boss.HitPoints = 1;
+            boss.HitPoints = hitPoints;
             ((IBBall)engine.Balls[0]).Launch(boss.Position.X + 80, boss.Position.Y + 150, 0, -1);
         }
 
@@ -60,12 +57,11 @@ namespace IonBall.Tests
                 g.Step();
 
                 // it is hit, and explodes
-                boss.HitPoints = 2;
-                ((IBBall)engine.Balls[0]).Launch(boss.Position.X + 80, boss.Position.Y + 150, 0, -1);
+                Hit(engine, 2);
                 Assert.True(Play.Until(() => boss.HitPoints == 1, 1));
                 Assert.True(boss.UseAltTexture);
                 g.Step();
-                LastHit(engine);
+                Hit(engine);
                 Assert.True(Play.Until(() => Play.Field<bool>(Play.Field<EmitterSetTrigger>(scene, "m_BossEmitterTrigger"), "m_Active"), 1));
                 Assert.DoesNotContain(engine.Projectiles, p => p.Active);
                 g.Step();
@@ -94,7 +90,7 @@ namespace IonBall.Tests
 
             Assert.True(Play.Until(() => engine.Platform.Shields == 0, 10));
             Assert.True(engine.Platform.IsHit);
-            Assert.Equal("0", Play.Field<string>(Play.Field<FontRenderer>(scene, "m_ShieldFR"), "m_Text"));
+            Assert.Equal("0", Play.Counter(scene, "m_ShieldFR"));
             Assert.Equal(lives, engine.Lives);
             Play.G.Step();
             Assert.True(Play.Until(() => engine.Lives == lives - 1, 10));
@@ -109,7 +105,7 @@ namespace IonBall.Tests
             try
             {
                 GameScene scene = GameAt(IBEngine.DemoLevels);
-                LastHit(Play.Engine(scene));
+                Hit(Play.Engine(scene));
                 Assert.True(Play.Until(Play.Loaded<EndDemoScene>, 60));
                 Assert.True(Play.Until(() => g.Scene<EndDemoScene>().State == SceneState.Active, 2));
                 g.Step();
@@ -189,7 +185,7 @@ namespace IonBall.Tests
             try
             {
                 GameScene scene = GameAt(IBEngine.TotalLevels, false);
-                LastHit(Play.Engine(scene));
+                Hit(Play.Engine(scene));
                 Assert.True(Play.Until(Play.Loaded<EndSequenceScene>, 60));
                 Assert.True(Global.GameData.GameHasBeenCompleted);
 
@@ -203,7 +199,7 @@ namespace IonBall.Tests
 
                 // the title's Credit Sequence opens it now; Back leaves it
                 Play.Choose(TitleMenu.CreditSequence);
-                Assert.True(Play.Until(Play.Loaded<EndSequenceScene>, 30), string.Join(",", g.Manager.Scenes.Select(s => s.GetType().Name + ":" + s.State)) + Global.GameData.GameHasBeenCompleted + " idx " + (g.Scene<TitleScene>() == null ? -1 : Play.Field<int>(g.Scene<TitleScene>(), "m_MenuIndex")) + " " + Global.GettingActiveController);
+                Assert.True(Play.Until(Play.Loaded<EndSequenceScene>, 30));
                 g.Step();
                 Play.Press(Buttons.Back);
                 Assert.True(Play.Until(Play.Loaded<TitleScene>, 30));

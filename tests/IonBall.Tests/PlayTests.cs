@@ -14,30 +14,17 @@ namespace IonBall.Tests
     /// </summary>
     internal static class Play
     {
-        public static GameHost G
-        {
-            get { return GameHost.Game; }
-        }
+        public static GameHost G => GameHost.Game;
 
-        public static T Field<T>(object o, string name)
-        {
-            return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-        }
+        public static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 
-        public static void SetField(object o, string name, object value)
-        {
-            o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(o, value);
-        }
+        public static void SetField(object o, string name, object value) => o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(o, value);
 
-        public static GameMode Mode(GameScene scene)
-        {
-            return Field<GameMode>(scene, "m_Mode");
-        }
+        public static GameMode Mode(GameScene scene) => Field<GameMode>(scene, "m_Mode");
 
-        public static IBEngine Engine(GameScene scene)
-        {
-            return Field<IBEngine>(scene, "m_Engine");
-        }
+        public static IBEngine Engine(GameScene scene) => Field<IBEngine>(scene, "m_Engine");
+
+        public static string Counter(object scene, string name) => Field<string>(Field<FontRenderer>(scene, name), "m_Text");
 
         /// <summary>
         /// Steps frames until the condition holds, drawing only when a loading screen stands alone (it loads on its draw).
@@ -69,10 +56,7 @@ namespace IonBall.Tests
         /// <summary>
         /// Whether a scene of the kind is loaded and has come on.
         /// </summary>
-        public static bool Loaded<T>() where T : Scene
-        {
-            return G.Scene<LoadingScene>() == null && G.Manager.Scenes.OfType<T>().Any(s => s.State == SceneState.Active);
-        }
+        public static bool Loaded<T>() where T : Scene => G.Scene<LoadingScene>() == null && G.Manager.Scenes.OfType<T>().Any(s => s.State == SceneState.Active);
 
         /// <summary>
         /// Loads scenes through the loading screen; once the scenes before have gone, the game is the trial or the full one.
@@ -232,7 +216,7 @@ namespace IonBall.Tests
             Assert.True(engine.Score > score);
             Assert.True(engine.LevelXP > 0);
             Assert.True(Play.Until(() => Play.Field<int>(scene, "m_ExtBulbIndex") < 15, 2));
-            Assert.Equal(engine.Score.ToString("000000"), Play.Field<string>(Play.Field<FontRenderer>(scene, "m_ScoreFR"), "m_Text"));
+            Assert.Equal(engine.Score.ToString("000000"), Play.Counter(scene, "m_ScoreFR"));
         }
 
         [Fact]
@@ -249,7 +233,7 @@ namespace IonBall.Tests
             Assert.False(engine.Platform.Active);
             Assert.True(Play.Until(() => Play.Mode(scene) == GameMode.Playing, 5));
             Assert.True(engine.Platform.Active && ((IBBall)engine.Balls.Single()).Held);
-            Assert.Equal((lives - 1).ToString(), Play.Field<string>(Play.Field<FontRenderer>(scene, "m_LivesFR"), "m_Text"));
+            Assert.Equal((lives - 1).ToString(), Play.Counter(scene, "m_LivesFR"));
         }
 
         [Fact]

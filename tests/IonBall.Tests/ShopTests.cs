@@ -13,11 +13,6 @@ namespace IonBall.Tests
     /// </summary>
     public class ShopTests : IClassFixture<TitleAfterwards>
     {
-        private static string Text(object scene, string counter)
-        {
-            return Play.Field<string>(Play.Field<FontRenderer>(scene, counter), "m_Text");
-        }
-
         private static float TimerHand(GameScene scene)
         {
             return Play.Field<CompositeTextureRenderer>(scene, "m_CompositeRenderer").GetDrawInfo(CompositeType.HUD, "Mutator_TimerHand", 0).Rotation;
@@ -56,7 +51,7 @@ namespace IonBall.Tests
 
             Assert.True(Play.Until(() => engine.MutatorActive, 3));
             Assert.Equal(shields + 3, engine.Platform.Shields);
-            Assert.Equal(engine.Platform.Shields.ToString(), Text(scene, "m_ShieldFR"));
+            Assert.Equal(engine.Platform.Shields.ToString(), Play.Counter(scene, "m_ShieldFR"));
         }
 
         [Fact]
@@ -122,8 +117,8 @@ namespace IonBall.Tests
             {
                 Play.Press(Buttons.Y);
             }
-            Assert.Equal("01200", Text(shop, "m_TotalFR"));
-            Assert.Equal("------", Text(shop, "m_XPFR"));
+            Assert.Equal("01200", Play.Counter(shop, "m_TotalFR"));
+            Assert.Equal("------", Play.Counter(shop, "m_XPFR"));
             Play.Press(Buttons.A);
             Assert.Equal(SceneState.Active, shop.State);
 
@@ -131,8 +126,8 @@ namespace IonBall.Tests
             {
                 Play.Press(Buttons.X);
             }
-            Assert.Equal("00120", Text(shop, "m_TotalFR"));
-            Assert.Equal("000380", Text(shop, "m_XPFR"));
+            Assert.Equal("00120", Play.Counter(shop, "m_TotalFR"));
+            Assert.Equal("000380", Play.Counter(shop, "m_XPFR"));
             Play.Press(Buttons.A);
             Assert.Equal(380, engine.XP);
             Assert.Equal(1, IBEngine.ShopUpgrades[UpgradeType.PlatformShields].BoughtLevel);
@@ -140,7 +135,7 @@ namespace IonBall.Tests
             // the next platform comes with the shield bought
             Assert.True(Play.Until(() => Play.G.Scene<ShopScene>() == null && Play.Mode(scene) == GameMode.Playing, 15));
             Assert.Equal(1, engine.Platform.Shields);
-            Assert.Equal("1", Text(scene, "m_ShieldFR"));
+            Assert.Equal("1", Play.Counter(scene, "m_ShieldFR"));
         }
 
         [Fact]
