@@ -138,6 +138,8 @@ namespace IonBall
                 {
                     // add the loading animation on top
                     AddSceneItem(cogSprite, 0.9f);
+                    // the first frame of the animation, with its tip, drawn here: only this thread may draw
+                    DrawLoadAnimation(gameTime);
 
                     if (backgroundThread != null)
                     {
