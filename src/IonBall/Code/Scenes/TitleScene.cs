@@ -253,7 +253,10 @@ namespace IonBall
             CreateMenuItems();
 
             // Get the saved data
-            Global.GameData = SystemData.FromFile();
+            if (Global.GameData == null)
+            {
+                Global.GameData = SystemData.FromFile();
+            }
             // load the saved submenu preferences
             for (int i = 2; i < 7; i++)
             {
