@@ -64,6 +64,7 @@ namespace IonBall.Tests
             Menus.Tap(Buttons.A);
             Assert.Equal("Mute Music: (On)", Text(pause, "m_MuteAmbient"));
             Assert.Equal(0f, AudioManager.MasterAmbientVolume);
+            Assert.All(AudioTests.Controllers(SoundLayerSetType.LevelAmbient, 0), c => Assert.Equal(0f, c.Volume));
             Menus.Tap(Buttons.A);
             Assert.Equal("Mute Music: (Off)", Text(pause, "m_MuteAmbient"));
             Assert.Equal(1f, AudioManager.MasterAmbientVolume);

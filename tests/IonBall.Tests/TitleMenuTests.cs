@@ -70,11 +70,15 @@ namespace IonBall.Tests
         }
 
         /// <summary>
-        /// A game as New Game loads it, played until its level is on.
+        /// A game as New Game loads it (at another first level if given), played until its level is on.
         /// </summary>
-        public static GameScene Game()
+        public static GameScene Game(int level = 0)
         {
             GameScene game = Load<GameScene>(true, new GameBackgroundScene(G.Manager), new GameScene(G.Manager));
+            if (level > 0)
+            {
+                Field<IBEngine>(game, "m_Engine").SetStartLevel(level, 0);
+            }
             Assert.True(Until(() => Field<GameMode>(game, "m_Mode") == GameMode.Playing, 15));
             return game;
         }

@@ -1,0 +1,90 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Media;
+using IonBall.Engine;
+using Xunit;
+
+namespace IonBall.Tests
+{
+    /// <summary>
+    /// The layered music and ambience as the audio manager keeps them (the sounds are silent placeholders).
+    /// </summary>
+    public class AudioTests
+    {
+        public AudioTests()
+        {
+            // the game started, with its saved data read
+            Assert.NotNull(Menus.G);
+        }
+
+        private static SoundLayerSetType Current()
+        {
+            return Menus.Static<SoundLayerSetType>(typeof(AudioManager), "m_CurrentSet");
+        }
+
+        internal static List<SoundEffectController> Controllers(SoundLayerSetType set, int layer)
+        {
+            Dictionary<SoundLayerSetType, List<SoundLayer>> sets = Menus.Static<Dictionary<SoundLayerSetType, List<SoundLayer>>>(typeof(AudioManager), "m_LayerSets");
+            return Menus.Field<List<SoundEffectController>>(sets[set][layer], "m_Controllers");
+        }
+
+        [Fact]
+        public void TitleSongThenTheGamesAmbienceAtTheAmbienceVolumeChosen()
+        {
+            Menus.ResetSettings();
+            TitleScene title = Menus.Title();
+            try
+            {
+                Assert.Equal(SoundLayerSetType.Titles, Current());
+                Assert.Equal(MediaState.Playing, MediaPlayer.State);
+                Assert.True(Controllers(SoundLayerSetType.Titles, 0).Single().IsSong);
+                Menus.Turn(title, TitleMenu.AmbienceVolume);
+                Menus.Tap(Buttons.DPadRight);
+                Menus.Tap(Buttons.A);
+
+                Menus.Game();
+                Menus.Until(() => false, 1);
+                Assert.Equal(MediaState.Stopped, MediaPlayer.State);
+                Assert.Equal(SoundLayerSetType.LevelAmbient, Current());
+                Assert.InRange(Controllers(SoundLayerSetType.LevelAmbient, 0).Where(c => c.IsPlaying).Max(c => c.Volume), 0.01f, 0.45f);
+            }
+            finally
+            {
+                Menus.ResetSettings();
+            }
+        }
+
+        [Fact]
+        public void BossLevelSwitchesToTheBossLayerAndItsDefeatBack()
+        {
+            int lastLevel = Global.GameData.LastLevel;
+            Guide.SimulateTrialMode = false;
+            try
+            {
+                GameScene game = Menus.Game(IBEngine.BaseBossLevel);
+                Assert.True(Menus.Until(() => Current() == SoundLayerSetType.BossAmbient, 4));
+                Assert.True(Controllers(SoundLayerSetType.BossAmbient, 0).Single().IsPlaying);
+
+                IBEngine engine = Menus.Field<IBEngine>(game, "m_Engine");
+                IBBoss boss = (IBBoss)engine.GameObjects[GameObjectType.Boss].Single();
+                boss.HitPoints = 1;
+                ((IBBall)engine.Balls[0]).Launch(boss.Position.X + 80, boss.Position.Y + 150, 0, -1);
+                Assert.True(Menus.Until(() => Current() == SoundLayerSetType.LevelAmbient, 5));
+                Assert.Contains(Controllers(SoundLayerSetType.LevelAmbient, 0), c => c.IsPlaying);
+
+                // the boss beaten, the level after it is saved to continue from
+                Assert.True(Menus.Until(() => !boss.Active, 5));
+                Assert.Equal(IBEngine.BaseBossLevel + 1, SystemData.FromFile().LastLevel);
+            }
+            finally
+            {
+                Guide.SimulateTrialMode = true;
+                Global.GameData.LastLevel = lastLevel;
+                Global.GameData.SaveToFile();
+            }
+        }
+    }
+}

@@ -1,0 +1,148 @@
+using System;
+using System.IO;
+using System.Reflection;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace IonBall.Tests
+{
+    /// <summary>
+    /// The saved data in the storage folder, and the tips of the loading screen.
+    /// </summary>
+    public class SaveDataTests
+    {
+        public SaveDataTests()
+        {
+            // the game started, with its saved data read
+            Assert.NotNull(Menus.G);
+        }
+
+        private static string File
+        {
+            get { return Path.Combine(Global.Container.Path, Global.StorageFile); }
+        }
+
+        /// <summary>
+        /// Reads the saved data back as the program's start does, once the storage device is chosen.
+        /// </summary>
+        private static void Start()
+        {
+            MethodInfo storageResult = typeof(IonBall360).GetMethod("StorageResult", BindingFlags.NonPublic | BindingFlags.Instance);
+            Guide.BeginShowStorageDeviceSelector(result => storageResult.Invoke(Menus.G, new object[] { result }), null);
+        }
+
+        private static void Restore(SystemData data)
+        {
+            Global.GameData = data;
+            Menus.ResetSettings();
+            data.SaveToFile();
+        }
+
+        [Fact]
+        public void NewGameSavesTheDataThatTheNextStartReadsBack()
+        {
+            SystemData data = Global.GameData;
+            SystemData before = new SystemData { HighScore = data.HighScore, HighScorePlayerName = data.HighScorePlayerName, TipIndex = data.TipIndex, LastLevel = data.LastLevel };
+            Menus.ResetSettings();
+            TitleScene title = Menus.Title();
+            try
+            {
+                data.HighScore = 777;
+                data.HighScorePlayerName = "Ion";
+                data.TipIndex = 3;
+                data.LastLevel = 10;
+                Menus.Turn(title, TitleMenu.AutoAssist);
+                Menus.Tap(Buttons.DPadRight);
+                for (int i = 0; i < (int)TitleMenu.AutoAssist; i++)
+                {
+                    Menus.Tap(Buttons.DPadUp);
+                    Assert.True(Menus.Until(() => Menus.Field<int>(title, "m_RotateWheelDir") == 0, 1));
+                }
+                Menus.Tap(Buttons.A);
+                Assert.True(Menus.Until(() => Menus.G.Scene<GameScene>() != null, 30));
+
+                Start();
+                Assert.NotSame(data, Global.GameData);
+                Assert.Equal(777, Global.GameData.HighScore);
+                Assert.Equal("Ion", Global.GameData.HighScorePlayerName);
+                Assert.Equal(3, Global.GameData.TipIndex);
+                Assert.Equal(10, Global.GameData.LastLevel);
+                Assert.False(Global.GameData.GameHasBeenCompleted);
+                Assert.Equal(1, Menus.Field<MenuItem[]>(Menus.Title(), "m_Menus")[(int)TitleMenu.AutoAssist].SubMenuIndex);
+            }
+            finally
+            {
+                Restore(before);
+            }
+        }
+
+        [Fact]
+        public void LosingFocusSavesTheData()
+        {
+            object platform = typeof(Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Menus.G);
+            PropertyInfo isActive = platform.GetType().GetProperty("IsActive");
+            int score = Global.GameData.HighScore;
+            System.IO.File.Delete(File);
+            Global.GameData.HighScore = 4242;
+            try
+            {
+                isActive.SetValue(platform, false);
+                Assert.Equal(4242, SystemData.FromFile().HighScore);
+            }
+            finally
+            {
+                isActive.SetValue(platform, true);
+                Global.GameData.HighScore = score;
+                Global.GameData.SaveToFile();
+            }
+        }
+
+        [Fact]
+        public void AMissingOrUnreadableSaveFileStartsFresh()
+        {
+            SystemData data = Global.GameData;
+            try
+            {
+                System.IO.File.Delete(File);
+                Start();
+                Assert.Equal(1, Global.GameData.LastLevel);
+                System.IO.File.WriteAllText(File, "<SystemData><HighScore>many</HighScore>");
+                Start();
+                Assert.Equal(0, Global.GameData.HighScore);
+                Assert.Equal(10, Global.GameData.MenuSubIndexes.Length);
+            }
+            finally
+            {
+                Restore(data);
+            }
+        }
+
+        [Fact]
+        public void EachLoadingScreenShowsTheNextTipInTurn()
+        {
+            int tip = Global.GameData.TipIndex;
+            Global.GameData.TipIndex = 16;
+            try
+            {
+                string[] shown = new string[2];
+                for (int i = 0; i < 2; i++)
+                {
+                    Scene[] scenes = i == 0 ? new Scene[] { new GameBackgroundScene(Menus.G.Manager), new GameScene(Menus.G.Manager) } : new Scene[] { new TitleScene(Menus.G.Manager) };
+                    LoadingScene.Load(Menus.G.Manager, true, scenes);
+                    LoadingScene loading = Menus.G.Scene<LoadingScene>();
+                    Assert.True(Menus.Until(() => Menus.G.Scene<LoadingScene>() == null, 30));
+                    shown[i] = Menus.Field<string>(loading, "m_Tip").Replace(Environment.NewLine, " ");
+                }
+                Assert.StartsWith("The credit sequence can be viewed", shown[0]);
+                Assert.StartsWith("When releasing a ball, press the trigger", shown[1]);
+                Assert.Equal(1, Global.GameData.TipIndex);
+            }
+            finally
+            {
+                Global.GameData.TipIndex = tip;
+            }
+        }
+    }
+}
