@@ -42,8 +42,7 @@ namespace IonBall.Tests
                 Assert.True(pause.Position.Y < 0);
                 Assert.True(Menus.Until(() => pause.State == SceneState.Active, 1));
                 Assert.Equal(Vector2.Zero, pause.Position);
-                List<SceneItem> items = (List<SceneItem>)typeof(Scene).GetField("m_SceneItems", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(pause);
-                Assert.Contains(items.OfType<SpriteText>(), t => t.Text == "High Score: 4321 - Ion");
+                Assert.Contains(Menus.Field<List<SceneItem>>(pause, "m_SceneItems").OfType<SpriteText>(), t => t.Text == "High Score: 4321 - Ion");
 
                 Menus.Tap(Buttons.A);
                 Assert.True(Menus.Until(() => Menus.G.Scene<PauseScene>() == null, 1));

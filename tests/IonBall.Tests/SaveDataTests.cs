@@ -11,15 +11,28 @@ namespace IonBall.Tests
     /// <summary>
     /// The saved data in the storage folder, and the tips of the loading screen.
     /// </summary>
-    public class SaveDataTests
+    public class SaveDataTests : IDisposable
     {
+        private readonly string m_Saved;
+
+        /// <summary>
+        /// The game started; what it holds is saved to be put back after the test.
+        /// </summary>
         public SaveDataTests()
         {
-            // the game started, with its saved data read
             Assert.NotNull(Menus.G);
+            Global.GameData.SaveToFile();
+            m_Saved = System.IO.File.ReadAllText(SaveFile);
         }
 
-        private static string File
+        public void Dispose()
+        {
+            Menus.ResetSettings();
+            System.IO.File.WriteAllText(SaveFile, m_Saved);
+            Start();
+        }
+
+        private static string SaveFile
         {
             get { return Path.Combine(Global.Container.Path, Global.StorageFile); }
         }
@@ -33,49 +46,31 @@ namespace IonBall.Tests
             Guide.BeginShowStorageDeviceSelector(result => storageResult.Invoke(Menus.G, new object[] { result }), null);
         }
 
-        private static void Restore(SystemData data)
-        {
-            Global.GameData = data;
-            Menus.ResetSettings();
-            data.SaveToFile();
-        }
-
         [Fact]
         public void NewGameSavesTheDataThatTheNextStartReadsBack()
         {
-            SystemData data = Global.GameData;
-            SystemData before = new SystemData { HighScore = data.HighScore, HighScorePlayerName = data.HighScorePlayerName, TipIndex = data.TipIndex, LastLevel = data.LastLevel };
             Menus.ResetSettings();
             TitleScene title = Menus.Title();
-            try
-            {
-                data.HighScore = 777;
-                data.HighScorePlayerName = "Ion";
-                data.TipIndex = 3;
-                data.LastLevel = 10;
-                Menus.Turn(title, TitleMenu.AutoAssist);
-                Menus.Tap(Buttons.DPadRight);
-                for (int i = 0; i < (int)TitleMenu.AutoAssist; i++)
-                {
-                    Menus.Tap(Buttons.DPadUp);
-                    Assert.True(Menus.Until(() => Menus.Field<int>(title, "m_RotateWheelDir") == 0, 1));
-                }
-                Menus.Tap(Buttons.A);
-                Assert.True(Menus.Until(() => Menus.G.Scene<GameScene>() != null, 30));
+            SystemData data = Global.GameData;
+            data.HighScore = 777;
+            data.HighScorePlayerName = "Ion";
+            data.TipIndex = 3;
+            data.LastLevel = 10;
+            data.GameHasBeenCompleted = true;
+            Menus.Turn(title, TitleMenu.AutoAssist);
+            Menus.Tap(Buttons.DPadRight);
+            Menus.Title();
+            Menus.Tap(Buttons.A);
+            Assert.True(Menus.Until(() => Menus.G.Scene<GameScene>() != null, 30));
 
-                Start();
-                Assert.NotSame(data, Global.GameData);
-                Assert.Equal(777, Global.GameData.HighScore);
-                Assert.Equal("Ion", Global.GameData.HighScorePlayerName);
-                Assert.Equal(3, Global.GameData.TipIndex);
-                Assert.Equal(10, Global.GameData.LastLevel);
-                Assert.False(Global.GameData.GameHasBeenCompleted);
-                Assert.Equal(1, Menus.Field<MenuItem[]>(Menus.Title(), "m_Menus")[(int)TitleMenu.AutoAssist].SubMenuIndex);
-            }
-            finally
-            {
-                Restore(before);
-            }
+            Start();
+            Assert.NotSame(data, Global.GameData);
+            Assert.Equal(777, Global.GameData.HighScore);
+            Assert.Equal("Ion", Global.GameData.HighScorePlayerName);
+            Assert.Equal(3, Global.GameData.TipIndex);
+            Assert.Equal(10, Global.GameData.LastLevel);
+            Assert.True(Global.GameData.GameHasBeenCompleted);
+            Assert.Equal(1, Menus.Field<MenuItem[]>(Menus.Title(), "m_Menus")[(int)TitleMenu.AutoAssist].SubMenuIndex);
         }
 
         [Fact]
@@ -83,8 +78,7 @@ namespace IonBall.Tests
         {
             object platform = typeof(Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Menus.G);
             PropertyInfo isActive = platform.GetType().GetProperty("IsActive");
-            int score = Global.GameData.HighScore;
-            System.IO.File.Delete(File);
+            System.IO.File.Delete(SaveFile);
             Global.GameData.HighScore = 4242;
             try
             {
@@ -94,55 +88,37 @@ namespace IonBall.Tests
             finally
             {
                 isActive.SetValue(platform, true);
-                Global.GameData.HighScore = score;
-                Global.GameData.SaveToFile();
             }
         }
 
         [Fact]
         public void AMissingOrUnreadableSaveFileStartsFresh()
         {
-            SystemData data = Global.GameData;
-            try
-            {
-                System.IO.File.Delete(File);
-                Start();
-                Assert.Equal(1, Global.GameData.LastLevel);
-                System.IO.File.WriteAllText(File, "<SystemData><HighScore>many</HighScore>");
-                Start();
-                Assert.Equal(0, Global.GameData.HighScore);
-                Assert.Equal(10, Global.GameData.MenuSubIndexes.Length);
-            }
-            finally
-            {
-                Restore(data);
-            }
+            System.IO.File.Delete(SaveFile);
+            Start();
+            Assert.Equal(1, Global.GameData.LastLevel);
+            System.IO.File.WriteAllText(SaveFile, "<SystemData><HighScore>many</HighScore>");
+            Start();
+            Assert.Equal(0, Global.GameData.HighScore);
+            Assert.Equal(10, Global.GameData.MenuSubIndexes.Length);
         }
 
         [Fact]
         public void EachLoadingScreenShowsTheNextTipInTurn()
         {
-            int tip = Global.GameData.TipIndex;
             Global.GameData.TipIndex = 16;
-            try
+            string[] shown = new string[2];
+            for (int i = 0; i < 2; i++)
             {
-                string[] shown = new string[2];
-                for (int i = 0; i < 2; i++)
-                {
-                    Scene[] scenes = i == 0 ? new Scene[] { new GameBackgroundScene(Menus.G.Manager), new GameScene(Menus.G.Manager) } : new Scene[] { new TitleScene(Menus.G.Manager) };
-                    LoadingScene.Load(Menus.G.Manager, true, scenes);
-                    LoadingScene loading = Menus.G.Scene<LoadingScene>();
-                    Assert.True(Menus.Until(() => Menus.G.Scene<LoadingScene>() == null, 30));
-                    shown[i] = Menus.Field<string>(loading, "m_Tip").Replace(Environment.NewLine, " ");
-                }
-                Assert.StartsWith("The credit sequence can be viewed", shown[0]);
-                Assert.StartsWith("When releasing a ball, press the trigger", shown[1]);
-                Assert.Equal(1, Global.GameData.TipIndex);
+                Scene[] scenes = i == 0 ? new Scene[] { new GameBackgroundScene(Menus.G.Manager), new GameScene(Menus.G.Manager) } : new Scene[] { new TitleScene(Menus.G.Manager) };
+                LoadingScene.Load(Menus.G.Manager, true, scenes);
+                LoadingScene loading = Menus.G.Scene<LoadingScene>();
+                Assert.True(Menus.Until(() => Menus.G.Scene<LoadingScene>() == null, 30));
+                shown[i] = Menus.Field<string>(loading, "m_Tip").Replace(Environment.NewLine, " ");
             }
-            finally
-            {
-                Global.GameData.TipIndex = tip;
-            }
+            Assert.StartsWith("The credit sequence can be viewed", shown[0]);
+            Assert.StartsWith("When releasing a ball, press the trigger", shown[1]);
+            Assert.Equal(1, Global.GameData.TipIndex);
         }
     }
 }
