@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework.Graphics;
 namespace IonBall
 {
     /// <summary>
-    /// Draws a counter's text centred on a position, character by character. Within bounds, the characters
+    /// Draws a counter's text centred near a position, character by character. Within bounds, the characters
     /// that change roll: the old one moves up out of the bounds while the new one comes up from below.
     /// The text can flash to show that it has changed.
     /// </summary>
@@ -22,8 +22,6 @@ namespace IonBall
         private Vector2 m_Position;
         private string m_Text;
         private string m_OldText;
-        private int m_Spacing;
-        private int m_VerticalOffset;
         private bool m_HasBounds;
         private Rectangle m_Bounds;
 
@@ -45,25 +43,23 @@ namespace IonBall
         /// </summary>
         /// <param name="scene">The scene the counter is drawn in; it moves with the scene</param>
         /// <param name="font">The font</param>
-        /// <param name="position">Centre of the text</param>
+        /// <param name="position">Position of the counter</param>
         /// <param name="text">The first text</param>
-        /// <param name="spacing">Pixels added between two characters</param>
-        /// <param name="verticalOffset">Pixels the text is moved down from its centre</param>
-        public FontRenderer(Scene scene, SpriteFont font, Vector2 position, string text, int spacing, int verticalOffset)
+        /// <param name="offsetX">Pixels the centre of the text lies right of the position</param>
+        /// <param name="offsetY">Pixels the centre of the text lies below the position</param>
+        public FontRenderer(Scene scene, SpriteFont font, Vector2 position, string text, int offsetX, int offsetY)
         {
             m_Scene = scene;
             m_Font = font;
-            m_Position = position;
+            m_Position = position + new Vector2(offsetX, offsetY);
             m_Text = text;
-            m_Spacing = spacing;
-            m_VerticalOffset = verticalOffset;
         }
 
         /// <summary>
         /// Creates a counter whose changing characters roll within the bounds, and are only drawn there.
         /// </summary>
-        public FontRenderer(Scene scene, SpriteFont font, Vector2 position, string text, int spacing, int verticalOffset, Rectangle bounds)
-            : this(scene, font, position, text, spacing, verticalOffset)
+        public FontRenderer(Scene scene, SpriteFont font, Vector2 position, string text, int offsetX, int offsetY, Rectangle bounds)
+            : this(scene, font, position, text, offsetX, offsetY)
         {
             m_HasBounds = true;
             m_Bounds = bounds;
@@ -126,19 +122,13 @@ namespace IonBall
                 batch.Begin();
             }
 
-            // lay the characters out around the centre
-            float width = 0;
-            for (int i = 0; i < m_Text.Length; i++)
-            {
-                width += m_Font.MeasureString(m_Text[i].ToString()).X + m_Font.Spacing + m_Spacing;
-            }
-            width -= m_Font.Spacing + m_Spacing;
-
+            // the characters are drawn one by one, around the centre of the whole text
+            Vector2 size = m_Font.MeasureString(m_Text);
             float rollHeight = m_HasBounds ? m_Bounds.Height : 0;
             float roll = (float)(m_RollTimer / RollTime);
             bool rollAll = (m_OldText == null) || (m_OldText.Length != m_Text.Length);
 
-            Vector2 charPosition = new Vector2(position.X - width / 2, position.Y - m_Font.LineSpacing / 2 + m_VerticalOffset);
+            Vector2 charPosition = new Vector2((int)(position.X - size.X / 2), (int)(position.Y - size.Y / 2));
             for (int i = 0; i < m_Text.Length; i++)
             {
                 string character = m_Text[i].ToString();
@@ -154,7 +144,7 @@ namespace IonBall
                 {
                     batch.DrawString(m_Font, character, charPosition, Color.White);
                 }
-                charPosition.X += m_Font.MeasureString(character).X + m_Font.Spacing + m_Spacing;
+                charPosition.X += m_Font.MeasureString(character).X + m_Font.Spacing;
             }
 
             batch.End();
