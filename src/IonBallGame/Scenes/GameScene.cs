@@ -140,7 +140,7 @@ namespace IonBall
         void Manager_SequenceFinished(object sender, SceneManager.SequenceFinishedEventArgs e)
         {
             // check which Sequencer key for feedback
-            if (e.SequenceKey == SequenceKey.InitialScreen)
+            if ((e.SequenceKey == SequenceKey.InitialScreen) || (e.SequenceKey == SequenceKey.NewPlatform))
             {
                 // reset the platform
                 m_Engine.ResetPlatform();
@@ -785,7 +785,7 @@ namespace IonBall
             m_CompositeTextures = new Dictionary<String, GameObjectCompositeTextureInfo>();
 
             int count = 0;
-            XmlReader reader = XmlReader.Create("Data\\ObjectTexture_Info.xml");
+            XmlReader reader = XmlReader.Create(TitleContainer.OpenStream("Data\\ObjectTexture_Info.xml"));
             while (reader.Read())
             {
                 if (reader.NodeType == XmlNodeType.Element)
@@ -1884,7 +1884,7 @@ namespace IonBall
             }
 
             // handle the initial screen
-            if (m_Mode == GameMode.StartingSequence)
+            if (m_Mode == GameMode.StartGame)
             {
                 // start scrolling the background
                 Manager.OnScrollGameBackground(new SceneManager.BGScrollEventArgs(m_Engine.LevelUnitValue, Axis.YAxis, true));
