@@ -10,8 +10,24 @@ namespace IonBall.Tests
     /// <summary>
     /// The HUD of a started game: its sequences on the composite textures, its counters, and the helpers they rest on.
     /// </summary>
-    public class HudTests
+    public class HudTests : IClassFixture<HudTests.BackToTitle>
     {
+        /// <summary>
+        /// Leaves the game at the title after these tests, so that no game scene listens to the engine's events.
+        /// </summary>
+        public class BackToTitle : IDisposable
+        {
+            public void Dispose()
+            {
+                GameHost game = GameHost.Game;
+                if (game.Scene<GameScene>() != null)
+                {
+                    LoadingScene.Load(game.Manager, false, new TitleScene(game.Manager));
+                    game.RunUntil(() => game.Scene<GameScene>() == null && game.Scene<LoadingScene>() == null, 30);
+                }
+            }
+        }
+
         private static T Field<T>(object o, string name)
         {
             return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
