@@ -52,6 +52,14 @@ namespace IonBall.Tests
             return Manager.Scenes.OfType<T>().LastOrDefault();
         }
 
+        /// <summary>
+        /// A private field of one of the game's objects.
+        /// </summary>
+        public static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+        }
+
         private void Start()
         {
             RunOneFrame();
