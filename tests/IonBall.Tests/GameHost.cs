@@ -29,6 +29,12 @@ namespace IonBall.Tests
             {
                 if (m_Game == null)
                 {
+                    string storage = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "IonBallTests");
+                    if (System.IO.Directory.Exists(storage))
+                    {
+                        System.IO.Directory.Delete(storage, true);
+                    }
+                    Environment.SetEnvironmentVariable("IONBALL_STORAGE", storage);
                     m_Game = new GameHost();
                     m_Game.Start();
                 }
@@ -44,6 +50,14 @@ namespace IonBall.Tests
         public T Scene<T>() where T : Scene
         {
             return Manager.Scenes.OfType<T>().LastOrDefault();
+        }
+
+        /// <summary>
+        /// A private field of one of the game's objects.
+        /// </summary>
+        public static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
         }
 
         private void Start()
@@ -64,16 +78,18 @@ namespace IonBall.Tests
         }
 
         /// <summary>
-        /// One frame: SDL's events, then Update and Draw, as the game loop does.
+        /// One frame: SDL's events, then Update and Draw, as the game loop does
+        /// (drawing is slow on a software renderer: runs of frames draw every tenth).
         /// </summary>
-        public void Step(double seconds = 1.0 / 30.0)
+        public void Step(bool draw = true)
         {
+            double seconds = 1.0 / 30.0;
             m_PumpEvents.Invoke(m_Platform, null);
             TimeSpan elapsed = TimeSpan.FromSeconds(seconds);
             m_Total += elapsed;
             GameTime gameTime = new GameTime(m_Total, elapsed);
             Update(gameTime);
-            if (BeginDraw())
+            if (draw && BeginDraw())
             {
                 Draw(gameTime);
                 EndDraw();
@@ -82,9 +98,9 @@ namespace IonBall.Tests
 
         public void Run(double seconds)
         {
-            for (double t = 0; t < seconds; t += 1.0 / 30.0)
+            for (int i = 0; i < seconds * 30; i++)
             {
-                Step();
+                Step(i % 10 == 0);
             }
         }
 
@@ -93,13 +109,13 @@ namespace IonBall.Tests
         /// </summary>
         public bool RunUntil(Func<bool> condition, double seconds)
         {
-            for (double t = 0; t < seconds; t += 1.0 / 30.0)
+            for (int i = 0; i < seconds * 30; i++)
             {
                 if (condition())
                 {
                     return true;
                 }
-                Step();
+                Step(i % 10 == 0);
             }
             return condition();
         }
