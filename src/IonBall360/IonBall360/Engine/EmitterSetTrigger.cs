@@ -38,7 +38,7 @@ namespace IonBall
         /// Starts setting off the effect, the first time at once.
         /// </summary>
         /// <param name="source">The object the effects belong to; they move with it</param>
-        /// <param name="index">Index the caller gives the activation; each trigger takes the first free emitter set</param>
+        /// <param name="index">Not used: each trigger takes the first free emitter set of the effect, so that its effects overlap</param>
         /// <param name="area">Screen area the effects appear in</param>
         public void Activate(IBObject source, int index, Rectangle area)
         {
