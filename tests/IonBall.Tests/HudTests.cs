@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -189,6 +190,30 @@ namespace IonBall.Tests
         }
 
         [Fact]
+        public void BossExplosionsGoOffWithinTheAreaUntilDeactivated()
+        {
+            GameScene scene = Playing();
+            EmitterSetTrigger trigger = Field<EmitterSetTrigger>(scene, "m_BossEmitterTrigger");
+            List<EmitterSet> sets = Field<Dictionary<ParticleEffect, List<EmitterSet>>>(
+                Field<ParticleSystem>(scene, "m_ParticleSystem"), "m_EmitterSets")[ParticleEffect.BossExplosion];
+            Rectangle area = new Rectangle(300, 100, 200, 80);
+
+            // the first at once, then one every 0.2 to 0.4 s
+            trigger.Activate(null, 0, area);
+            for (int i = 0; i < 20; i++)
+            {
+                trigger.Update(0.05);
+            }
+            List<EmitterSet> active = sets.FindAll(set => set.Active);
+            Assert.InRange(active.Count, 3, 5);
+            Assert.All(active, set => Assert.True(area.Contains(set.Position)));
+
+            trigger.Deactivate();
+            trigger.Update(1);
+            Assert.Equal(active.Count, sets.FindAll(set => set.Active).Count);
+        }
+
+        [Fact]
         public void ShopTotalCounterFollowsTheAddedLevels()
         {
             GameHost game = GameHost.Game;
@@ -208,7 +233,7 @@ namespace IonBall.Tests
         [Fact]
         public void MenuNamesAreWordsTheTitleParsesBack()
         {
-            System.Collections.Generic.List<string> names = FunctionHelper.GetNames(typeof(TitleMenu), true);
+            List<string> names = FunctionHelper.GetNames(typeof(TitleMenu), true);
             Assert.Equal("new game", names[0]);
             for (int i = 0; i < names.Count; i++)
             {
