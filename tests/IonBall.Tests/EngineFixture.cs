@@ -18,6 +18,7 @@ namespace IonBall.Tests
 
         public static IBEngine Create(bool trial = false, Difficulty difficulty = Difficulty.Normal, AutoAssistLevel assist = AutoAssistLevel.Off)
         {
+            GameHost.Leave();
             IBEngine engine = new IBEngine(trial, difficulty, assist);
             XDocument doc = XDocument.Load(System.IO.Path.Combine(AppContext.BaseDirectory, "Data", "ObjectTexture_Info.xml"));
             foreach (XElement t in doc.Root.Elements("texture"))

@@ -42,6 +42,21 @@ namespace IonBall.Tests
             }
         }
 
+        /// <summary>
+        /// Removes the running game's scenes, so that none of them listens to the engine's static events
+        /// while a test drives an engine of its own.
+        /// </summary>
+        public static void Leave()
+        {
+            if (m_Game != null)
+            {
+                foreach (Scene scene in m_Game.Manager.Scenes.ToArray())
+                {
+                    m_Game.Manager.RemoveScene(scene);
+                }
+            }
+        }
+
         public SceneManager Manager
         {
             get { return Components.OfType<SceneManager>().First(); }
