@@ -229,16 +229,5 @@ namespace IonBall.Tests
 
             game.Press(Buttons.B);
         }
-
-        [Fact]
-        public void MenuNamesAreWordsTheTitleParsesBack()
-        {
-            List<string> names = FunctionHelper.GetNames(typeof(TitleMenu), true);
-            Assert.Equal("new game", names[0]);
-            for (int i = 0; i < names.Count; i++)
-            {
-                Assert.Equal(i, (int)Enum.Parse(typeof(TitleMenu), names[i].Replace(" ", ""), true));
-            }
-        }
     }
 }

@@ -21,7 +21,7 @@ namespace IonBall
 		/// The names of all values of an enumeration, in declaration order.
 		/// </summary>
 		/// <param name="enumType">The enumeration</param>
-		/// <param name="asWords">True to write each name as lower case words with spaces, "NewGame" as "new game"</param>
+		/// <param name="asWords">True to write each name as words with spaces, "NewGame" as "New Game"</param>
 		public static List<string> GetNames(Type enumType, bool asWords)
 		{
 			List<string> names = new List<string>(Enum.GetNames(enumType));
@@ -36,7 +36,7 @@ namespace IonBall
 						{
 							words.Append(' ');
 						}
-						words.Append(char.ToLowerInvariant(names[i][j]));
+						words.Append(names[i][j]);
 					}
 					names[i] = words.ToString();
 				}
