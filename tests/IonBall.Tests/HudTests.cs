@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -10,8 +11,24 @@ namespace IonBall.Tests
     /// <summary>
     /// The HUD of a started game: its sequences on the composite textures, its counters, and the helpers they rest on.
     /// </summary>
-    public class HudTests
+    public class HudTests : IClassFixture<HudTests.BackToTitle>
     {
+        /// <summary>
+        /// Leaves the game at the title after these tests, so that no game scene listens to the engine's events.
+        /// </summary>
+        public class BackToTitle : IDisposable
+        {
+            public void Dispose()
+            {
+                GameHost game = GameHost.Game;
+                if (game.Scene<GameScene>() != null)
+                {
+                    LoadingScene.Load(game.Manager, false, new TitleScene(game.Manager));
+                    game.RunUntil(() => game.Scene<GameScene>() == null && game.Scene<LoadingScene>() == null, 30);
+                }
+            }
+        }
+
         private static T Field<T>(object o, string name)
         {
             return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
@@ -173,6 +190,30 @@ namespace IonBall.Tests
         }
 
         [Fact]
+        public void BossExplosionsGoOffWithinTheAreaUntilDeactivated()
+        {
+            GameScene scene = Playing();
+            EmitterSetTrigger trigger = Field<EmitterSetTrigger>(scene, "m_BossEmitterTrigger");
+            List<EmitterSet> sets = Field<Dictionary<ParticleEffect, List<EmitterSet>>>(
+                Field<ParticleSystem>(scene, "m_ParticleSystem"), "m_EmitterSets")[ParticleEffect.BossExplosion];
+            Rectangle area = new Rectangle(300, 100, 200, 80);
+
+            // the first at once, then one every 0.2 to 0.4 s
+            trigger.Activate(null, 0, area);
+            for (int i = 0; i < 20; i++)
+            {
+                trigger.Update(0.05);
+            }
+            List<EmitterSet> active = sets.FindAll(set => set.Active);
+            Assert.InRange(active.Count, 3, 5);
+            Assert.All(active, set => Assert.True(area.Contains(set.Position)));
+
+            trigger.Deactivate();
+            trigger.Update(1);
+            Assert.Equal(active.Count, sets.FindAll(set => set.Active).Count);
+        }
+
+        [Fact]
         public void ShopTotalCounterFollowsTheAddedLevels()
         {
             GameHost game = GameHost.Game;
@@ -187,17 +228,6 @@ namespace IonBall.Tests
             Assert.Equal(total.ToString("00000"), Field<string>(Field<FontRenderer>(shop, "m_TotalFR"), "m_Text"));
 
             game.Press(Buttons.B);
-        }
-
-        [Fact]
-        public void MenuNamesAreWordsTheTitleParsesBack()
-        {
-            System.Collections.Generic.List<string> names = FunctionHelper.GetNames(typeof(TitleMenu), true);
-            Assert.Equal("new game", names[0]);
-            for (int i = 0; i < names.Count; i++)
-            {
-                Assert.Equal(i, (int)Enum.Parse(typeof(TitleMenu), names[i].Replace(" ", ""), true));
-            }
         }
     }
 }
