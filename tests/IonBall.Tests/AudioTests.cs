@@ -28,7 +28,7 @@ namespace IonBall.Tests
         internal static List<SoundEffectController> Controllers(SoundLayerSetType set, int layer)
         {
             Dictionary<SoundLayerSetType, List<SoundLayer>> sets = Menus.Static<Dictionary<SoundLayerSetType, List<SoundLayer>>>(typeof(AudioManager), "m_LayerSets");
-            return Menus.Field<List<SoundEffectController>>(sets[set][layer], "m_Controllers");
+            return GameHost.Field<List<SoundEffectController>>(sets[set][layer], "m_Controllers");
         }
 
         [Fact]
@@ -68,7 +68,7 @@ namespace IonBall.Tests
                 Assert.True(Menus.Until(() => Current() == SoundLayerSetType.BossAmbient, 4));
                 Assert.True(Controllers(SoundLayerSetType.BossAmbient, 0).Single().IsPlaying);
 
-                IBEngine engine = Menus.Field<IBEngine>(game, "m_Engine");
+                IBEngine engine = GameHost.Field<IBEngine>(game, "m_Engine");
                 IBBoss boss = (IBBoss)engine.GameObjects[GameObjectType.Boss].Single();
                 boss.HitPoints = 1;
                 ((IBBall)engine.Balls[0]).Launch(boss.Position.X + 80, boss.Position.Y + 150, 0, -1);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using IonBall.Engine;
@@ -23,7 +24,7 @@ namespace IonBall.Tests
 
         private static string Text(PauseScene pause, string field)
         {
-            return Menus.Field<SpriteText>(pause, field).Text;
+            return GameHost.Field<SpriteText>(pause, field).Text;
         }
 
         [Fact]
@@ -42,7 +43,7 @@ namespace IonBall.Tests
                 Assert.True(pause.Position.Y < 0);
                 Assert.True(Menus.Until(() => pause.State == SceneState.Active, 1));
                 Assert.Equal(Vector2.Zero, pause.Position);
-                Assert.Contains(Menus.Field<List<SceneItem>>(pause, "m_SceneItems").OfType<SpriteText>(), t => t.Text == "High Score: 4321 - Ion");
+                Assert.Contains(((List<SceneItem>)typeof(Scene).GetField("m_SceneItems", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pause)).OfType<SpriteText>(), t => t.Text == "High Score: 4321 - Ion");
 
                 Menus.Tap(Buttons.A);
                 Assert.True(Menus.Until(() => Menus.G.Scene<PauseScene>() == null, 1));
@@ -102,7 +103,7 @@ namespace IonBall.Tests
         public void BackInAGameTogglesTheEnginesPause()
         {
             GameScene game = Menus.Game();
-            IBBall ball = (IBBall)Menus.Field<IBEngine>(game, "m_Engine").Balls[0];
+            IBBall ball = (IBBall)GameHost.Field<IBEngine>(game, "m_Engine").Balls[0];
             ball.Held = false;
             ball.Position = new Vector2(400, 500);
             ball.Direction = new Vector2(0, -1);
@@ -120,7 +121,7 @@ namespace IonBall.Tests
         [Fact]
         public void BackOverTheXPStatsPauses()
         {
-            IBEngine engine = Menus.Field<IBEngine>(Menus.Game(), "m_Engine");
+            IBEngine engine = GameHost.Field<IBEngine>(Menus.Game(), "m_Engine");
             IBBrick last = engine.Bricks().Where(b => b.BrickType != BrickType.Eternal).OrderBy(b => b.Position.Y).Last();
             engine.Bricks().Where(b => b != last).ToList().ForEach(b => b.Active = false);
             ((IBBall)engine.Balls[0]).Launch(last.Bounds.Center.X, last.Bounds.Bottom + 60, 0, -1);

@@ -70,7 +70,7 @@ namespace IonBall.Tests
             Assert.Equal(3, Global.GameData.TipIndex);
             Assert.Equal(10, Global.GameData.LastLevel);
             Assert.True(Global.GameData.GameHasBeenCompleted);
-            Assert.Equal(1, Menus.Field<MenuItem[]>(Menus.Title(), "m_Menus")[(int)TitleMenu.AutoAssist].SubMenuIndex);
+            Assert.Equal(1, GameHost.Field<MenuItem[]>(Menus.Title(), "m_Menus")[(int)TitleMenu.AutoAssist].SubMenuIndex);
         }
 
         [Fact]
@@ -114,7 +114,7 @@ namespace IonBall.Tests
                 LoadingScene.Load(Menus.G.Manager, true, scenes);
                 LoadingScene loading = Menus.G.Scene<LoadingScene>();
                 Assert.True(Menus.Until(() => Menus.G.Scene<LoadingScene>() == null, 30));
-                shown[i] = Menus.Field<string>(loading, "m_Tip").Replace(Environment.NewLine, " ");
+                shown[i] = GameHost.Field<string>(loading, "m_Tip").Replace(Environment.NewLine, " ");
             }
             Assert.StartsWith("The credit sequence can be viewed", shown[0]);
             Assert.StartsWith("When releasing a ball, press the trigger", shown[1]);

@@ -19,16 +19,6 @@ namespace IonBall.Tests
             get { return GameHost.Game; }
         }
 
-        public static T Field<T>(object o, string name)
-        {
-            Type type = o.GetType();
-            while (type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance) == null)
-            {
-                type = type.BaseType;
-            }
-            return (T)type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-        }
-
         public static T Static<T>(Type type, string name)
         {
             return (T)type.GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
@@ -82,9 +72,9 @@ namespace IonBall.Tests
             GameScene game = Load<GameScene>(true, new GameBackgroundScene(G.Manager), new GameScene(G.Manager));
             if (level > 0)
             {
-                Field<IBEngine>(game, "m_Engine").SetStartLevel(level, 0);
+                GameHost.Field<IBEngine>(game, "m_Engine").SetStartLevel(level, 0);
             }
-            Assert.True(Until(() => Field<GameMode>(game, "m_Mode") == GameMode.Playing, 15));
+            Assert.True(Until(() => GameHost.Field<GameMode>(game, "m_Mode") == GameMode.Playing, 15));
             return game;
         }
 
@@ -93,10 +83,10 @@ namespace IonBall.Tests
         /// </summary>
         public static void Turn(TitleScene title, TitleMenu item)
         {
-            while (Field<int>(title, "m_MenuIndex") < (int)item)
+            while (GameHost.Field<int>(title, "m_MenuIndex") < (int)item)
             {
                 Tap(Buttons.DPadDown);
-                Assert.True(Until(() => Field<int>(title, "m_RotateWheelDir") == 0, 1));
+                Assert.True(Until(() => GameHost.Field<int>(title, "m_RotateWheelDir") == 0, 1));
             }
             G.Step(false);
         }
@@ -104,7 +94,7 @@ namespace IonBall.Tests
         public static string Message()
         {
             MessageBoxScene box = G.Scene<MessageBoxScene>();
-            return box == null ? null : Field<string>(box, "m_Message");
+            return box == null ? null : GameHost.Field<string>(box, "m_Message");
         }
 
         /// <summary>
@@ -144,7 +134,7 @@ namespace IonBall.Tests
                 Assert.Equal(0f, AudioManager.MasterEffectsVolume);
 
                 Menus.Tap(Buttons.DPadUp);
-                Assert.True(Menus.Until(() => Menus.Field<int>(title, "m_MenuIndex") == (int)TitleMenu.AmbienceVolume, 1));
+                Assert.True(Menus.Until(() => GameHost.Field<int>(title, "m_MenuIndex") == (int)TitleMenu.AmbienceVolume, 1));
             }
             finally
             {
@@ -187,7 +177,7 @@ namespace IonBall.Tests
         public void SubMenusWrapAndItemsWithoutThemDoNotChange()
         {
             TitleScene title = Menus.Title();
-            MenuItem[] items = Menus.Field<MenuItem[]>(title, "m_Menus");
+            MenuItem[] items = GameHost.Field<MenuItem[]>(title, "m_Menus");
             Assert.False(items[(int)TitleMenu.NewGame].ChangeSubMenu(1));
             Assert.True(items[(int)TitleMenu.ControllerHints].ChangeSubMenu(-1));
             Assert.Equal(1, items[(int)TitleMenu.ControllerHints].SubMenuIndex);
