@@ -103,6 +103,8 @@ namespace IonBall.Tests
             TimeSpan elapsed = TimeSpan.FromSeconds(seconds);
             m_Total += elapsed;
             GameTime gameTime = new GameTime(m_Total, elapsed);
+            // as the game loop does: sounds that have finished playing give back their sources
+            FrameworkDispatcher.Update();
             Update(gameTime);
             if (draw && BeginDraw())
             {
