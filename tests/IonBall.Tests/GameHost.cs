@@ -29,7 +29,7 @@ namespace IonBall.Tests
             {
                 if (m_Game == null)
                 {
-                    string storage = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "IonBallTests");
+                    string storage = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "IonBallTests" + Environment.ProcessId);
                     if (System.IO.Directory.Exists(storage))
                     {
                         System.IO.Directory.Delete(storage, true);
