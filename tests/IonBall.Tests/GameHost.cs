@@ -29,7 +29,7 @@ namespace IonBall.Tests
             {
                 if (m_Game == null)
                 {
-                    string storage = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "IonBallTests");
+                    string storage = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "IonBallTests" + Environment.ProcessId);
                     if (System.IO.Directory.Exists(storage))
                     {
                         System.IO.Directory.Delete(storage, true);
@@ -42,6 +42,21 @@ namespace IonBall.Tests
             }
         }
 
+        /// <summary>
+        /// Removes the running game's scenes, so that none of them listens to the engine's static events
+        /// while a test drives an engine of its own.
+        /// </summary>
+        public static void Leave()
+        {
+            if (m_Game != null)
+            {
+                foreach (Scene scene in m_Game.Manager.Scenes.ToArray())
+                {
+                    m_Game.Manager.RemoveScene(scene);
+                }
+            }
+        }
+
         public SceneManager Manager
         {
             get { return Components.OfType<SceneManager>().First(); }
@@ -50,6 +65,14 @@ namespace IonBall.Tests
         public T Scene<T>() where T : Scene
         {
             return Manager.Scenes.OfType<T>().LastOrDefault();
+        }
+
+        /// <summary>
+        /// A private field of one of the game's objects.
+        /// </summary>
+        public static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
         }
 
         private void Start()
@@ -80,6 +103,8 @@ namespace IonBall.Tests
             TimeSpan elapsed = TimeSpan.FromSeconds(seconds);
             m_Total += elapsed;
             GameTime gameTime = new GameTime(m_Total, elapsed);
+            // as the game loop does: sounds that have finished playing give back their sources
+            FrameworkDispatcher.Update();
             Update(gameTime);
             if (draw && BeginDraw())
             {
