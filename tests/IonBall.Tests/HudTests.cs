@@ -40,15 +40,12 @@ namespace IonBall.Tests
         }
 
         /// <summary>
-        /// A game scene in play, started as the title's New Game starts one.
+        /// A new game scene in play, started as the title's New Game starts one.
         /// </summary>
         private static GameScene Playing()
         {
             GameHost game = GameHost.Game;
-            if (game.Scene<GameScene>() == null)
-            {
-                LoadingScene.Load(game.Manager, false, new GameBackgroundScene(game.Manager), new GameScene(game.Manager));
-            }
+            LoadingScene.Load(game.Manager, false, new GameBackgroundScene(game.Manager), new GameScene(game.Manager));
             Assert.True(game.RunUntil(() => game.Scene<GameScene>() != null && game.Scene<LoadingScene>() == null
                 && Field<GameMode>(game.Scene<GameScene>(), "m_Mode") == GameMode.Playing, 30));
             return game.Scene<GameScene>();
