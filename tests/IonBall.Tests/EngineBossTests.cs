@@ -112,6 +112,8 @@ namespace IonBall.Tests
         [Fact]
         public void BallSmashingBossIsBeatenByItsOwnBallsDeflected()
         {
+            // the boss fires at random times: the same ones each run
+            typeof(RandomHelper).GetField("m_Random", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, new Random(1));
             IBEngine engine = EngineFixture.Create();
             engine.SetStartLevel(10, 0);
             IBBall ball = engine.Play();
