@@ -16,7 +16,7 @@ namespace IonBall.Tests
     {
         public static GameHost G => GameHost.Game;
 
-        public static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+        public static T Field<T>(object o, string name) => GameHost.Field<T>(o, name);
 
         public static void SetField(object o, string name, object value) => o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(o, value);
 
