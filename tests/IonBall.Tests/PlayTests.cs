@@ -222,7 +222,6 @@ namespace IonBall.Tests
         [Fact]
         public void LostBallCostsALifeAndBringsANewPlatform()
         {
-            GameHost g = Play.G;
             GameScene scene = Play.Playing();
             IBEngine engine = Play.Engine(scene);
             int lives = engine.Lives;
