@@ -16,7 +16,7 @@ namespace IonBall.Tests
     {
         public static GameHost G => GameHost.Game;
 
-        public static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+        public static T Field<T>(object o, string name) => GameHost.Field<T>(o, name);
 
         public static void SetField(object o, string name, object value) => o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(o, value);
 
@@ -222,7 +222,6 @@ namespace IonBall.Tests
         [Fact]
         public void LostBallCostsALifeAndBringsANewPlatform()
         {
-            GameHost g = Play.G;
             GameScene scene = Play.Playing();
             IBEngine engine = Play.Engine(scene);
             int lives = engine.Lives;
