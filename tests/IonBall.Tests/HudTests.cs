@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using IonBall.Engine;
 using Xunit;
+using static IonBall.Tests.Play;
 
 namespace IonBall.Tests
 {
@@ -27,16 +27,6 @@ namespace IonBall.Tests
                     game.RunUntil(() => game.Scene<GameScene>() == null && game.Scene<LoadingScene>() == null, 30);
                 }
             }
-        }
-
-        private static T Field<T>(object o, string name)
-        {
-            return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-        }
-
-        private static void SetField(object o, string name, object value)
-        {
-            o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(o, value);
         }
 
         /// <summary>
