@@ -70,7 +70,7 @@ namespace IonBall.Tests
 
                 IBEngine engine = GameHost.Field<IBEngine>(game, "m_Engine");
                 IBBoss boss = (IBBoss)engine.GameObjects[GameObjectType.Boss].Single();
-                boss.HitPoints = 1;
+                Play.SetField(boss, "m_HitPoints", 1);
                 ((IBBall)engine.Balls[0]).Launch(boss.Position.X + 80, boss.Position.Y + 150, 0, -1);
                 Assert.True(Menus.Until(() => Current() == SoundLayerSetType.LevelAmbient, 5));
                 Assert.Contains(Controllers(SoundLayerSetType.LevelAmbient, 0), c => c.IsPlaying);

@@ -33,7 +33,7 @@ namespace IonBall.Tests
         private static void Hit(IBEngine engine, int hitPoints = 1)
         {
             IBBoss boss = Boss(engine);
-            boss.HitPoints = hitPoints;
+            Play.SetField(boss, "m_HitPoints", hitPoints);
             ((IBBall)engine.Balls[0]).Launch(boss.Position.X + 80, boss.Position.Y + 150, 0, -1);
         }
 
@@ -104,7 +104,7 @@ namespace IonBall.Tests
             int lastLevel = Global.GameData.LastLevel;
             try
             {
-                GameScene scene = GameAt(IBEngine.DemoLevels);
+                GameScene scene = GameAt(IBEngine.BaseBossLevel);
                 Hit(Play.Engine(scene));
                 Assert.True(Play.Until(Play.Loaded<EndDemoScene>, 60));
                 Assert.True(Play.Until(() => g.Scene<EndDemoScene>().State == SceneState.Active, 2));

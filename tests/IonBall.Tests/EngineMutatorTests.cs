@@ -43,7 +43,7 @@ namespace IonBall.Tests
         private static IBEngine Playing(out IBBall ball)
         {
             IBEngine engine = EngineFixture.Create();
-            engine.MutatorDropChance = 0.0f;
+            Play.SetField(engine, "m_MutatorDropChance", 0.0f);
             ball = engine.Play();
             return engine;
         }
@@ -70,13 +70,12 @@ namespace IonBall.Tests
             engine.Update(0.1);
             Assert.True(engine.Platform.Frozen);
             Assert.Equal(x, engine.Platform.Position.X);
-            Catch(engine, Mutator.Shields);
+            Catch(engine, Mutator.SecondChance);
             Assert.False(engine.Platform.Frozen);
-            Assert.Equal(3, engine.Platform.Shields);
 
             Assert.Equal(new[] { "Caught BulkUp", "Reset BulkUp", "Caught ExplosiveBall", "Reset ExplosiveBall", "Caught Freeze",
-                                 "Reset Freeze", "Caught Shields" }, m_Events);
-            Assert.Equal(Mutator.Shields, engine.Platform.CurrentMutator);
+                                 "Reset Freeze", "Caught SecondChance" }, m_Events);
+            Assert.Equal(Mutator.SecondChance, engine.Platform.CurrentMutator);
         }
 
         [Fact]
@@ -154,10 +153,9 @@ namespace IonBall.Tests
         public void DeathBlossomPiecesTakeAShieldThenThePlatform()
         {
             IBEngine engine = EngineFixture.Create();
-            engine.MutatorDropChance = 0.0f;
+            Play.SetField(engine, "m_MutatorDropChance", 0.0f);
             engine.SetStartLevel(3, 0);
             IBBall ball = engine.Play();
-            Catch(engine, Mutator.Shields);
             engine.Platform.Shields = 1;
             engine.GameObjects[GameObjectType.Brick].RemoveAll(b => ((IBBrick)b).BrickType != BrickType.DeathBlossom);
             engine.GameObjects[GameObjectType.Brick].Add(new IBBrick(engine.Platform.Info, BrickType.Eternal) { Active = true, Position = new Vector2(0, -500) });

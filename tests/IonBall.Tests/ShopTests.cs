@@ -25,7 +25,8 @@ namespace IonBall.Tests
             GameScene scene = Play.Playing();
             IBEngine engine = Play.Engine(scene);
             engine.ResetPlatform();
-            IBMutator mutator = engine.DropMutator(Mutator.BulkUp, engine.Platform.Position - new Vector2(0, 300));
+            engine.DropMutator(Mutator.BulkUp, engine.Platform.Position - new Vector2(0, 300));
+            IBObject mutator = engine.GameObjects[GameObjectType.Mutator].Last();
 
             Assert.True(Play.Until(() => engine.MutatorActive, 3));
             Assert.False(mutator.Active);
@@ -38,20 +39,6 @@ namespace IonBall.Tests
             Assert.True(Play.Until(() => !engine.MutatorActive, 10));
             Assert.Equal(0, TimerHand(scene));
             Assert.Equal(128, engine.Platform.Info.CellWidth);
-        }
-
-        [Fact]
-        public void CaughtShieldsShowOnTheHUDsShieldCounter()
-        {
-            GameScene scene = Play.Playing();
-            IBEngine engine = Play.Engine(scene);
-            engine.ResetPlatform();
-            int shields = engine.Platform.Shields;
-            engine.DropMutator(Mutator.Shields, engine.Platform.Position - new Vector2(0, 100));
-
-            Assert.True(Play.Until(() => engine.MutatorActive, 3));
-            Assert.Equal(shields + 3, engine.Platform.Shields);
-            Assert.Equal(engine.Platform.Shields.ToString(), Play.Counter(scene, "m_ShieldFR"));
         }
 
         [Fact]

@@ -28,6 +28,9 @@ namespace IonBall.Engine
 		/// <summary>Gets or sets whether the ball came from the platform without touching a wall.</summary>
 		public bool FromPlatform { get; set; }
 
+		/// <summary>Gets or sets whether the ball touches a part of the boss.</summary>
+		public bool TouchingBoss { get; set; }
+
 		/// <summary>Gets the radius of the ball.</summary>
 		public float Radius
 		{

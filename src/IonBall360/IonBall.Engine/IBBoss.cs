@@ -57,11 +57,10 @@ namespace IonBall.Engine
 			get { return m_FlashTimer > 0.0; }
 		}
 
-		/// <summary>Gets or sets the hits left.</summary>
+		/// <summary>Gets the hits left.</summary>
 		public int HitPoints
 		{
 			get { return m_HitPoints; }
-			set { m_HitPoints = value; }
 		}
 
 		/// <summary>Gets the hit points left, 1 to 0.</summary>

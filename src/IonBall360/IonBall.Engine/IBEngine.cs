@@ -19,7 +19,7 @@ namespace IonBall.Engine
 		public const int BaseBossLevel = 5;
 
 		/// <summary>Levels the demo plays in trial mode (up to and including the first boss).</summary>
-		public const int DemoLevels = BaseBossLevel;
+		private const int DemoLevels = BaseBossLevel;
 
 		private const int StartLives = 3;
 		private const double LevelStartTime = 2.0;
@@ -43,7 +43,6 @@ namespace IonBall.Engine
 		private const float MutatorFallSpeed = 150.0f;
 		private const double PositiveMutatorTime = 10.0;
 		private const double NegativeMutatorTime = 4.0;
-		private const int ShieldsMutatorShields = 3;
 
 		private const double HazardInterval = 20.0;
 		private const int MaxHazards = 2;
@@ -377,13 +376,6 @@ namespace IonBall.Engine
 		public double ActiveMutatorUnitTime
 		{
 			get { return MutatorActive ? 1.0 - m_MutatorTimeLeft / m_MutatorTime : 0.0; }
-		}
-
-		/// <summary>Gets or sets the chance of a smashed brick dropping a mutator, 0 to 1.</summary>
-		internal float MutatorDropChance
-		{
-			get { return m_MutatorDropChance; }
-			set { m_MutatorDropChance = value; }
 		}
 
 		private LevelData CurrentLevel
@@ -723,7 +715,6 @@ namespace IonBall.Engine
 		private void MoveBall(IBBall ball, double elapsed)
 		{
 			ball.LastPosition = ball.Position;
-			ball.HasUpdated = true;
 
 			float distance = BallSpeed * AssistFactor(ball) * (float)elapsed;
 			int steps = Math.Max(1, (int)Math.Ceiling(distance / MaxStep));
@@ -965,14 +956,13 @@ namespace IonBall.Engine
 		/// <summary>
 		/// Drops a mutator from a point.
 		/// </summary>
-		internal IBMutator DropMutator(Mutator mutatorType, Vector2 position)
+		internal void DropMutator(Mutator mutatorType, Vector2 position)
 		{
 			IBMutator mutator = new IBMutator(m_Infos["Mutator" + mutatorType], mutatorType);
 			mutator.Position = position;
 			mutator.Velocity = new Vector2(0.0f, MutatorFallSpeed);
 			mutator.Active = true;
 			m_GameObjects[GameObjectType.Mutator].Add(mutator);
-			return mutator;
 		}
 
 		private void UpdateMutators(double elapsed)
@@ -1027,10 +1017,6 @@ namespace IonBall.Engine
 					break;
 				case Mutator.Freeze:
 					m_Platform.Frozen = true;
-					break;
-				case Mutator.Shields:
-					m_Platform.Shields += ShieldsMutatorShields;
-					EventManager.OnPlatformStateChanged(new EventManager.IBEventArgs(m_Platform));
 					break;
 			}
 		}
@@ -1339,7 +1325,10 @@ namespace IonBall.Engine
 		{
 			Vector2 normal = Vector2.Zero;
 			int part = (m_Boss == null) ? -1 : m_Boss.HitPart(ball.Position, ball.Radius, out normal);
-			if (part < 0)
+			// a contact counts once, however long the moving boss stays on the ball
+			bool touching = ball.TouchingBoss;
+			ball.TouchingBoss = (part >= 0);
+			if ((part < 0) || touching)
 			{
 				return;
 			}

@@ -54,8 +54,7 @@ namespace IonBall.Engine
 		ExplosiveBall,
 		Freeze,
 		SecondChance,
-		IonBall,
-		Shields
+		IonBall
 	}
 
 	/// <summary>

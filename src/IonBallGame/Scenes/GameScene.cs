@@ -726,8 +726,6 @@ namespace IonBall
         /// <param name="e">Event args</param>
         private void EventManager_PlatformStateChanged(object sender, EventManager.IBEventArgs e)
         {
-            // update the sheild FR
-            m_ShieldFR.SetText(m_Engine.Platform.Shields.ToString("0"));
         }
 
         /// <summary>
