@@ -623,7 +623,7 @@ public class IonBallContentWriter : Task
 
     /// <summary>
     /// Adds pad pixels to the right side bearing of every glyph of an MGCB-built
-    /// SpriteFont and tints its SurfaceFormat.Color texture (premultiplied) by colour.
+    /// SpriteFont and tints its SurfaceFormat.Color texture (not premultiplied) by colour.
     /// </summary>
     private static void PatchFont(byte[] xnb, int pad, int colour)
     {

@@ -269,7 +269,7 @@ namespace IonBall
                 return;
             }
 
-            Batch.Begin();
+            Batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             for (int i = 0; i < 2; i++)
             {
@@ -287,7 +287,7 @@ namespace IonBall
 
             Batch.End();
             base.Draw(gameTime);
-            Batch.Begin();
+            Batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             for (int i = 2; i < m_Layers.Length; i++)
             {

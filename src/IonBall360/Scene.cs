@@ -297,7 +297,7 @@ namespace IonBall
             if (!hasUpdated) return;
 
             m_SceneItems.Sort(new SceneItemDrawOrderCompare());
-            m_Batch.Begin(SpriteSortMode.Deferred, null, null, null, m_Batch.GraphicsDevice.RasterizerState);
+            m_Batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, null, null, m_Batch.GraphicsDevice.RasterizerState);
             for (int i = 0; i < m_SceneItems.Count; i++)
             {
                 if(m_SceneItems[i].Active && m_SceneItems[i].DrawOrder >= minOrder && m_SceneItems[i].DrawOrder <= maxOrder)

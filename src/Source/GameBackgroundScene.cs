@@ -129,7 +129,7 @@ namespace IonBall
 
 		public override void Draw(GameTime gameTime)
 		{
-			Batch.Begin();
+			Batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
 			for (int i = 0; i < m_Layers.Length; i++)
 			{

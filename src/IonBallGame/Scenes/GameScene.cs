@@ -2095,7 +2095,7 @@ namespace IonBall
             // draw the back most particle effect
             m_ParticleSystem.DrawBackgroundEmitter(Batch, ParticleEffect.BallTrail);
 
-            Batch.Begin();
+            Batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             // draw the game objects
             foreach (KeyValuePair<GameObjectType, List<IBObject>> pair in m_Engine.GameObjects)

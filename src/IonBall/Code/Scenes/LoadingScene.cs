@@ -255,7 +255,7 @@ namespace IonBall
                         progressVal += scenesToLoad[i].ProgressValue;
                     }
 
-                    Batch.Begin();
+                    Batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
                     for (progressCount = 0; progressCount < m_ProgressTotal; progressCount++)
                     {
@@ -271,7 +271,7 @@ namespace IonBall
                     Batch.End();
                 }
 
-                Batch.Begin();
+                Batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
                 SpriteFont tipsFont = Manager.Fonts[SceneFont.MenuFont_Main];
 

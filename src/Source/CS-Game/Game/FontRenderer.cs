@@ -115,11 +115,11 @@ namespace IonBall
                 Rectangle clip = m_Bounds;
                 clip.Offset((int)m_Scene.Position.X, (int)m_Scene.Position.Y);
                 batch.GraphicsDevice.ScissorRectangle = clip;
-                batch.Begin(SpriteSortMode.Deferred, null, null, null, m_ScissorState);
+                batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, null, null, m_ScissorState);
             }
             else
             {
-                batch.Begin();
+                batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             }
 
             // the characters are drawn one by one, around the centre of the whole text
