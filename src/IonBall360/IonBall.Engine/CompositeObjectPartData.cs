@@ -8,6 +8,8 @@ namespace IonBall.Engine
 	public class CompositeObjectPartData
 	{
 		private string m_PartKey;
+		private Vector2 m_Position;
+		private float m_Rotation;
 
 		/// <summary>
 		/// Creates the data of a part.
@@ -29,11 +31,19 @@ namespace IonBall.Engine
 		/// <summary>
 		/// Gets or sets the screen position of the handle of the part.
 		/// </summary>
-		public Vector2 Position { get; set; }
+		public Vector2 Position
+		{
+			get { return m_Position; }
+			set { m_Position = value; }
+		}
 
 		/// <summary>
 		/// Gets or sets the rotation of the part in radians.
 		/// </summary>
-		public float Rotation { get; set; }
+		public float Rotation
+		{
+			get { return m_Rotation; }
+			set { m_Rotation = value; }
+		}
 	}
 }

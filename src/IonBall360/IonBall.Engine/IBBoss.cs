@@ -15,10 +15,14 @@ namespace IonBall.Engine
 		private int m_MaxHitPoints;
 		private double m_FlashTimer;
 
-		/// <summary>Seconds the boss shows its alternate look after a hit.</summary>
+		/// <summary>
+		/// Seconds the boss shows its alternate look after a hit.
+		/// </summary>
 		public const double FlashTime = 0.2;
 
-		/// <summary>Degrees per second a weapon turns.</summary>
+		/// <summary>
+		/// Degrees per second a weapon turns.
+		/// </summary>
 		public const float WeaponTurnRate = 60.0f;
 
 		/// <summary>
@@ -39,37 +43,49 @@ namespace IonBall.Engine
 			}
 		}
 
-		/// <summary>Gets the parts with their positions and rotations.</summary>
+		/// <summary>
+		/// Gets the parts with their positions and rotations.
+		/// </summary>
 		public List<CompositeObjectPartData> PartDatasList
 		{
 			get { return m_PartDatas; }
 		}
 
-		/// <summary>Gets the designs of the parts.</summary>
+		/// <summary>
+		/// Gets the designs of the parts.
+		/// </summary>
 		public List<CompositeObjectPartInfo> PartInfos
 		{
 			get { return m_PartInfos; }
 		}
 
-		/// <summary>Gets whether the alternate texture is drawn (while the boss flashes from a hit).</summary>
+		/// <summary>
+		/// Gets whether the alternate texture is drawn (while the boss flashes from a hit).
+		/// </summary>
 		public bool UseAltTexture
 		{
 			get { return m_FlashTimer > 0.0; }
 		}
 
-		/// <summary>Gets the hits left.</summary>
+		/// <summary>
+		/// Gets the hits left.
+		/// </summary>
 		public int HitPoints
 		{
 			get { return m_HitPoints; }
 		}
 
-		/// <summary>Gets the hit points left, 1 to 0.</summary>
+		/// <summary>
+		/// Gets the hit points left, 1 to 0.
+		/// </summary>
 		public float UnitHitPoints
 		{
 			get { return (float)m_HitPoints / m_MaxHitPoints; }
 		}
 
-		/// <summary>Gets the screen area the boss covers, where it explodes.</summary>
+		/// <summary>
+		/// Gets the screen area the boss covers, where it explodes.
+		/// </summary>
 		public Rectangle DestructionArea
 		{
 			get

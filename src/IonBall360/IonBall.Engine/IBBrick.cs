@@ -17,6 +17,9 @@ namespace IonBall.Engine
 	/// </summary>
 	public class IBBrick : IBObject
 	{
+		private BrickType m_BrickType;
+		private int m_HitPoints;
+
 		/// <summary>
 		/// Creates a brick.
 		/// </summary>
@@ -25,14 +28,25 @@ namespace IonBall.Engine
 		public IBBrick(IBObjectInfo info, BrickType brickType)
 			: base(info)
 		{
-			BrickType = brickType;
-			HitPoints = (brickType == BrickType.Strong) ? 2 : 1;
+			m_BrickType = brickType;
+			m_HitPoints = (brickType == BrickType.Strong) ? 2 : 1;
 		}
 
-		/// <summary>Gets the kind of brick.</summary>
-		public BrickType BrickType { get; private set; }
+		/// <summary>
+		/// Gets the kind of brick.
+		/// </summary>
+		public BrickType BrickType
+		{
+			get { return m_BrickType; }
+		}
 
-		/// <summary>Gets or sets the hits the brick still takes.</summary>
-		public int HitPoints { get; set; }
+		/// <summary>
+		/// Gets or sets the hits the brick still takes.
+		/// </summary>
+		public int HitPoints
+		{
+			get { return m_HitPoints; }
+			set { m_HitPoints = value; }
+		}
 	}
 }

@@ -12,13 +12,19 @@ namespace IonBall.Engine
 	public class IBEngine
 	{
 		#region Constants
-		/// <summary>Number of levels of the game.</summary>
+		/// <summary>
+		/// Number of levels of the game.
+		/// </summary>
 		public const int TotalLevels = 35;
 
-		/// <summary>Every this many levels comes a boss level.</summary>
+		/// <summary>
+		/// Every this many levels comes a boss level.
+		/// </summary>
 		public const int BaseBossLevel = 5;
 
-		/// <summary>Levels the demo plays in trial mode (up to and including the first boss).</summary>
+		/// <summary>
+		/// Levels the demo plays in trial mode (up to and including the first boss).
+		/// </summary>
 		private const int DemoLevels = BaseBossLevel;
 
 		private const int StartLives = 3;
@@ -238,6 +244,9 @@ namespace IonBall.Engine
 			}
 		}
 
+		/// <summary>
+		/// Fills the shop with its upgrades, none of them bought.
+		/// </summary>
 		private void ResetUpgrades()
 		{
 			m_ShopUpgrades.Clear();
@@ -251,146 +260,227 @@ namespace IonBall.Engine
 		#endregion
 
 		#region Properties
-		/// <summary>Gets the upgrades sold in the shop.</summary>
+		/// <summary>
+		/// Gets the upgrades sold in the shop.
+		/// </summary>
 		public static Dictionary<UpgradeType, IBUpgrade> ShopUpgrades
 		{
 			get { return m_ShopUpgrades; }
 		}
 
-		/// <summary>Gets the objects in play, by kind.</summary>
+		/// <summary>
+		/// Gets the objects in play, by kind.
+		/// </summary>
 		public Dictionary<GameObjectType, List<IBObject>> GameObjects
 		{
 			get { return m_GameObjects; }
 		}
 
-		/// <summary>Gets the balls.</summary>
+		/// <summary>
+		/// Gets the balls.
+		/// </summary>
 		public List<IBObject> Balls
 		{
 			get { return m_GameObjects[GameObjectType.Ball]; }
 		}
 
-		/// <summary>Gets the projectiles; only the first three leave trails.</summary>
+		/// <summary>
+		/// Gets the projectiles; only the first three leave trails.
+		/// </summary>
 		public List<IBObject> Projectiles
 		{
 			get { return m_GameObjects[GameObjectType.Projectile]; }
 		}
 
-		/// <summary>Gets the platform.</summary>
+		/// <summary>
+		/// Gets the platform.
+		/// </summary>
 		public IBPlatform Platform
 		{
 			get { return m_Platform; }
 		}
 
-		/// <summary>Gets the score.</summary>
+		/// <summary>
+		/// Gets the score.
+		/// </summary>
 		public int Score
 		{
 			get { return m_Score; }
 		}
 
-		/// <summary>Gets the lives left.</summary>
+		/// <summary>
+		/// Gets the lives left.
+		/// </summary>
 		public int Lives
 		{
 			get { return m_Lives; }
 		}
 
-		/// <summary>Gets the level, from 1; after the last level it is TotalLevels + 1.</summary>
+		/// <summary>
+		/// Gets the level, from 1; after the last level it is TotalLevels + 1.
+		/// </summary>
 		public int Level
 		{
 			get { return m_Level; }
 		}
 
-		/// <summary>Gets the XP to spend in the shop.</summary>
+		/// <summary>
+		/// Gets the XP to spend in the shop.
+		/// </summary>
 		public int XP
 		{
 			get { return m_XP; }
 			internal set { m_XP = value; }
 		}
 
-		/// <summary>Gets the XP of the bricks of the level and its time bonus.</summary>
+		/// <summary>
+		/// Gets the XP of the bricks of the level and its time bonus.
+		/// </summary>
 		public int LevelXP
 		{
 			get { return m_LevelXP; }
 		}
 
-		/// <summary>Gets the bonus for a level without a life lost.</summary>
+		/// <summary>
+		/// Gets the bonus for a level without a life lost.
+		/// </summary>
 		public int PerfectRoundXP
 		{
 			get { return m_PerfectRoundXP; }
 		}
 
-		/// <summary>Gets the bonus for balls going from the platform straight to a brick.</summary>
+		/// <summary>
+		/// Gets the bonus for balls going from the platform straight to a brick.
+		/// </summary>
 		public int SkillXP
 		{
 			get { return m_SkillXP; }
 		}
 
-		/// <summary>Gets how much of the level's time bonus is left, 0 to 1.</summary>
+		/// <summary>
+		/// Gets how much of the level's time bonus is left, 0 to 1.
+		/// </summary>
 		public float XPUnit
 		{
 			get { return (float)(m_TimeBonusLeft / TimeBonusTime); }
 		}
 
-		/// <summary>Gets the name of the level.</summary>
+		/// <summary>
+		/// Gets the name of the level.
+		/// </summary>
 		public string LevelName
 		{
 			get { return CurrentLevel.Name; }
 		}
 
-		/// <summary>Gets whether the level is a boss level.</summary>
+		/// <summary>
+		/// Gets whether the level is a boss level.
+		/// </summary>
 		public bool IsBossLevel
 		{
 			get { return (m_Level % BaseBossLevel) == 0; }
 		}
 
-		/// <summary>Gets the name of the boss of the level.</summary>
+		/// <summary>
+		/// Gets the name of the boss of the level.
+		/// </summary>
 		public string BossName
 		{
 			get { return CurrentLevel.BossName; }
 		}
 
-		/// <summary>Gets where the background stands for the level: 1 for the first level, towards 0 for the last.</summary>
+		/// <summary>
+		/// Gets where the background stands for the level: 1 for the first level, towards 0 for the last.
+		/// </summary>
 		public float LevelUnitValue
 		{
 			get { return MathHelper.Clamp(1.0f - (float)(m_Level - 1) / TotalLevels, 0.0f, 1.0f); }
 		}
 
-		/// <summary>Gets the part of the level's bricks still standing, 1 to 0.</summary>
+		/// <summary>
+		/// Gets the part of the level's bricks still standing, 1 to 0.
+		/// </summary>
 		public float LevelProgressUnit
 		{
 			get { return (m_TotalBricks == 0) ? 0.0f : (float)BricksLeft / m_TotalBricks; }
 		}
 
-		/// <summary>Gets the bricks still standing.</summary>
+		/// <summary>
+		/// Gets the bricks still standing.
+		/// </summary>
 		public int BricksLeft
 		{
-			get { return m_GameObjects[GameObjectType.Brick].FindAll(b => b.Active).Count; }
+			get
+			{
+				int count = 0;
+				foreach (IBObject brick in m_GameObjects[GameObjectType.Brick])
+				{
+					if (brick.Active)
+					{
+						count++;
+					}
+				}
+				return count;
+			}
 		}
 
-		/// <summary>Gets whether a mutator is running on the platform.</summary>
+		/// <summary>
+		/// Gets whether a mutator is running on the platform.
+		/// </summary>
 		public bool MutatorActive
 		{
 			get { return m_Platform.CurrentMutator != Mutator.None; }
 		}
 
-		/// <summary>Gets how much of the running mutator's time has passed, 0 to 1.</summary>
+		/// <summary>
+		/// Gets how much of the running mutator's time has passed, 0 to 1.
+		/// </summary>
 		public double ActiveMutatorUnitTime
 		{
 			get { return MutatorActive ? 1.0 - m_MutatorTimeLeft / m_MutatorTime : 0.0; }
 		}
 
+		/// <summary>
+		/// Gets the level being played; after the last level, the last one.
+		/// </summary>
 		private LevelData CurrentLevel
 		{
 			get { return m_Levels[Math.Min(m_Level, TotalLevels) - 1]; }
 		}
 
+		/// <summary>
+		/// Gets the points between extra lives, more on harder difficulties.
+		/// </summary>
 		private int ExtraLifeInterval
 		{
 			get { return 10000 * ((int)m_Difficulty + 1); }
 		}
 
+		/// <summary>
+		/// Gets the speed of the balls, faster on harder difficulties.
+		/// </summary>
 		private float BallSpeed
 		{
 			get { return 400.0f + 80.0f * (int)m_Difficulty; }
+		}
+
+		/// <summary>
+		/// Gets the balls still in play.
+		/// </summary>
+		private int BallsLeft
+		{
+			get
+			{
+				int count = 0;
+				foreach (IBObject ball in Balls)
+				{
+					if (ball.Active)
+					{
+						count++;
+					}
+				}
+				return count;
+			}
 		}
 		#endregion
 
@@ -447,6 +537,9 @@ namespace IonBall.Engine
 			EventManager.OnPlatformReset(new EventManager.IBEventArgs(m_Platform));
 		}
 
+		/// <summary>
+		/// Builds the bricks of the level from its rows.
+		/// </summary>
 		private void BuildBricks()
 		{
 			List<string> rows = CurrentLevel.Rows;
@@ -474,6 +567,9 @@ namespace IonBall.Engine
 			}
 		}
 
+		/// <summary>
+		/// Places the platform at the bottom of the play area, holding a new ball.
+		/// </summary>
 		private void PlacePlatform()
 		{
 			m_Platform.SetInfo(m_Infos["Platform"]);
@@ -489,6 +585,9 @@ namespace IonBall.Engine
 			HoldNewBall();
 		}
 
+		/// <summary>
+		/// Puts a new ball on the platform.
+		/// </summary>
 		private void HoldNewBall()
 		{
 			IBBall ball = new IBBall(m_Infos["Ball"]);
@@ -498,12 +597,18 @@ namespace IonBall.Engine
 			HoldBall(ball);
 		}
 
+		/// <summary>
+		/// Keeps a held ball on top of the platform.
+		/// </summary>
 		private void HoldBall(IBBall ball)
 		{
 			ball.LastPosition = ball.Position;
 			ball.Position = m_Platform.Position - new Vector2(0.0f, m_Platform.Info.CellHeight / 2.0f + ball.Radius);
 		}
 
+		/// <summary>
+		/// Starts the level end sequence and works out the level's XP.
+		/// </summary>
 		private void BeginLevelEnd()
 		{
 			m_State = EngineState.LevelEnding;
@@ -528,6 +633,9 @@ namespace IonBall.Engine
 			EventManager.OnLevelEndSequence();
 		}
 
+		/// <summary>
+		/// Ends the level: adds its XP and moves on to the next level, or ends the demo.
+		/// </summary>
 		private void FinishLevel()
 		{
 			m_State = EngineState.Idle;
@@ -545,6 +653,9 @@ namespace IonBall.Engine
 			EventManager.OnLevelFinished();
 		}
 
+		/// <summary>
+		/// Takes a life and removes the platform and everything but the bricks, hazards and boss.
+		/// </summary>
 		private void LoseLife()
 		{
 			m_Lives--;
@@ -670,7 +781,7 @@ namespace IonBall.Engine
 			{
 				BeginLevelEnd();
 			}
-			else if ((m_BossDestroying == false) && (Balls.FindAll(b => b.Active).Count == 0))
+			else if ((m_BossDestroying == false) && (BallsLeft == 0))
 			{
 				LoseLife();
 			}
@@ -679,11 +790,20 @@ namespace IonBall.Engine
 			{
 				if ((pair.Key != GameObjectType.Ball) && (pair.Key != GameObjectType.Projectile) && (pair.Key != GameObjectType.Platform))
 				{
-					pair.Value.RemoveAll(o => o.Active == false);
+					for (int i = pair.Value.Count - 1; i >= 0; i--)
+					{
+						if (pair.Value[i].Active == false)
+						{
+							pair.Value.RemoveAt(i);
+						}
+					}
 				}
 			}
 		}
 
+		/// <summary>
+		/// Counts down the level's time bonus.
+		/// </summary>
 		private void UpdateTimeBonus(double elapsed)
 		{
 			if (m_TimeBonusLeft > 0.0)
@@ -696,6 +816,9 @@ namespace IonBall.Engine
 			}
 		}
 
+		/// <summary>
+		/// Returns how much a ball slows as it comes down near the platform.
+		/// </summary>
 		private float AssistFactor(IBBall ball)
 		{
 			if ((ball.Direction.Y > 0.0f) && (ball.Position.Y > IBGlobal.PlayArea.Bottom - AssistZone))
@@ -712,6 +835,9 @@ namespace IonBall.Engine
 			return 1.0f;
 		}
 
+		/// <summary>
+		/// Moves the ball in small steps, colliding it at each one.
+		/// </summary>
 		private void MoveBall(IBBall ball, double elapsed)
 		{
 			ball.LastPosition = ball.Position;
@@ -734,6 +860,9 @@ namespace IonBall.Engine
 			}
 		}
 
+		/// <summary>
+		/// Bounces the ball off the walls, or loses it past the bottom.
+		/// </summary>
 		private void CollideBallWithWalls(IBBall ball)
 		{
 			Rectangle area = IBGlobal.PlayArea;
@@ -782,6 +911,9 @@ namespace IonBall.Engine
 			}
 		}
 
+		/// <summary>
+		/// Bounces the ball off the platform, at an angle set by where it lands.
+		/// </summary>
 		private void CollideBallWithPlatform(IBBall ball)
 		{
 			if ((ball.Direction.Y <= 0.0f) || (ball.Position.Y > m_Platform.Position.Y) ||
@@ -805,6 +937,9 @@ namespace IonBall.Engine
 			}
 		}
 
+		/// <summary>
+		/// Bounces the ball off the first hazard it hits and destroys the hazard.
+		/// </summary>
 		private void CollideBallWithHazards(IBBall ball, Vector2 previous)
 		{
 			foreach (IBObject hazard in m_GameObjects[GameObjectType.Hazard])
@@ -822,6 +957,9 @@ namespace IonBall.Engine
 			}
 		}
 
+		/// <summary>
+		/// Bounces the ball off the first brick it hits and hits the brick.
+		/// </summary>
 		private void CollideBallWithBricks(IBBall ball, Vector2 previous)
 		{
 			List<IBObject> bricks = m_GameObjects[GameObjectType.Brick];
@@ -852,6 +990,9 @@ namespace IonBall.Engine
 			}
 		}
 
+		/// <summary>
+		/// Bounces the ball off a rectangle, back to its previous position.
+		/// </summary>
 		private void Bounce(IBBall ball, Rectangle bounds, Vector2 previous)
 		{
 			Vector2 centre = ball.Position;
@@ -878,6 +1019,9 @@ namespace IonBall.Engine
 		#endregion
 
 		#region Bricks
+		/// <summary>
+		/// Hits a brick: eternal bricks stand, the rest lose a hit point or are smashed.
+		/// </summary>
 		private void HitBrick(IBBrick brick, bool smash, bool noSound)
 		{
 			if (brick.BrickType == BrickType.Eternal)
@@ -897,6 +1041,9 @@ namespace IonBall.Engine
 			SmashBrick(brick, noSound);
 		}
 
+		/// <summary>
+		/// Smashes a brick; the last key brick smashes the eternal bricks too.
+		/// </summary>
 		private void SmashBrick(IBBrick brick, bool noSound)
 		{
 			brick.Active = false;
@@ -925,18 +1072,43 @@ namespace IonBall.Engine
 				DropMutator((Mutator)Math.Min(count - 1, 1 + (int)RandomHelper.GetRandomFloat(0.0f, count - 1)), centre);
 			}
 
-			if ((brick.BrickType == BrickType.Key) &&
-			    (m_GameObjects[GameObjectType.Brick].Exists(b => b.Active && ((b as IBBrick).BrickType == BrickType.Key)) == false))
+			if ((brick.BrickType == BrickType.Key) && (KeyBricksLeft() == false))
 			{
-				foreach (IBBrick eternal in m_GameObjects[GameObjectType.Brick].FindAll(b => b.Active && ((b as IBBrick).BrickType == BrickType.Eternal)))
+				List<IBObject> eternals = new List<IBObject>();
+				foreach (IBObject obj in m_GameObjects[GameObjectType.Brick])
+				{
+					if (obj.Active && ((obj as IBBrick).BrickType == BrickType.Eternal))
+					{
+						eternals.Add(obj);
+					}
+				}
+				foreach (IBBrick eternal in eternals)
 				{
 					SmashBrick(eternal, true);
 				}
 			}
 		}
+
+		/// <summary>
+		/// Returns whether any key brick still stands.
+		/// </summary>
+		private bool KeyBricksLeft()
+		{
+			foreach (IBObject obj in m_GameObjects[GameObjectType.Brick])
+			{
+				if (obj.Active && ((obj as IBBrick).BrickType == BrickType.Key))
+				{
+					return true;
+				}
+			}
+			return false;
+		}
 		#endregion
 
 		#region Score
+		/// <summary>
+		/// Adds points to the score, with an extra life every time it passes the next interval.
+		/// </summary>
 		private void AddScore(int points)
 		{
 			m_Score += points;
@@ -965,6 +1137,9 @@ namespace IonBall.Engine
 			m_GameObjects[GameObjectType.Mutator].Add(mutator);
 		}
 
+		/// <summary>
+		/// Counts down the running mutator and moves the falling ones.
+		/// </summary>
 		private void UpdateMutators(double elapsed)
 		{
 			if (MutatorActive)
@@ -993,6 +1168,9 @@ namespace IonBall.Engine
 			}
 		}
 
+		/// <summary>
+		/// Starts a mutator the platform caught, ending the one running.
+		/// </summary>
 		private void CatchMutator(IBMutator mutator)
 		{
 			Remove(mutator);
@@ -1061,6 +1239,9 @@ namespace IonBall.Engine
 			m_Platform.CurrentMutator = Mutator.None;
 		}
 
+		/// <summary>
+		/// Sets the platform's info from a texture key.
+		/// </summary>
 		private void SetPlatformInfo(string key)
 		{
 			m_Platform.SetInfo(m_Infos[key]);
@@ -1068,6 +1249,9 @@ namespace IonBall.Engine
 			EventManager.OnPlatformStateChanged(new EventManager.IBEventArgs(m_Platform));
 		}
 
+		/// <summary>
+		/// Sets the ball's state and the info that goes with it.
+		/// </summary>
 		private void SetBallState(IBBall ball, BallState state)
 		{
 			ball.State = state;
@@ -1083,7 +1267,15 @@ namespace IonBall.Engine
 
 			Rectangle area = struck.Bounds;
 			area.Inflate(area.Width, area.Height);
-			foreach (IBBrick brick in m_GameObjects[GameObjectType.Brick].FindAll(b => b.Active && (b != struck)))
+			List<IBObject> bricks = new List<IBObject>();
+			foreach (IBObject obj in m_GameObjects[GameObjectType.Brick])
+			{
+				if (obj.Active && (obj != struck))
+				{
+					bricks.Add(obj);
+				}
+			}
+			foreach (IBBrick brick in bricks)
 			{
 				if ((brick.BrickType != BrickType.Eternal) && area.Contains(brick.Bounds.Center))
 				{
@@ -1094,6 +1286,9 @@ namespace IonBall.Engine
 		#endregion
 
 		#region Hazards
+		/// <summary>
+		/// Brings in new hazards now and then and moves them.
+		/// </summary>
 		private void UpdateHazards(double elapsed)
 		{
 			List<IBObject> hazards = m_GameObjects[GameObjectType.Hazard];
@@ -1159,6 +1354,9 @@ namespace IonBall.Engine
 			return projectile;
 		}
 
+		/// <summary>
+		/// Moves the projectiles and hits what they reach.
+		/// </summary>
 		private void UpdateProjectiles(double elapsed)
 		{
 			Rectangle area = IBGlobal.PlayArea;
@@ -1208,6 +1406,9 @@ namespace IonBall.Engine
 			}
 		}
 
+		/// <summary>
+		/// Deflects a boss ball off the platform; other projectiles hit its shields or take a life.
+		/// </summary>
 		private void ProjectileHitPlatform(IBProjectile projectile)
 		{
 			if (projectile.ProjectileType == ProjectileType.Ball)
@@ -1236,6 +1437,9 @@ namespace IonBall.Engine
 		#endregion
 
 		#region Boss
+		/// <summary>
+		/// Creates the boss of the level.
+		/// </summary>
 		private void CreateBoss()
 		{
 			LevelData level = CurrentLevel;
@@ -1259,9 +1463,22 @@ namespace IonBall.Engine
 		/// </summary>
 		private bool BossSmashesBalls
 		{
-			get { return m_Boss.PartInfos.Exists(p => p.ProjectileTexture == BossBallKey); }
+			get
+			{
+				foreach (CompositeObjectPartInfo info in m_Boss.PartInfos)
+				{
+					if (info.ProjectileTexture == BossBallKey)
+					{
+						return true;
+					}
+				}
+				return false;
+			}
 		}
 
+		/// <summary>
+		/// Moves the boss and fires its weapons, or runs its destruction.
+		/// </summary>
 		private void UpdateBoss(double elapsed)
 		{
 			if (m_BossDestroying)
@@ -1295,6 +1512,9 @@ namespace IonBall.Engine
 			}
 		}
 
+		/// <summary>
+		/// Fires a projectile from each weapon of the boss.
+		/// </summary>
 		private void FireBossWeapons()
 		{
 			for (int i = 0; i < m_Boss.PartInfos.Count; i++)
@@ -1321,6 +1541,9 @@ namespace IonBall.Engine
 			}
 		}
 
+		/// <summary>
+		/// Bounces the ball off the boss and hits it; a ball-smashing boss smashes the ball instead.
+		/// </summary>
 		private void CollideBallWithBoss(IBBall ball, Vector2 previous)
 		{
 			Vector2 normal = Vector2.Zero;
@@ -1361,6 +1584,9 @@ namespace IonBall.Engine
 			EventManager.OnBallCollided(new EventManager.BallCollisionEventArgs(ball, m_Boss, -1));
 		}
 
+		/// <summary>
+		/// Hits the boss, destroying it when its hit points run out.
+		/// </summary>
 		private void HitBoss()
 		{
 			m_Boss.Hit();
@@ -1388,12 +1614,18 @@ namespace IonBall.Engine
 		#endregion
 
 		#region Helpers
+		/// <summary>
+		/// Takes an object out of play.
+		/// </summary>
 		private void Remove(IBObject obj)
 		{
 			obj.Active = false;
 			obj.Enabled = false;
 		}
 
+		/// <summary>
+		/// Plays a sound effect.
+		/// </summary>
 		private void PlaySound(SoundEffectType sound)
 		{
 			EventManager.OnPlaySound(new EventManager.PlaySoundEventArgs(sound));

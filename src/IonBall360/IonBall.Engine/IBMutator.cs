@@ -5,6 +5,8 @@ namespace IonBall.Engine
 	/// </summary>
 	public class IBMutator : IBObject
 	{
+		private Mutator m_MutatorType;
+
 		/// <summary>
 		/// Creates a mutator.
 		/// </summary>
@@ -13,10 +15,15 @@ namespace IonBall.Engine
 		public IBMutator(IBObjectInfo info, Mutator mutatorType)
 			: base(info)
 		{
-			MutatorType = mutatorType;
+			m_MutatorType = mutatorType;
 		}
 
-		/// <summary>Gets the kind of mutator.</summary>
-		public Mutator MutatorType { get; private set; }
+		/// <summary>
+		/// Gets the kind of mutator.
+		/// </summary>
+		public Mutator MutatorType
+		{
+			get { return m_MutatorType; }
+		}
 	}
 }

@@ -13,6 +13,18 @@ namespace IonBall
 		#region Fields
 		private IBObjectInfo m_Info;
 		private double m_AnimTime;
+		private Vector2 m_Position;
+		private Vector2 m_LastPosition;
+		private Vector2 m_Velocity;
+		private bool m_Active;
+		private bool m_Enabled;
+		private bool m_HasUpdated;
+		private int m_AnimFrame;
+		private float m_Rotation;
+		private float m_Scale;
+		private float m_DrawOrder;
+		private float m_Alpha;
+		private Color m_ComponentColor;
 		#endregion
 
 		#region Initialisation
@@ -22,64 +34,142 @@ namespace IonBall
 		/// <param name="info">Info of the texture key</param>
 		public IBObject(IBObjectInfo info)
 		{
-			Scale = 1.0f;
-			Alpha = 1.0f;
-			ComponentColor = Color.White;
-			Enabled = true;
+			m_Scale = 1.0f;
+			m_DrawOrder = 0.0f;
+			m_Alpha = 1.0f;
+			m_ComponentColor = Color.White;
+			m_Enabled = true;
 			SetInfo(info);
 		}
 		#endregion
 
 		#region Properties
-		/// <summary>Gets or sets the position of the handle.</summary>
-		public Vector2 Position { get; set; }
+		/// <summary>
+		/// Gets or sets the position of the handle.
+		/// </summary>
+		public Vector2 Position
+		{
+			get { return m_Position; }
+			set { m_Position = value; }
+		}
 
-		/// <summary>Gets or sets the position before the last update.</summary>
-		public Vector2 LastPosition { get; set; }
+		/// <summary>
+		/// Gets or sets the position before the last update.
+		/// </summary>
+		public Vector2 LastPosition
+		{
+			get { return m_LastPosition; }
+			set { m_LastPosition = value; }
+		}
 
-		/// <summary>Gets or sets the velocity in pixels per second.</summary>
-		public Vector2 Velocity { get; set; }
+		/// <summary>
+		/// Gets or sets the velocity in pixels per second.
+		/// </summary>
+		public Vector2 Velocity
+		{
+			get { return m_Velocity; }
+			set { m_Velocity = value; }
+		}
 
-		/// <summary>Gets or sets whether the object takes part in the game.</summary>
-		public bool Active { get; set; }
+		/// <summary>
+		/// Gets or sets whether the object takes part in the game.
+		/// </summary>
+		public bool Active
+		{
+			get { return m_Active; }
+			set { m_Active = value; }
+		}
 
-		/// <summary>Gets or sets whether the object is drawn.</summary>
-		public bool Enabled { get; set; }
+		/// <summary>
+		/// Gets or sets whether the object is drawn.
+		/// </summary>
+		public bool Enabled
+		{
+			get { return m_Enabled; }
+			set { m_Enabled = value; }
+		}
 
-		/// <summary>Gets whether the engine updated the object in the last frame.</summary>
-		public bool HasUpdated { get; set; }
+		/// <summary>
+		/// Gets whether the engine updated the object in the last frame.
+		/// </summary>
+		public bool HasUpdated
+		{
+			get { return m_HasUpdated; }
+			set { m_HasUpdated = value; }
+		}
 
-		/// <summary>Gets the texture key.</summary>
+		/// <summary>
+		/// Gets the texture key.
+		/// </summary>
 		public string TextureKey
 		{
 			get { return m_Info.Key; }
 		}
 
-		/// <summary>Gets the frame of the animation.</summary>
-		public int AnimFrame { get; set; }
+		/// <summary>
+		/// Gets the frame of the animation.
+		/// </summary>
+		public int AnimFrame
+		{
+			get { return m_AnimFrame; }
+			set { m_AnimFrame = value; }
+		}
 
-		/// <summary>Gets or sets the rotation in radians.</summary>
-		public float Rotation { get; set; }
+		/// <summary>
+		/// Gets or sets the rotation in radians.
+		/// </summary>
+		public float Rotation
+		{
+			get { return m_Rotation; }
+			set { m_Rotation = value; }
+		}
 
-		/// <summary>Gets or sets the scale.</summary>
-		public float Scale { get; set; }
+		/// <summary>
+		/// Gets or sets the scale.
+		/// </summary>
+		public float Scale
+		{
+			get { return m_Scale; }
+			set { m_Scale = value; }
+		}
 
-		/// <summary>Gets or sets the draw order.</summary>
-		public float DrawOrder { get; set; }
+		/// <summary>
+		/// Gets the draw order.
+		/// </summary>
+		public float DrawOrder
+		{
+			get { return m_DrawOrder; }
+		}
 
-		/// <summary>Gets or sets the alpha.</summary>
-		public float Alpha { get; set; }
+		/// <summary>
+		/// Gets or sets the alpha.
+		/// </summary>
+		public float Alpha
+		{
+			get { return m_Alpha; }
+			set { m_Alpha = value; }
+		}
 
-		/// <summary>Gets or sets the colour.</summary>
-		public Color ComponentColor { get; set; }
+		/// <summary>
+		/// Gets or sets the colour.
+		/// </summary>
+		public Color ComponentColor
+		{
+			get { return m_ComponentColor; }
+			set { m_ComponentColor = value; }
+		}
 
-		/// <summary>Gets the info of the texture key.</summary>
+		/// <summary>
+		/// Gets the info of the texture key.
+		/// </summary>
 		public IBObjectInfo Info
 		{
 			get { return m_Info; }
 		}
 
-		/// <summary>Gets the colliding area on screen.</summary>
+		/// <summary>
+		/// Gets the colliding area on screen.
+		/// </summary>
 		public Rectangle Bounds
 		{
 			get

@@ -7,10 +7,16 @@ namespace IonBall.Engine
 	/// </summary>
 	public class IBPlatform : IBObject
 	{
-		/// <summary>Seconds a shield hit shows.</summary>
+		/// <summary>
+		/// Seconds a shield hit shows.
+		/// </summary>
 		public const double HitTime = 0.5;
 
 		private double m_HitTimer;
+		private Mutator m_CurrentMutator;
+		private int m_Shields;
+		private bool m_Frozen;
+		private float m_MoveRate;
 
 		/// <summary>
 		/// Creates the platform.
@@ -21,17 +27,41 @@ namespace IonBall.Engine
 		{
 		}
 
-		/// <summary>Gets or sets the mutator running on the platform.</summary>
-		public Mutator CurrentMutator { get; set; }
+		/// <summary>
+		/// Gets or sets the mutator running on the platform.
+		/// </summary>
+		public Mutator CurrentMutator
+		{
+			get { return m_CurrentMutator; }
+			set { m_CurrentMutator = value; }
+		}
 
-		/// <summary>Gets or sets the number of shields against projectiles.</summary>
-		public int Shields { get; set; }
+		/// <summary>
+		/// Gets or sets the number of shields against projectiles.
+		/// </summary>
+		public int Shields
+		{
+			get { return m_Shields; }
+			set { m_Shields = value; }
+		}
 
-		/// <summary>Gets or sets whether the platform is webbed and cannot move.</summary>
-		public bool Frozen { get; set; }
+		/// <summary>
+		/// Gets or sets whether the platform is webbed and cannot move.
+		/// </summary>
+		public bool Frozen
+		{
+			get { return m_Frozen; }
+			set { m_Frozen = value; }
+		}
 
-		/// <summary>Gets or sets the rate the platform moves at this frame, in pixels per frame.</summary>
-		public float MoveRate { get; set; }
+		/// <summary>
+		/// Gets or sets the rate the platform moves at this frame, in pixels per frame.
+		/// </summary>
+		public float MoveRate
+		{
+			get { return m_MoveRate; }
+			set { m_MoveRate = value; }
+		}
 
 		/// <summary>
 		/// Gets the position across the play area, 0 at the left and 1 at the right.
@@ -45,13 +75,17 @@ namespace IonBall.Engine
 			}
 		}
 
-		/// <summary>Gets whether a shield was just hit.</summary>
+		/// <summary>
+		/// Gets whether a shield was just hit.
+		/// </summary>
 		public bool IsHit
 		{
 			get { return m_HitTimer > 0.0; }
 		}
 
-		/// <summary>Gets how far the shield hit has faded, 0 to 1.</summary>
+		/// <summary>
+		/// Gets how far the shield hit has faded, 0 to 1.
+		/// </summary>
 		public float UnitHitTime
 		{
 			get { return 1.0f - (float)(m_HitTimer / HitTime); }

@@ -5,7 +5,9 @@ namespace IonBall.Engine
 	/// </summary>
 	public class IBUpgrade
 	{
-		/// <summary>Highest level of an upgrade.</summary>
+		/// <summary>
+		/// Highest level of an upgrade.
+		/// </summary>
 		public const int MaxLevel = 4;
 
 		private IBEngine m_Engine;
@@ -36,43 +38,57 @@ namespace IonBall.Engine
 			m_StepModifier = stepModifier;
 		}
 
-		/// <summary>Gets the title.</summary>
+		/// <summary>
+		/// Gets the title.
+		/// </summary>
 		public string Title
 		{
 			get { return m_Title; }
 		}
 
-		/// <summary>Gets the description.</summary>
+		/// <summary>
+		/// Gets the description.
+		/// </summary>
 		public string Description
 		{
 			get { return m_Description; }
 		}
 
-		/// <summary>Gets what each level adds.</summary>
+		/// <summary>
+		/// Gets what each level adds.
+		/// </summary>
 		public string ModificationDescription
 		{
 			get { return m_ModificationDescription; }
 		}
 
-		/// <summary>Gets the level, including levels added in the shop but not yet bought.</summary>
+		/// <summary>
+		/// Gets the level, including levels added in the shop but not yet bought.
+		/// </summary>
 		public int Level
 		{
 			get { return m_Level; }
 		}
 
-		/// <summary>Gets the level bought.</summary>
+		/// <summary>
+		/// Gets the level bought.
+		/// </summary>
 		public int BoughtLevel
 		{
 			get { return m_BoughtLevel; }
 		}
 
-		/// <summary>Gets the cost of the next level.</summary>
+		/// <summary>
+		/// Gets the cost of the next level.
+		/// </summary>
 		public int Cost
 		{
 			get { return m_BaseCost * (m_Level + 1); }
 		}
 
-		/// <summary>Gets the cost of the levels added but not yet bought.</summary>
+		/// <summary>
+		/// Gets the cost of the levels added but not yet bought.
+		/// </summary>
 		public int PurchaseCost
 		{
 			get
@@ -86,7 +102,9 @@ namespace IonBall.Engine
 			}
 		}
 
-		/// <summary>Gets the factor the bought levels give, 1 at level 0.</summary>
+		/// <summary>
+		/// Gets the factor the bought levels give, 1 at level 0.
+		/// </summary>
 		public float Modifier
 		{
 			get { return 1.0f + m_StepModifier * m_BoughtLevel; }
