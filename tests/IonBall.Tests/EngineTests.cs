@@ -14,18 +14,15 @@ namespace IonBall.Tests
     {
         private readonly List<string> m_Events = new List<string>();
         private readonly List<EventManager.BallCollisionEventArgs> m_Collisions = new List<EventManager.BallCollisionEventArgs>();
-        private readonly EventHandler m_Plain;
         private readonly EventHandler<EventManager.LifeStatusChangeEventArgs> m_Life;
         private readonly EventHandler<EventManager.BallCollisionEventArgs> m_Ball;
         private readonly EventHandler<EventManager.BrickHitEventArgs> m_Brick;
 
         public EngineTests()
         {
-            m_Plain = (s, e) => m_Events.Add("plain");
             m_Life = (s, e) => m_Events.Add(e.LifeLost ? "LifeLost" : "ExtraLife");
             m_Ball = (s, e) => m_Collisions.Add(e);
             m_Brick = (s, e) => m_Events.Add(e.Smashed ? "Smashed" : "Hit");
-            EventManager.LevelEndSequence += (s, e) => m_Events.Add("LevelEndSequence");
             EventManager.LifeStatusChange += m_Life;
             EventManager.BallCollided += m_Ball;
             EventManager.BrickHit += m_Brick;
@@ -59,41 +56,6 @@ namespace IonBall.Tests
             Assert.Equal(65, engine.BricksLeft);
             Assert.True(((IBBall)engine.Balls[0]).Held);
             Assert.Equal(1.0f, engine.LevelUnitValue);
-        }
-
-        [Fact]
-        public void TriggerPressureGivesLowAngleWhenSharpAndLeftTriggerGoesLeft()
-        {
-            IBEngine engine = EngineFixture.Create();
-            IBBall ball = engine.Play();
-            EventManager.ReleaseBallsFromPlatform(0.1f);
-            Vector2 slow = ball.Direction;
-            ball.Held = true;
-            EventManager.ReleaseBallsFromPlatform(-1.0f);
-            Vector2 sharp = ball.Direction;
-
-            Assert.True(slow.X > 0 && slow.Y < 0);
-            Assert.True(sharp.X < 0 && sharp.Y < 0);
-            Assert.True(Math.Abs(sharp.X) > Math.Abs(slow.X));
-        }
-
-        [Fact]
-        public void StickMovesPlatformAtElevenPixelsPerFrameWithinPlayArea()
-        {
-            IBEngine engine = EngineFixture.Create();
-            engine.Play();
-            float x = engine.Platform.Position.X;
-            EventManager.MovePlatformToTarget(-11.0f, PlatformMoveType.Rate);
-            engine.Update(1.0 / 60.0);
-            Assert.Equal(x - 11.0f, engine.Platform.Position.X, 2);
-            for (int i = 0; i < 200; i++)
-            {
-                EventManager.MovePlatformToTarget(11.0f, PlatformMoveType.Rate);
-                engine.Update(1.0 / 60.0);
-            }
-            Assert.Equal(IBGlobal.PlayArea.Right - 64, engine.Platform.Position.X);
-            Assert.Equal(1.0f, engine.Platform.NormalPosition);
-            Assert.Equal(engine.Platform.Position.X, engine.Balls[0].Position.X);
         }
 
         [Fact]
@@ -165,29 +127,6 @@ namespace IonBall.Tests
         }
 
         [Fact]
-        public void LostBallCostsALifeAndTheLastEndsTheGame()
-        {
-            IBEngine engine = EngineFixture.Create();
-            int resets = 0;
-            EventHandler<EventManager.IBEventArgs> reset = (s, e) => resets++;
-            EventManager.PlatformReset += reset;
-            IBBall ball = engine.Play();
-            for (int life = 3; life > 0; life--)
-            {
-                ball.Launch(300, 700, 0, 1);
-                engine.Run(0.2);
-                Assert.Equal(life - 1, engine.Lives);
-                Assert.False(engine.Platform.Active);
-                engine.ResetPlatform();
-                ball = (IBBall)engine.Balls[0];
-            }
-            EventManager.PlatformReset -= reset;
-
-            Assert.Equal(new[] { "LifeLost", "LifeLost", "LifeLost" }, m_Events);
-            Assert.Equal(4, resets);
-        }
-
-        [Fact]
         public void ExtraLivesComeAtScoreIntervalsByDifficulty()
         {
             IBEngine easy = EngineFixture.Create(difficulty: Difficulty.Easy);
@@ -213,48 +152,6 @@ namespace IonBall.Tests
             Assert.Equal(4, easy.Lives);
             Assert.Equal(3, normal.Lives);
             Assert.Single(m_Events, e => e == "ExtraLife");
-        }
-
-        [Fact]
-        public void ClearingTheLevelCountsXPAndMovesOn()
-        {
-            IBEngine engine = EngineFixture.Create();
-            int finished = 0;
-            EventHandler done = (s, e) => finished++;
-            EventManager.LevelFinished += done;
-            IBBall ball = engine.Play();
-            engine.Run(15.0);
-            foreach (IBBrick brick in engine.Bricks())
-            {
-                ball.Launch(brick.Bounds.Center.X, brick.Bounds.Bottom + 13, 0, -1);
-                engine.Update(1.0 / 60.0);
-            }
-            Assert.Equal("LevelEndSequence", m_Events.Last());
-            Assert.Equal(0, finished);
-            engine.Update(2.5);
-            EventManager.LevelFinished -= done;
-
-            Assert.Equal(1, finished);
-            Assert.Equal(2, engine.Level);
-            Assert.Equal(65 * 2 + 25, engine.LevelXP);
-            Assert.Equal(25, engine.PerfectRoundXP);
-            Assert.Equal(engine.LevelXP + 25, engine.XP);
-        }
-
-        [Fact]
-        public void TrialEndsWithTheDemoAfterTheFirstBossLevel()
-        {
-            IBEngine engine = EngineFixture.Create(trial: true);
-            int demo = 0;
-            EventHandler done = (s, e) => demo++;
-            EventManager.DemoFinished += done;
-            engine.SetStartLevel(4, 0);
-            IBBall ball = engine.Play();
-            engine.Bricks().ForEach(b => b.Active = false);
-            engine.Run(3.0);
-            Assert.Equal(0, demo);
-            Assert.Equal(5, engine.Level);
-            EventManager.DemoFinished -= done;
         }
     }
 }

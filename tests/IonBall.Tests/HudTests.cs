@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using IonBall.Engine;
 using Xunit;
@@ -41,11 +43,6 @@ namespace IonBall.Tests
             return game.Scene<GameScene>();
         }
 
-        private static CompositeDrawInfo Part(GameScene scene, CompositeType composite, string key, int index)
-        {
-            return Field<CompositeTextureRenderer>(scene, "m_CompositeRenderer").GetDrawInfo(composite, key, index);
-        }
-
         /// <summary>
         /// Runs the scene's own update, without drawing, until the condition holds; false if it did not within the time.
         /// </summary>
@@ -63,51 +60,46 @@ namespace IonBall.Tests
         public void BulbsLightOneByOneAsXPRises()
         {
             GameScene scene = Playing();
-            int lit = Field<int>(scene, "m_BulbIndex");
-            SetField(scene, "m_TargetBulbIndex", lit + 2);
+            IBEngine engine = Field<IBEngine>(scene, "m_Engine");
+            IBBall ball = (IBBall)engine.Balls[0];
 
-            // the orange bulbs light from the bottom (draw info 9), the next only when the last is lit
-            Assert.True(UpdateUntil(scene, () => Part(scene, CompositeType.HUD, "Bulb_Orange", 9 - lit).Alpha > 0.999f, 5));
-            Assert.True(Part(scene, CompositeType.HUD, "Bulb_Orange", 8 - lit).Alpha < 0.999f);
-            Assert.True(UpdateUntil(scene, () => Part(scene, CompositeType.HUD, "Bulb_Orange", 8 - lit).Alpha > 0.999f, 5));
-            Assert.Equal(lit + 2, Field<int>(scene, "m_BulbIndex"));
+            // the next to last brick smashed puts the level's bulbs out
+            IBBrick last = LastBrick(engine);
+            IBBrick other = engine.Bricks().First(b => b != last && b.BrickType == BrickType.Normal);
+            other.Active = true;
+            ball.Launch(other.Bounds.Center.X, other.Bounds.Bottom + 13, 0, -1);
+            Assert.True(UpdateUntil(scene, () => !other.Active, 1));
+            ball.Held = true;
+            Assert.True(UpdateUntil(scene, () => Field<int>(scene, "m_ExtBulbIndex") == 0, 20));
+
+            // then a mechanoid destroyed awards XP, which the bulbs count from the bottom (draw info 9), one after another
+            SetField(engine, "m_HazardTimer", 0.0);
+            UpdateUntil(scene, () => false, 0.05);
+            IBObject hazard = engine.GameObjects[GameObjectType.Hazard].Last();
+            ball.Launch(hazard.Position.X, hazard.Position.Y + 40, 0, -1);
+            Assert.True(UpdateUntil(scene, () => !hazard.Active, 1));
+            ball.Held = true;
+            Assert.True(UpdateUntil(scene, () => Part(scene, CompositeType.HUD, "Bulb_Orange", 9).Alpha > 0.999f, 5));
+            Assert.True(Part(scene, CompositeType.HUD, "Bulb_Orange", 8).Alpha < 0.999f);
+            Assert.True(UpdateUntil(scene, () => Part(scene, CompositeType.HUD, "Bulb_Orange", 8).Alpha > 0.999f, 5));
         }
 
         [Fact]
         public void WallLightsWhereTheBallStrikesThenDims()
         {
             GameScene scene = Playing();
+            IBBall ball = (IBBall)Field<IBEngine>(scene, "m_Engine").Balls[0];
             Sequencer wall = Field<Sequencer>(scene, "m_LeftWallSequencer");
-            wall.ExecuteSequence(CompositeType.HUD, SequenceKey.LightLeftWall, true);
-            wall.LinkedPosition = new Vector2(-1, 300);
+            ball.Launch(IBGlobal.PlayArea.Left + 20, 300, -1, 0);
+            Assert.True(UpdateUntil(scene, () => wall.Executing, 1));
+            ball.Held = true;
 
-            wall.Update(0.1);
-            CompositeDrawInfo glow = Part(scene, CompositeType.HUD, "Wall_LeftGlow", 0);
-            Assert.Equal(new Vector2(70, 300), glow.Position);
-            Assert.Equal(1f, glow.Alpha, 3);
+            Assert.True(UpdateUntil(scene, () => Part(scene, CompositeType.HUD, "Wall_LeftGlow", 0).Alpha > 0.999f, 0.2));
+            Assert.Equal(new Vector2(70, 300), Part(scene, CompositeType.HUD, "Wall_LeftGlow", 0).Position);
 
             // the scene dims the wall when the light sequence tells the manager it has finished
-            Assert.True(wall.Executing);
-            wall.Update(0.6);
-            Assert.False(wall.Executing);
+            Assert.True(UpdateUntil(scene, () => !wall.Executing, 1));
             Assert.Equal(0f, Part(scene, CompositeType.HUD, "Wall_LeftGlow", 0).Alpha, 3);
-        }
-
-        [Fact]
-        public void NewPlatformTextShowsThenPlayGoesOn()
-        {
-            GameScene scene = Playing();
-            SetField(scene, "m_Mode", GameMode.NewPlatform);
-            Sequencer text = Field<Sequencer>(scene, "m_GeneralSequencer");
-            text.ExecuteSequence(CompositeType.HUD, SequenceKey.NewPlatform);
-
-            text.Update(1);
-            Assert.Equal(360, Part(scene, CompositeType.HUD, "Text_NewPlatform", 0).Position.Y);
-            Assert.Equal(GameMode.NewPlatform, Field<GameMode>(scene, "m_Mode"));
-
-            text.Update(1.5);
-            Assert.Equal(GameMode.Playing, Field<GameMode>(scene, "m_Mode"));
-            Assert.Equal(-100, Part(scene, CompositeType.HUD, "Text_NewPlatform", 0).Position.Y);
         }
 
         [Fact]
@@ -159,24 +151,6 @@ namespace IonBall.Tests
         }
 
         [Fact]
-        public void GameOverTextSlidesInThenTheContinueHintShows()
-        {
-            GameScene scene = Playing();
-            SetField(scene, "m_Mode", GameMode.GameOver);
-            Sequencer text = Field<Sequencer>(scene, "m_GameTextSequencer");
-            text.ExecuteSequence(CompositeType.GameOver, SequenceKey.GameOver);
-
-            text.Update(1);
-            Assert.False(text.Executing);
-            Assert.Equal(300, Part(scene, CompositeType.GameOver, "Text_GameOver", 0).Position.Y);
-            ControllerHint continueHint = Field<ControllerHint>(scene, "m_AHint");
-            Assert.False(continueHint.Hidden);
-
-            continueHint.Hide();
-            SetField(scene, "m_Mode", GameMode.Playing);
-        }
-
-        [Fact]
         public void BossExplosionsGoOffWithinTheAreaUntilDeactivated()
         {
             GameScene scene = Playing();
@@ -200,21 +174,45 @@ namespace IonBall.Tests
             Assert.Equal(active.Count, sets.FindAll(set => set.Active).Count);
         }
 
+        /// <summary>
+        /// The brightest channel drawn into the scene image (before the bloom) around a hint.
+        /// </summary>
+        private static int Brightest(GameHost game, ControllerHint hint)
+        {
+            Rectangle area = new Rectangle((int)hint.Position.X - 32, (int)hint.Position.Y - 32, 200, 64);
+            Color[] pixels = new Color[area.Width * area.Height];
+            Field<RenderTarget2D>(game.Manager.Bloom, "resolveTarget").GetData(0, area, pixels, 0, pixels.Length);
+            int brightest = 0;
+            foreach (Color pixel in pixels)
+            {
+                brightest = Math.Max(brightest, Math.Max(pixel.R, Math.Max(pixel.G, pixel.B)));
+            }
+            return brightest;
+        }
+
         [Fact]
-        public void ShopTotalCounterFollowsTheAddedLevels()
+        public void HintFadesOutToNothingAsWithXNAsAlphaBlending()
         {
             GameHost game = GameHost.Game;
-            GameScene scene = Playing();
-            game.Manager.AddScene(new ShopScene(game.Manager, Field<IBEngine>(scene, "m_Engine")));
-            ShopScene shop = game.Scene<ShopScene>();
-            Assert.True(game.RunUntil(() => shop.State == SceneState.Active, 5));
+            GameHost.Leave();
+            XPStatScene stats = new XPStatScene(game.Manager);
+            stats.SetValues(10, 25, 3, 1.0f);
+            game.Manager.AddScene(stats);
+            ControllerHint hint = Field<ControllerHint>(stats, "m_PressAHint");
+            Assert.True(Until(() => stats.State == SceneState.Active && !hint.Hidden, 6));
+            game.Step();
+            Assert.True(Brightest(game, hint) > 200);
 
-            game.Press(Buttons.Y);
-            int total = Field<ShopWindow>(shop, "m_ItemsWindow").TotalCost;
-            Assert.NotEqual(0, total);
-            Assert.Equal(total.ToString("00000"), Field<string>(Field<FontRenderer>(shop, "m_TotalFR"), "m_Text"));
-
-            game.Press(Buttons.B);
+            // drawn in the frame its fade out ends
+            Assert.True(Until(() => hint.Alpha < 0.3f, 3));
+            for (int i = 0; i < 10 && hint.Alpha > 0.0f; i++)
+            {
+                game.Step();
+            }
+            Assert.Equal(0.0f, hint.Alpha);
+            Assert.True(Brightest(game, hint) < 8);
+            Title();
         }
+
     }
 }

@@ -26,6 +26,8 @@ namespace IonBall.Tests
 
         public static string Counter(object scene, string name) => Field<string>(Field<FontRenderer>(scene, name), "m_Text");
 
+        public static CompositeDrawInfo Part(GameScene scene, CompositeType composite, string key, int index = 0) => Field<CompositeTextureRenderer>(scene, "m_CompositeRenderer").GetDrawInfo(composite, key, index);
+
         /// <summary>
         /// Steps frames until the condition holds, drawing only when a loading screen stands alone (it loads on its draw).
         /// </summary>
@@ -178,9 +180,10 @@ namespace IonBall.Tests
 
             g.Axis(0, -1);
             g.Run(0.3);
-            g.Axis(0, 0);
             Assert.True(x - platform.Position.X > 100);
             g.Run(1);
+            g.Axis(0, 0);
+            Assert.Equal(0.0f, platform.NormalPosition);
             Assert.NotEqual(wallX, rightWall.Position.X);
         }
 
@@ -230,6 +233,7 @@ namespace IonBall.Tests
             Assert.True(Play.Until(() => Play.Mode(scene) == GameMode.NewPlatform, 1));
             Assert.Equal(lives - 1, engine.Lives);
             Assert.False(engine.Platform.Active);
+            Assert.True(Play.Until(() => Play.Part(scene, CompositeType.HUD, "Text_NewPlatform").Position.Y == 360, 2));
             Assert.True(Play.Until(() => Play.Mode(scene) == GameMode.Playing, 5));
             Assert.True(engine.Platform.Active && ((IBBall)engine.Balls.Single()).Held);
             Assert.Equal((lives - 1).ToString(), Play.Counter(scene, "m_LivesFR"));
@@ -247,6 +251,7 @@ namespace IonBall.Tests
             Assert.True(Play.Until(() => Play.Mode(scene) == GameMode.GameOver, 1));
             g.Step();
             Assert.True(Play.Until(() => !Play.Field<ControllerHint>(scene, "m_AHint").Hidden, 3));
+            Assert.Equal(300, Play.Part(scene, CompositeType.GameOver, "Text_GameOver").Position.Y);
             Play.Press(Buttons.A);
             Assert.True(Play.Until(() => Play.Loaded<TitleScene>(), 30));
             Assert.Null(g.Scene<GameScene>());
@@ -263,7 +268,7 @@ namespace IonBall.Tests
 
             Assert.True(Play.Until(() => g.Scene<XPStatScene>() != null, 60));
             Assert.Equal(0, engine.BricksLeft);
-            Assert.True(engine.XP > xp);
+            Assert.Equal(xp + Convert.ToInt32((engine.LevelXP + engine.PerfectRoundXP + engine.SkillXP) * IBEngine.ShopUpgrades[UpgradeType.XPBonus].Modifier), engine.XP);
             g.Step();
             Play.Press(Buttons.A);
             Assert.NotNull(g.Scene<XPStatScene>());

@@ -15,7 +15,7 @@ namespace IonBall.Tests
     {
         private static float TimerHand(GameScene scene)
         {
-            return Play.Field<CompositeTextureRenderer>(scene, "m_CompositeRenderer").GetDrawInfo(CompositeType.HUD, "Mutator_TimerHand", 0).Rotation;
+            return Play.Part(scene, CompositeType.HUD, "Mutator_TimerHand").Rotation;
         }
 
         [Fact]
