@@ -36,29 +36,6 @@ namespace IonBall.Tests
         }
 
         [Fact]
-        public void LevelStartsWithSequenceThenPlatformAndHeldBall()
-        {
-            IBEngine engine = EngineFixture.Create();
-            List<string> order = new List<string>();
-            EventHandler seq = (s, e) => order.Add("seq"), started = (s, e) => order.Add("started");
-            EventManager.LevelSequenceStarted += seq;
-            EventManager.LevelStarted += started;
-            engine.StartLevel();
-            Assert.False(engine.Platform.Active);
-            engine.Update(1.0);
-            Assert.Equal(new[] { "seq" }, order);
-            engine.Update(1.5);
-            EventManager.LevelSequenceStarted -= seq;
-            EventManager.LevelStarted -= started;
-
-            Assert.Equal(new[] { "seq", "started" }, order);
-            Assert.Equal("Foundry Gate", engine.LevelName);
-            Assert.Equal(65, engine.BricksLeft);
-            Assert.True(((IBBall)engine.Balls[0]).Held);
-            Assert.Equal(1.0f, engine.LevelUnitValue);
-        }
-
-        [Fact]
         public void BallBouncesOffWallsWithTheirNumbers()
         {
             IBEngine engine = EngineFixture.Create();

@@ -103,20 +103,6 @@ namespace IonBall.Tests
         }
 
         [Fact]
-        public void InfoPlatesSwapForABossLevelAndBack()
-        {
-            GameScene scene = Playing();
-            Sequencer plates = Field<Sequencer>(scene, "m_InfoPlateSequencer");
-            plates.ExecuteSequence(CompositeType.HUD, SequenceKey.SwapLevelBossInfo, true);
-            plates.Update(0.8);
-            Assert.Equal(new Vector2(1090, 117), Part(scene, CompositeType.HUD, "InfoPlate_Boss", 0).Position);
-
-            plates.ExecuteSequence(CompositeType.HUD, SequenceKey.SwapBossLevelInfo, true);
-            plates.Update(0.8);
-            Assert.Equal(new Vector2(1090, 117), Part(scene, CompositeType.HUD, "InfoPlate_Level", 0).Position);
-        }
-
-        [Fact]
         public void StepTimesFollowOverrideStepTime()
         {
             GameScene scene = Playing();

@@ -164,6 +164,7 @@ namespace IonBall.Tests
 
             IBEngine engine = Play.Engine(scene);
             Assert.Equal(1, engine.Level);
+            Assert.Equal("Foundry Gate", Play.Field<SpriteText>(scene, "m_LevelName").Text);
             Assert.True(engine.Bricks().Count > 20 && engine.Bricks().All(b => b.Active && b.Enabled));
             Assert.True(engine.Platform.Enabled && engine.Balls.Single().Enabled);
             g.Step();

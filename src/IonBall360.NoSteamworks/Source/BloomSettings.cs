@@ -6,11 +6,6 @@ namespace IonBall
     public class BloomSettings
     {
         /// <summary>
-        /// Name of the preset.
-        /// </summary>
-        public readonly string Name;
-
-        /// <summary>
         /// Brightness (0 to 1) above which a pixel blooms: 0 makes the whole picture bloom, 1 only pure white.
         /// </summary>
         public readonly float BloomThreshold;
@@ -40,11 +35,10 @@ namespace IonBall
         /// </summary>
         public readonly float BaseSaturation;
 
-        public BloomSettings(string name, float bloomThreshold, float blurAmount,
+        public BloomSettings(float bloomThreshold, float blurAmount,
                              float bloomIntensity, float baseIntensity,
                              float bloomSaturation, float baseSaturation)
         {
-            Name = name;
             BloomThreshold = bloomThreshold;
             BlurAmount = blurAmount;
             BloomIntensity = bloomIntensity;
@@ -58,19 +52,19 @@ namespace IonBall
         /// </summary>
         public static BloomSettings[] PresetSettings =
         {
-            //                Name           Thresh  Blur Bloom  Base  BloomSat BaseSat
-            new BloomSettings("Default",     0.25f,  4,   1.25f, 1,    1,       1),
-            new BloomSettings("Soft",        0,      3,   1,     1,    1,       1),
-            new BloomSettings("Desaturated", 0.5f,   8,   2,     1,    0,       1),
-            new BloomSettings("Saturated",   0.25f,  4,   2,     1,    2,       0),
-            new BloomSettings("Blurry",      0,      2,   1,     0.1f, 1,       1),
-            new BloomSettings("Subtle",      0.5f,   2,   1,     1,    1,       1),
-            new BloomSettings("Strong",      0.1f,   4,   2,     1,    1,       1),
-            new BloomSettings("Wide",        0.3f,   6,   1.5f,  1,    1,       1),
-            new BloomSettings("Faint",       0.6f,   3,   0.5f,  1,    1,       1),
-            new BloomSettings("None",        1,      1,   0,     1,    1,       1),
-            new BloomSettings("Game",        0.4f,   3,   1.2f,  1,    1.2f,    1),
-            new BloomSettings("EndSequence", 0.3f,   5,   1.5f,  1,    0.8f,    1),
+            //                Thresh  Blur Bloom  Base  BloomSat BaseSat
+            new BloomSettings(0.25f,  4,   1.25f, 1,    1,       1),
+            new BloomSettings(0,      3,   1,     1,    1,       1),
+            new BloomSettings(0.5f,   8,   2,     1,    0,       1),
+            new BloomSettings(0.25f,  4,   2,     1,    2,       0),
+            new BloomSettings(0,      2,   1,     0.1f, 1,       1),
+            new BloomSettings(0.5f,   2,   1,     1,    1,       1),
+            new BloomSettings(0.1f,   4,   2,     1,    1,       1),
+            new BloomSettings(0.3f,   6,   1.5f,  1,    1,       1),
+            new BloomSettings(0.6f,   3,   0.5f,  1,    1,       1),
+            new BloomSettings(1,      1,   0,     1,    1,       1),
+            new BloomSettings(0.4f,   3,   1.2f,  1,    1.2f,    1),
+            new BloomSettings(0.3f,   5,   1.5f,  1,    0.8f,    1),
         };
     }
 }

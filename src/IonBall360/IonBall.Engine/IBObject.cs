@@ -95,7 +95,6 @@ namespace IonBall
 		public bool HasUpdated
 		{
 			get { return m_HasUpdated; }
-			set { m_HasUpdated = value; }
 		}
 
 		/// <summary>
@@ -112,7 +111,6 @@ namespace IonBall
 		public int AnimFrame
 		{
 			get { return m_AnimFrame; }
-			set { m_AnimFrame = value; }
 		}
 
 		/// <summary>
@@ -125,12 +123,11 @@ namespace IonBall
 		}
 
 		/// <summary>
-		/// Gets or sets the scale.
+		/// Gets the scale.
 		/// </summary>
 		public float Scale
 		{
 			get { return m_Scale; }
-			set { m_Scale = value; }
 		}
 
 		/// <summary>
@@ -142,21 +139,19 @@ namespace IonBall
 		}
 
 		/// <summary>
-		/// Gets or sets the alpha.
+		/// Gets the alpha.
 		/// </summary>
 		public float Alpha
 		{
 			get { return m_Alpha; }
-			set { m_Alpha = value; }
 		}
 
 		/// <summary>
-		/// Gets or sets the colour.
+		/// Gets the colour.
 		/// </summary>
 		public Color ComponentColor
 		{
 			get { return m_ComponentColor; }
-			set { m_ComponentColor = value; }
 		}
 
 		/// <summary>
@@ -190,7 +185,7 @@ namespace IonBall
 		{
 			m_Info = info;
 			m_AnimTime = 0.0;
-			AnimFrame = 0;
+			m_AnimFrame = 0;
 		}
 
 		/// <summary>
@@ -201,13 +196,13 @@ namespace IonBall
 		{
 			LastPosition = Position;
 			Position += Velocity * (float)elapsed;
-			HasUpdated = true;
+			m_HasUpdated = true;
 
 			if ((m_Info.Frames > 1) && (m_Info.Fps > 0))
 			{
 				m_AnimTime += elapsed;
 				int frame = (int)(m_AnimTime * m_Info.Fps);
-				AnimFrame = m_Info.LoopAnim ? frame % m_Info.Frames : Math.Min(frame, m_Info.Frames - 1);
+				m_AnimFrame = m_Info.LoopAnim ? frame % m_Info.Frames : Math.Min(frame, m_Info.Frames - 1);
 			}
 		}
 
