@@ -1548,6 +1548,7 @@ namespace IonBall.Engine
 		{
 			Vector2 normal = Vector2.Zero;
 			int part = (m_Boss == null) ? -1 : m_Boss.HitPart(ball.Position, ball.Radius, out normal);
+
 			// a contact counts once, however long the moving boss stays on the ball
 			bool touching = ball.TouchingBoss;
 			ball.TouchingBoss = (part >= 0);
