@@ -410,18 +410,7 @@ namespace IonBall.Engine
 		/// </summary>
 		public int BricksLeft
 		{
-			get
-			{
-				int count = 0;
-				foreach (IBObject brick in m_GameObjects[GameObjectType.Brick])
-				{
-					if (brick.Active)
-					{
-						count++;
-					}
-				}
-				return count;
-			}
+			get { return CountActive(m_GameObjects[GameObjectType.Brick]); }
 		}
 
 		/// <summary>
@@ -462,25 +451,6 @@ namespace IonBall.Engine
 		private float BallSpeed
 		{
 			get { return 400.0f + 80.0f * (int)m_Difficulty; }
-		}
-
-		/// <summary>
-		/// Gets the balls still in play.
-		/// </summary>
-		private int BallsLeft
-		{
-			get
-			{
-				int count = 0;
-				foreach (IBObject ball in Balls)
-				{
-					if (ball.Active)
-					{
-						count++;
-					}
-				}
-				return count;
-			}
 		}
 		#endregion
 
@@ -781,7 +751,7 @@ namespace IonBall.Engine
 			{
 				BeginLevelEnd();
 			}
-			else if ((m_BossDestroying == false) && (BallsLeft == 0))
+			else if ((m_BossDestroying == false) && (CountActive(Balls) == 0))
 			{
 				LoseLife();
 			}
@@ -1074,17 +1044,12 @@ namespace IonBall.Engine
 
 			if ((brick.BrickType == BrickType.Key) && (KeyBricksLeft() == false))
 			{
-				List<IBObject> eternals = new List<IBObject>();
-				foreach (IBObject obj in m_GameObjects[GameObjectType.Brick])
+				foreach (IBBrick eternal in m_GameObjects[GameObjectType.Brick])
 				{
-					if (obj.Active && ((obj as IBBrick).BrickType == BrickType.Eternal))
+					if (eternal.Active && (eternal.BrickType == BrickType.Eternal))
 					{
-						eternals.Add(obj);
+						SmashBrick(eternal, true);
 					}
-				}
-				foreach (IBBrick eternal in eternals)
-				{
-					SmashBrick(eternal, true);
 				}
 			}
 		}
@@ -1267,17 +1232,9 @@ namespace IonBall.Engine
 
 			Rectangle area = struck.Bounds;
 			area.Inflate(area.Width, area.Height);
-			List<IBObject> bricks = new List<IBObject>();
-			foreach (IBObject obj in m_GameObjects[GameObjectType.Brick])
+			foreach (IBBrick brick in m_GameObjects[GameObjectType.Brick])
 			{
-				if (obj.Active && (obj != struck))
-				{
-					bricks.Add(obj);
-				}
-			}
-			foreach (IBBrick brick in bricks)
-			{
-				if ((brick.BrickType != BrickType.Eternal) && area.Contains(brick.Bounds.Center))
+				if (brick.Active && (brick != struck) && (brick.BrickType != BrickType.Eternal) && area.Contains(brick.Bounds.Center))
 				{
 					SmashBrick(brick, true);
 				}
@@ -1615,6 +1572,22 @@ namespace IonBall.Engine
 		#endregion
 
 		#region Helpers
+		/// <summary>
+		/// Counts the objects of a list that are in play.
+		/// </summary>
+		private static int CountActive(List<IBObject> objects)
+		{
+			int count = 0;
+			foreach (IBObject obj in objects)
+			{
+				if (obj.Active)
+				{
+					count++;
+				}
+			}
+			return count;
+		}
+
 		/// <summary>
 		/// Takes an object out of play.
 		/// </summary>
