@@ -145,7 +145,8 @@ namespace IonBall
                 if (amt == 1)
                     m_FadeTime = 0;
 
-                SetVolume(((m_FadeDirection == FadeDirection.Out ? 1 - amt : amt)) * AudioManager.MasterAmbientVolume);
+                // a sound effect's SetVolume applies the master ambient volume itself
+                SetVolume(((m_FadeDirection == FadeDirection.Out ? 1 - amt : amt)) * (m_IsSong ? AudioManager.MasterAmbientVolume : 1));
             }
         }
     }

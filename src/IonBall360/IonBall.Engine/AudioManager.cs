@@ -193,7 +193,7 @@ namespace IonBall
 		/// <param name="pitch">The new pitch.</param>
 		public static void PlaySound(SoundEffectType effectType, float pitch)
 		{
-			PlaySound(effectType, pitch, 1f * MasterEffectsVolume);
+			PlaySound(effectType, pitch, 1f);
 		}
 
 		/// <summary>
@@ -217,7 +217,7 @@ namespace IonBall
 
 			if (m_SoundEffects.ContainsKey(effectType))
 			{
-				PlaySound(effectType, 0f, 1f * MasterEffectsVolume);
+				PlaySound(effectType, 0f, 1f);
 			}
 		}
 
