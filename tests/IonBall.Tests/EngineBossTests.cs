@@ -55,6 +55,24 @@ namespace IonBall.Tests
         }
 
         [Fact]
+        public void FullCircleWeaponTurnsTheShortWayToATargetAcrossItsBack()
+        {
+            IBEngine engine = EngineFixture.Create();
+            engine.SetStartLevel(5, 0);
+            engine.Play();
+            IBBoss boss = Boss(engine);
+            int cannon = boss.PartInfos.FindIndex(p => p.WeaponProjection > 0);
+            Play.SetField(boss.PartInfos[cannon], "m_MinAngle", -180f);
+            Play.SetField(boss.PartInfos[cannon], "m_MaxAngle", 180f);
+
+            // aiming left and a little down, at a target left and a little up
+            boss.PartDatasList[cannon].Rotation = MathHelper.ToRadians(89);
+            Vector2 target = boss.PartDatasList[cannon].Position + new Vector2(-300, -5);
+            boss.Update(0.1, target);
+            Assert.True(Vector2.Dot(Vector2.Normalize(target - boss.PartDatasList[cannon].Position), boss.WeaponDirection(cannon)) > 0.9995f);
+        }
+
+        [Fact]
         public void BallSmashingBossIsBeatenByItsOwnBallsDeflected()
         {
             // the boss fires at random times: the same ones each run

@@ -135,6 +135,11 @@ namespace IonBall.Engine
 					{
 						wanted = MathHelper.Clamp(wanted, info.MinAngle, info.MaxAngle);
 					}
+					else
+					{
+						// a full circle turns the short way round
+						wanted -= 360.0f * (float)Math.Round((wanted - MathHelper.ToDegrees(data.Rotation)) / 360.0f);
+					}
 					float current = MathHelper.ToDegrees(data.Rotation);
 					float turn = WeaponTurnRate * (float)elapsed;
 					data.Rotation = MathHelper.ToRadians(current + MathHelper.Clamp(wanted - current, -turn, turn));
