@@ -271,6 +271,9 @@ namespace IonBall.Tests
             Assert.Equal(0, engine.BricksLeft);
             Assert.Equal(xp + Convert.ToInt32((engine.LevelXP + engine.PerfectRoundXP + engine.SkillXP) * IBEngine.ShopUpgrades[UpgradeType.XPBonus].Modifier), engine.XP);
             g.Step();
+            SpriteText total = Play.Field<SpriteText>(g.Scene<XPStatScene>(), "m_TotalXP");
+            Assert.True(total.Scale.X > 3);
+            Assert.InRange(total.Bounds.Center.X, total.Position.X - 1, total.Position.X + 1);
             Play.Press(Buttons.A);
             Assert.NotNull(g.Scene<XPStatScene>());
             Assert.True(Play.Until(() => g.Scene<XPStatScene>().State == SceneState.Active && Play.Field<double>(g.Scene<XPStatScene>(), "m_TotalXPTimer") >= 2.5, 5));

@@ -43,7 +43,7 @@ namespace IonBall
                 {
                     m_Origin = new Vector2(dimensions.X / 2, dimensions.Y / 2);
                 }
-                m_Bounds = new Rectangle((int)(position.X - m_Origin.X), (int)(position.Y - m_Origin.Y), (int)(dimensions.X * m_Scale.X), (int)(dimensions.Y * m_Scale.Y));
+                m_Bounds = new Rectangle((int)(position.X - m_Origin.X * m_Scale.X), (int)(position.Y - m_Origin.Y * m_Scale.Y), (int)(dimensions.X * m_Scale.X), (int)(dimensions.Y * m_Scale.Y));
             }
         }
 
@@ -62,7 +62,7 @@ namespace IonBall
 
                 Vector2 size = m_Font.MeasureString(m_Text);
 
-                m_Bounds = new Rectangle((int)(position.X - m_Origin.X), (int)(position.Y - m_Origin.Y), (int)(size.X * m_Scale.X), (int)(size.Y * m_Scale.Y));
+                m_Bounds = new Rectangle((int)(position.X - m_Origin.X * m_Scale.X), (int)(position.Y - m_Origin.Y * m_Scale.Y), (int)(size.X * m_Scale.X), (int)(size.Y * m_Scale.Y));
             }
         }
 
@@ -84,7 +84,12 @@ namespace IonBall
         public Vector2 Scale
         {
             get { return m_Scale; }
-            set { m_Scale = value; }
+            set
+            {
+                m_Scale = value;
+                // the bounds at the new scale
+                Text = m_Text;
+            }
         }
 
         public Rectangle Bounds
@@ -128,7 +133,7 @@ namespace IonBall
 
             m_MidHandle = midHandle;
 
-            m_Bounds = new Rectangle((int)(position.X - m_Origin.X), (int)(position.Y - m_Origin.Y), (int)(dimensions.X * textScale.X), (int)(dimensions.Y * textScale.Y));
+            m_Bounds = new Rectangle((int)(position.X - m_Origin.X * textScale.X), (int)(position.Y - m_Origin.Y * textScale.Y), (int)(dimensions.X * textScale.X), (int)(dimensions.Y * textScale.Y));
 
             m_Scale = textScale;
         }
