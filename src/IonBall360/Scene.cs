@@ -49,6 +49,7 @@ namespace IonBall
             m_TransitionOnTime = transitionOnTime;
             m_TransitionOffTime = transitionOffTime;
             m_TransitionStyle = transitionStyle;
+            m_IsPopup = isPopup;
 
             if (transitionStyle == SceneTransitionStyle.SlideTopToBottom)
             {
