@@ -28,7 +28,7 @@ namespace IonBall
            m_CompositeTextures = new Dictionary<string, Texture2D>();
             m_CompositeTextureInfos = new Dictionary<string, Dictionary<string, CompositeTexturePart>>();
 
-            XmlReader reader = XmlReader.Create(TitleContainer.OpenStream(file));
+            XmlReader reader = XmlReader.Create(TitleContainer.OpenStream(file), new XmlReaderSettings { CloseInput = true });
             while (reader.Read())
             {
                 if (reader.NodeType == XmlNodeType.Element)

@@ -70,7 +70,7 @@ namespace IonBall
         {
             m_Sequences.Clear();
 
-            XmlReader reader = XmlReader.Create(TitleContainer.OpenStream(file));
+            XmlReader reader = XmlReader.Create(TitleContainer.OpenStream(file), new XmlReaderSettings { CloseInput = true });
             List<SequencerInfo> steps = null;
             while (reader.Read())
             {

@@ -160,7 +160,7 @@ namespace IonBall.Engine
 		/// <param name="levelsXmlPath">Path of the levels file under the title folder</param>
 		public void InitialiseEngine(string levelsXmlPath)
 		{
-			XmlReader reader = XmlReader.Create(TitleContainer.OpenStream(levelsXmlPath));
+			XmlReader reader = XmlReader.Create(TitleContainer.OpenStream(levelsXmlPath), new XmlReaderSettings { CloseInput = true });
 			LevelData level = null;
 			while (reader.Read())
 			{
@@ -176,7 +176,7 @@ namespace IonBall.Engine
 					}
 					else if (reader.Name == "row")
 					{
-						level.Rows.Add(reader.ReadElementContentAsString().Trim());
+						level.Rows.Add(reader.ReadString().Trim());
 					}
 				}
 			}

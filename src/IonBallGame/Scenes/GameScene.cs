@@ -785,7 +785,7 @@ namespace IonBall
             m_CompositeTextures = new Dictionary<String, GameObjectCompositeTextureInfo>();
 
             int count = 0;
-            XmlReader reader = XmlReader.Create(TitleContainer.OpenStream("Data\\ObjectTexture_Info.xml"));
+            XmlReader reader = XmlReader.Create(TitleContainer.OpenStream("Data\\ObjectTexture_Info.xml"), new XmlReaderSettings { CloseInput = true });
             while (reader.Read())
             {
                 if (reader.NodeType == XmlNodeType.Element)
