@@ -41,7 +41,8 @@ namespace IonBall
             for (int i = 0; i < lineWords.Length; i++)
             {
                 float wordWidth = font.MeasureString(lineWords[i]).X;
-                myLineCheck += wordWidth;
+                // with the space before it, unless it starts the line
+                myLineCheck += (myLineCheck > 0.0f ? font.MeasureString(" ").X : 0.0f) + wordWidth;
                 if (myLineCheck >= textBoxWidth)
                 {
                     tipOut += Environment.NewLine;

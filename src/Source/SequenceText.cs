@@ -70,7 +70,7 @@ namespace IonBall
 
 			for (int w = 0; w < words.Length; w++)
 			{
-				lineLength += (int)font.MeasureString(words[w]).X;
+				lineLength += (int)font.MeasureString((lineLength > 0 ? " " : "") + words[w]).X;
 
 				if (lineLength > m_Boundary.Width)
 				{

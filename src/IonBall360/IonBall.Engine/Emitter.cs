@@ -375,7 +375,10 @@ namespace IonBall
 					{
 						m_InactiveParticles.Enqueue(m_Particles[i]);
 					}
-					activeCount++;
+					else
+					{
+						activeCount++;
+					}
 				}
 			}
 

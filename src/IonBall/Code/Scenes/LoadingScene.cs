@@ -124,6 +124,19 @@ namespace IonBall
         }
 
         /// <summary>
+        /// Unload
+        /// </summary>
+        public override void UnloadContent()
+        {
+            base.UnloadContent();
+
+            if (m_RenderTarget != null)
+            {
+                m_RenderTarget.Dispose();
+            }
+        }
+
+        /// <summary>
         /// Update state.
         /// </summary>
         public override void Update(GameTime gameTime, bool coveredByOtherScene)
@@ -228,7 +241,8 @@ namespace IonBall
             // and thus already updated the lastTime field, but that will
             // only result in a tiny discrepancy in the TotalGameTime value,
             // so it doesn't really matter.
-            return new GameTime(loadStartTime.TotalGameTime + elapsedGameTime, elapsedGameTime);
+            loadStartTime = new GameTime(loadStartTime.TotalGameTime + elapsedGameTime, elapsedGameTime);
+            return loadStartTime;
         }
 
         /// <summary>
