@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace IonBall
 {
     /// <summary>
@@ -48,23 +50,13 @@ namespace IonBall
         }
 
         /// <summary>
-        /// The presets the scenes pick from: 10 for the title and the game, 11 for the end sequence.
+        /// The presets the scenes pick from, by number: 10 for the title and the game, 11 for the end sequence.
         /// </summary>
-        public static BloomSettings[] PresetSettings =
+        public static Dictionary<int, BloomSettings> PresetSettings = new Dictionary<int, BloomSettings>
         {
-            //                Thresh  Blur Bloom  Base  BloomSat BaseSat
-            new BloomSettings(0.25f,  4,   1.25f, 1,    1,       1),
-            new BloomSettings(0,      3,   1,     1,    1,       1),
-            new BloomSettings(0.5f,   8,   2,     1,    0,       1),
-            new BloomSettings(0.25f,  4,   2,     1,    2,       0),
-            new BloomSettings(0,      2,   1,     0.1f, 1,       1),
-            new BloomSettings(0.5f,   2,   1,     1,    1,       1),
-            new BloomSettings(0.1f,   4,   2,     1,    1,       1),
-            new BloomSettings(0.3f,   6,   1.5f,  1,    1,       1),
-            new BloomSettings(0.6f,   3,   0.5f,  1,    1,       1),
-            new BloomSettings(1,      1,   0,     1,    1,       1),
-            new BloomSettings(0.4f,   3,   1.2f,  1,    1.2f,    1),
-            new BloomSettings(0.3f,   5,   1.5f,  1,    0.8f,    1),
+            //                      Thresh  Blur Bloom  Base  BloomSat BaseSat
+            { 10, new BloomSettings(0.4f,   3,   1.2f,  1,    1.2f,    1) },
+            { 11, new BloomSettings(0.3f,   5,   1.5f,  1,    0.8f,    1) },
         };
     }
 }
