@@ -373,7 +373,7 @@ namespace IonBall.Engine
 		/// <param name="moveType">How the target is meant</param>
 		public static void MovePlatformToTarget(float target, PlatformMoveType moveType)
 		{
-			m_Engine.MovePlatform(target, moveType);
+			m_Engine.MovePlatform(target);
 		}
 
 		/// <summary>

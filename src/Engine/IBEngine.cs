@@ -653,11 +653,11 @@ namespace IonBall.Engine
 
 		#region Controls
 		/// <summary>
-		/// Moves the platform.
+		/// Moves the platform at a rate: pixels per frame (at 60 frames per second), negative to the left.
 		/// </summary>
-		internal void MovePlatform(float target, PlatformMoveType moveType)
+		internal void MovePlatform(float rate)
 		{
-			m_Platform.MoveRate = target;
+			m_Platform.MoveRate = rate;
 		}
 
 		/// <summary>
