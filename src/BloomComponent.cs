@@ -122,13 +122,13 @@ namespace IonBall
             Viewport viewport = device.Viewport;
 
             if (squashViewport)
-                viewport.X = 40;
+                viewport.X = (int)Global.ViewportLeft;
             else
                 viewport.X = 0;
 
             viewport.Y = 0;
-            viewport.Width = 1280;
-            viewport.Height = 720;
+            viewport.Width = Global.Resolution.X;
+            viewport.Height = Global.Resolution.Y;
 
             EffectParameterCollection parameters = bloomCombineEffect.Parameters;
 

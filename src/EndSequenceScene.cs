@@ -200,7 +200,7 @@ namespace IonBall
             m_PressAHint.Position = new Vector2(Global.Resolution.X / 2 - (40 * Global.ResFactor),
                 (float)(Global.Resolution.Y - (180 * Global.ResFactor)));
             m_PressAHint.Hide();
-            AddSceneItem(m_PressAHint, 0.9f);
+            AddSceneItem(m_PressAHint, Global.SceneItemOrder_GameText);
         }
 
         public override void Update(GameTime gameTime, bool coveredByOtherScene)

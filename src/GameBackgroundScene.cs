@@ -94,11 +94,11 @@ namespace IonBall
 			m_Layers[2] = new BGLayer(Manager, new Vector2(BGLayer.BoundarySide, 0), DrawWidth, Global.Resolution.Y, false, false, bldgs1Texture);
 			m_Layers[3] = new BGLayer(Manager, new Vector2(BGLayer.BoundarySide, 0), DrawWidth, Global.Resolution.Y, false, false, bldgs2Texture);
 			m_Layers[4] = new BGLayer(Manager, new Vector2(BGLayer.BoundarySide, 0), DrawWidth, Global.Resolution.Y, false, true, bgTexture);
-			m_Layers[5] = new BGLayer(Manager, new Vector2(BGLayer.BoundarySide - 131, 0), BGLayer.HorizontalWidth, Global.Resolution.Y, false, false, wallsTexture);
+			m_Layers[5] = new BGLayer(Manager, new Vector2(BGLayer.BoundarySide - BGLayer.HorizontalWidth, 0), BGLayer.HorizontalWidth, Global.Resolution.Y, false, false, wallsTexture);
 
 			m_Layers[5].SetTextureScrollXParameters(0, BGLayer.BoundarySide - 449 - BGLayer.BoundarySide, BGLayer.BoundarySide - 449, false, ScrollTimeHorizontal);
 
-			m_Layers[6] = new BGLayer(Manager, new Vector2(Global.Resolution.X - 40, 0), BGLayer.HorizontalWidth, Global.Resolution.Y, false, false, wallsTexture);
+			m_Layers[6] = new BGLayer(Manager, new Vector2(Global.Resolution.X - BGLayer.BoundarySide, 0), BGLayer.HorizontalWidth, Global.Resolution.Y, false, false, wallsTexture);
 			m_Layers[6].SetTextureScrollXParameters(BGLayer.HorizontalWidth, Global.Resolution.X - BGLayer.BoundarySide - BGLayer.HorizontalWidth - BGLayer.BoundarySide, Global.Resolution.X - BGLayer.BoundarySide - BGLayer.HorizontalWidth, true, ScrollTimeHorizontal);
 
 			m_GirderYPositions = new int[7];
@@ -148,10 +148,10 @@ namespace IonBall
 			// Draw the bridges
 			for (int i = 0; i < m_BridgeYPositions.Length; i++)
 			{
-				if (m_Layers[5].YOffset + Global.Resolution.Y >= m_BridgeYPositions[i]
-				&& m_Layers[5].YOffset <= m_BridgeYPositions[i] + 296)
+				if (m_Layers[WALLSTEXINDEX].YOffset + Global.Resolution.Y >= m_BridgeYPositions[i]
+				&& m_Layers[WALLSTEXINDEX].YOffset <= m_BridgeYPositions[i] + 296)
 				{
-					Batch.Draw(m_BridgeTexture, new Vector2((int)(m_Layers[5].Position.X + 163), m_BridgeYPositions[i] - m_Layers[5].YOffset), new Rectangle(0, 0, 876, 296), Color.White);
+					Batch.Draw(m_BridgeTexture, new Vector2((int)(m_Layers[WALLSTEXINDEX].Position.X + 163), m_BridgeYPositions[i] - m_Layers[WALLSTEXINDEX].YOffset), new Rectangle(0, 0, 876, 296), Color.White);
 				}
 			}
 

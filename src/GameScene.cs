@@ -681,7 +681,7 @@ namespace IonBall
             m_BossEmitterTrigger.Deactivate();
 
             // check if the player will unlock the next level
-            if ((m_Engine.Level + 1 > Global.GameData.LastLevel) && (m_Engine.Level < 35))
+            if ((m_Engine.Level + 1 > Global.GameData.LastLevel) && (m_Engine.Level < IBEngine.TotalLevels))
             {
                 Global.GameData.LastLevel = m_Engine.Level + 1;
                 Global.GameData.SaveToFile();
@@ -2045,7 +2045,7 @@ namespace IonBall
             // update the level info
             if ((lightBulb == false) && (m_ExtBulbIndex == 0) && (m_Mode == GameMode.LevelComplete))
             {
-                if (m_Engine.Level > 35)
+                if (m_Engine.Level > IBEngine.TotalLevels)
                 {
                     // value to prevent resume bugs
                     Global.GameData.GameHasBeenCompleted = true;
@@ -2164,7 +2164,7 @@ namespace IonBall
 
                                 // draw the object
                                 Batch.Draw(m_PlatformShield, platform.Position, null, ahaColor,
-                                           0.0f, new Vector2(126, 68), 1.0f, SpriteEffects.None, 1.0f);
+                                           0.0f, m_PlatformShieldOrigin, 1.0f, SpriteEffects.None, 1.0f);
                             }
                         }
                     }

@@ -50,8 +50,8 @@ namespace IonBall
         /// </summary>
         protected override void Initialize()
         {
-            graphics.PreferredBackBufferWidth = 1280;
-            graphics.PreferredBackBufferHeight = 720;
+            graphics.PreferredBackBufferWidth = Global.Resolution.X;
+            graphics.PreferredBackBufferHeight = Global.Resolution.Y;
             graphics.PreferredBackBufferFormat = SurfaceFormat.Color;
             graphics.SynchronizeWithVerticalRetrace = true;
             graphics.PreferMultiSampling = true;

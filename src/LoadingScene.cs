@@ -62,7 +62,7 @@ namespace IonBall
                 backgroundThread = new Thread(BackgroundWorkerThread);
                 backgroundThreadExit = new ManualResetEvent(false);
             }
-            DrawOrder = 1.0f;
+            DrawOrder = Global.SceneOrder_LoadingScene;
         }
 
         #endregion // Construction
@@ -150,7 +150,7 @@ namespace IonBall
                 if (loadingIsSlow)
                 {
                     // add the loading animation on top
-                    AddSceneItem(cogSprite, 0.9f);
+                    AddSceneItem(cogSprite, Global.SceneItemOrder_LoadingAnim);
                     // the first frame of the animation, with its tip, drawn here: only this thread may draw
                     DrawLoadAnimation(gameTime);
 

@@ -11,7 +11,7 @@ namespace IonBall
         private SceneManager m_Manager;
         private ContentManager m_Content;
 
-        private List<SceneItem> m_SceneItems = new List<SceneItem>(200);
+        private List<SceneItem> m_SceneItems = new List<SceneItem>(Global.MaxSceneItems);
 
         private SceneState m_State;
         private SceneTransitionStyle m_TransitionStyle;

@@ -12,8 +12,8 @@ namespace IonBall
 
         private InputState m_Input;
 
-        private List<Scene> m_Scenes = new List<Scene>(5);
-        private List<Scene> m_ScenesToUpdate = new List<Scene>(5);
+        private List<Scene> m_Scenes = new List<Scene>(Global.MaxScenes);
+        private List<Scene> m_ScenesToUpdate = new List<Scene>(Global.MaxScenes);
 
         private SpriteBatch m_Batch;
         private Dictionary<SceneFont, SpriteFont> m_Fonts;

@@ -86,7 +86,7 @@ namespace IonBall
 
                 if (m_Upgrade.Level > 0)
                 {
-                    int start = (4 - m_Upgrade.Level) * 24;
+                    int start = (Engine.IBUpgrade.MaxLevel - m_Upgrade.Level) * 24;
                     Rectangle region = new Rectangle(start, 0, m_UpgradeLevel.Width - start, m_UpgradeLevel.Height);
 
                     batch.Draw(m_UpgradeLevel, drawPos + new Vector2(35, 74), region, templateCol);
@@ -97,7 +97,7 @@ namespace IonBall
                 batch.DrawString(m_ParentWindow.TitleFont, m_Upgrade.Title, drawPos + new Vector2(262, 16), templateCol);
                 batch.DrawString(m_ParentWindow.DescriptionFont, m_Upgrade.Description, drawPos + new Vector2(270, 70), templateCol);
 
-                if (m_Upgrade.Level < 4)
+                if (m_Upgrade.Level < Engine.IBUpgrade.MaxLevel)
                     batch.DrawString(m_ParentWindow.DescriptionFont, m_Upgrade.Cost.ToString("00000"),
                         drawPos + new Vector2(660 + xOffset, 190), templateCol);
                 else

@@ -28,7 +28,7 @@ namespace IonBall
 			{
                 if (Global.Container != null && Global.Storage.IsConnected)
                 {
-                    using (System.IO.FileStream stream = new FileStream(Path.Combine(Global.Container.Path, "IonBallData"), FileMode.Open, FileAccess.Read, FileShare.Read))
+                    using (System.IO.FileStream stream = new FileStream(Path.Combine(Global.Container.Path, Global.StorageFile), FileMode.Open, FileAccess.Read, FileShare.Read))
                     {
                         XmlSerializer serializer = new XmlSerializer(typeof(SystemData));
                         data = (SystemData)serializer.Deserialize(XmlReader.Create(stream));
@@ -57,7 +57,7 @@ namespace IonBall
                 {
                     XmlSerializer serializer = new XmlSerializer(typeof(SystemData));
 
-                    using (XmlWriter writer = XmlWriter.Create(Path.Combine(Global.Container.Path, "IonBallData")))
+                    using (XmlWriter writer = XmlWriter.Create(Path.Combine(Global.Container.Path, Global.StorageFile)))
                     {
                         serializer.Serialize(writer, this);
                         writer.Close();

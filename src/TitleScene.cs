@@ -515,25 +515,25 @@ namespace IonBall
                 // set global vars for submenu options...
                 float ambVol = 1.0f;
                 float fxVol = 1.0f;
-                if (m_Menus[5].SubMenuIndex == 1)
+                if (m_Menus[(int)TitleMenu.AmbienceVolume].SubMenuIndex == 1)
                 {
                     ambVol = 0.45f;
                 }
-                else if (m_Menus[5].SubMenuIndex == 2)
+                else if (m_Menus[(int)TitleMenu.AmbienceVolume].SubMenuIndex == 2)
                 {
                     ambVol = 0.0f;
                 }
-                if (m_Menus[6].SubMenuIndex == 1)
+                if (m_Menus[(int)TitleMenu.EffectsVolume].SubMenuIndex == 1)
                 {
                     fxVol = 0.45f;
                 }
-                else if (m_Menus[6].SubMenuIndex == 2)
+                else if (m_Menus[(int)TitleMenu.EffectsVolume].SubMenuIndex == 2)
                 {
                     fxVol = 0.0f;
                 }
-                Global.GameDifficulty = (Difficulty)m_Menus[2].SubMenuIndex;
-                Global.GameAssistLevel = (AutoAssistLevel)m_Menus[4].SubMenuIndex;
-                Global.ControllerHintsOn = (m_Menus[3].SubMenuIndex == 0);
+                Global.GameDifficulty = (Difficulty)m_Menus[(int)TitleMenu.Difficulty].SubMenuIndex;
+                Global.GameAssistLevel = (AutoAssistLevel)m_Menus[(int)TitleMenu.AutoAssist].SubMenuIndex;
+                Global.ControllerHintsOn = (m_Menus[(int)TitleMenu.ControllerHints].SubMenuIndex == 0);
 
                 // set volumes for the new volume options
                 AudioManager.SetMasterVolumes(ambVol, fxVol);

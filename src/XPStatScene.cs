@@ -141,7 +141,7 @@ namespace IonBall
             m_PressAHint.Position = new Vector2(IBGlobal.PlayArea.Left + (IBGlobal.PlayArea.Width / 2),
                 y + 140);
             m_PressAHint.Hide();
-            AddSceneItem(m_PressAHint, 0.9f);
+            AddSceneItem(m_PressAHint, Global.SceneItemOrder_GameText);
 
         }
 

@@ -87,7 +87,7 @@ namespace IonBall.Tests
 
             for (int i = 0; i < 1800 && !m_Events.Contains("BossHit"); i++)
             {
-                EventManager.MovePlatformToTarget(Math.Clamp((engine.Projectiles.FirstOrDefault(p => p.Active)?.Position.X ?? 538) - engine.Platform.Position.X, -11, 11), PlatformMoveType.Rate);
+                EventManager.MovePlatformToTarget(Math.Clamp((engine.Projectiles.FirstOrDefault(p => p.Active)?.Position.X ?? IBGlobal.PlayArea.Center.X) - engine.Platform.Position.X, -11, 11), PlatformMoveType.Rate);
                 engine.Update(1.0 / 60.0);
             }
             Assert.Contains("BossHit", m_Events);

@@ -98,9 +98,8 @@ namespace IonBall.Tests
         /// </summary>
         public void Step(bool draw = true)
         {
-            double seconds = 1.0 / 30.0;
             m_PumpEvents.Invoke(m_Platform, null);
-            TimeSpan elapsed = TimeSpan.FromSeconds(seconds);
+            TimeSpan elapsed = TimeSpan.FromSeconds(1.0 / Global.TargetFPS);
             m_Total += elapsed;
             GameTime gameTime = new GameTime(m_Total, elapsed);
             // as the game loop does: sounds that have finished playing give back their sources
@@ -115,7 +114,7 @@ namespace IonBall.Tests
 
         public void Run(double seconds)
         {
-            for (int i = 0; i < seconds * 30; i++)
+            for (int i = 0; i < seconds * Global.TargetFPS; i++)
             {
                 Step(i % 10 == 0);
             }
@@ -126,7 +125,7 @@ namespace IonBall.Tests
         /// </summary>
         public bool RunUntil(Func<bool> condition, double seconds)
         {
-            for (int i = 0; i < seconds * 30; i++)
+            for (int i = 0; i < seconds * Global.TargetFPS; i++)
             {
                 if (condition())
                 {

@@ -33,7 +33,7 @@ namespace IonBall.Tests
         /// </summary>
         public static bool Until(Func<bool> condition, double seconds)
         {
-            for (int i = 0; i < seconds * 30; i++)
+            for (int i = 0; i < seconds * Global.TargetFPS; i++)
             {
                 if (condition())
                 {

@@ -65,7 +65,7 @@ namespace IonBall.Tests
         public void QuitAndBackSaveTheDataAndExit(Buttons button)
         {
             TitleScene title = ToMenu();
-            string file = Path.Combine(Global.Container.Path, "IonBallData");
+            string file = Path.Combine(Global.Container.Path, Global.StorageFile);
             File.Delete(file);
             if (button == Buttons.A)
             {

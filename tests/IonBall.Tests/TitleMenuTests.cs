@@ -29,7 +29,7 @@ namespace IonBall.Tests
         /// </summary>
         public static bool Until(Func<bool> condition, double seconds)
         {
-            for (int i = 0; i < seconds * 30 && !condition(); i++)
+            for (int i = 0; i < seconds * Global.TargetFPS && !condition(); i++)
             {
                 G.Step(G.Manager.Scenes.Count == 1 && G.Scene<LoadingScene>() != null);
             }
