@@ -109,7 +109,7 @@ namespace IonBall
             {
                 base.Position = value;
 
-                float totalWidth = (float)GlyphRegions[(int)m_Glyph].Width;
+                float totalWidth = GlyphRegions[(int)m_Glyph].Width;
                 
                 if (m_Text != string.Empty)
                 {

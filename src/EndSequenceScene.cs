@@ -147,7 +147,7 @@ namespace IonBall
             };
 
             int width1280 = (int)(Global.Resolution.X * 0.75f);
-            int left = Convert.ToInt32((Global.Resolution.X - width1280) / 2) - (int)(40 * Global.ResFactor);
+            int left = (Global.Resolution.X - width1280) / 2 - (int)(40 * Global.ResFactor);
             m_Credits = new TextSequence(new Vector2(0, Global.Resolution.Y),
                 58,
                 new Rectangle(left,
@@ -198,7 +198,7 @@ namespace IonBall
             m_PressAHint = new ControllerHint(this, Manager.ControlsTexture, ControllerGlyph.A,
                 1.0f, "Continue");
             m_PressAHint.Position = new Vector2(Global.Resolution.X / 2 - (40 * Global.ResFactor),
-                (float)(Global.Resolution.Y - (180 * Global.ResFactor)));
+                Global.Resolution.Y - (180 * Global.ResFactor));
             m_PressAHint.Hide();
             AddSceneItem(m_PressAHint, Global.SceneItemOrder_GameText);
         }
@@ -222,7 +222,7 @@ namespace IonBall
                 }
             }
 
-            float alpha = (float)Math.Min(1.0f, m_Layers[0].NormalY);
+            float alpha = Math.Min(1.0f, m_Layers[0].NormalY);
 
             if (State == SceneState.TransitionOff)
             {

@@ -254,7 +254,7 @@ namespace IonBall
             for (int i = 0; i < m_BulbSequencer.Length; i++)
             {
                 // update the sequencer item timings
-                m_BulbSequencer[i].OverrideStepTime = 0.125 + ((float)i * 0.125);
+                m_BulbSequencer[i].OverrideStepTime = 0.125 + (i * 0.125);
 
                 if (i > 9)
                 {
@@ -457,7 +457,7 @@ namespace IonBall
                 m_TargetBulbIndex = 0;
 
                 // update the XP meter (15 = (10, 5))
-                m_TargetExtBulbIndex = (int)((float)15 * m_Engine.LevelProgressUnit);
+                m_TargetExtBulbIndex = (int)(15 * m_Engine.LevelProgressUnit);
                 if ((m_TargetExtBulbIndex == 0) && (m_Engine.BricksLeft > 1))
                 {
                     m_TargetExtBulbIndex = 1;
@@ -522,7 +522,7 @@ namespace IonBall
             }
 
             // calculate the new XP index (15 = (10, 5))
-            int xpIndex = (int)((float)15 * m_Engine.XPUnit);
+            int xpIndex = (int)(15 * m_Engine.XPUnit);
 
             if (xpIndex > m_TargetBulbIndex)
             {
@@ -652,7 +652,7 @@ namespace IonBall
             m_TargetBulbIndex = 0;
 
             // update the XP meter (15 = 10 normal + 5 star)
-            m_TargetExtBulbIndex = (int)((float)15 * boss.UnitHitPoints);
+            m_TargetExtBulbIndex = (int)(15 * boss.UnitHitPoints);
         }
 
         /// <summary>
@@ -1730,10 +1730,10 @@ namespace IonBall
             m_GameTextSequencer = new Sequencer(Manager, m_CompositeRenderer);
 
             // calculate some positions
-            m_LevelNameStandardPos = new Vector2((float)(IBGlobal.PlayArea.Left + IBGlobal.PlayArea.Width / 2),
-                                                 (float)IBGlobal.PlayArea.Top + Manager.Fonts[SceneFont.MenuFont_Main].MeasureString("A").Y / 2.0f);
-            m_LevelNameBossPos = new Vector2((float)(IBGlobal.PlayArea.Left + IBGlobal.PlayArea.Width / 2),
-                                             (float)(IBGlobal.PlayArea.Top + IBGlobal.PlayArea.Height / 2) - Manager.Fonts[SceneFont.MenuFont_Main].MeasureString("A").Y);
+            m_LevelNameStandardPos = new Vector2(IBGlobal.PlayArea.Left + IBGlobal.PlayArea.Width / 2,
+                                                 IBGlobal.PlayArea.Top + Manager.Fonts[SceneFont.MenuFont_Main].MeasureString("A").Y / 2.0f);
+            m_LevelNameBossPos = new Vector2(IBGlobal.PlayArea.Left + IBGlobal.PlayArea.Width / 2,
+                                             IBGlobal.PlayArea.Top + IBGlobal.PlayArea.Height / 2 - Manager.Fonts[SceneFont.MenuFont_Main].MeasureString("A").Y);
 
             // create scene objects for level name
             m_LevelName = new SpriteText(this, Manager.Fonts[SceneFont.MenuFont_Main], "", true,
@@ -1745,7 +1745,7 @@ namespace IonBall
 
             // platform shield
             m_PlatformShield = Content.Load<Texture2D>("Platform\\PlatformShield");
-            m_PlatformShieldOrigin = new Vector2((float)(m_PlatformShield.Width / 2), (float)(m_PlatformShield.Height / 2));
+            m_PlatformShieldOrigin = new Vector2(m_PlatformShield.Width / 2, m_PlatformShield.Height / 2);
 
             ProgressValue += 1;
 
@@ -2145,8 +2145,8 @@ namespace IonBall
                         GameObjectTextureInfo texInfo = m_Textures[obj.TextureKey];
                         texInfo.SetDrawRect(obj.AnimFrame);
 
-                        Vector2 pos = new Vector2((float)(int)(obj.Position.X + texInfo.Offset.X),
-                                                  (float)(int)(obj.Position.Y + texInfo.Offset.Y));
+                        Vector2 pos = new Vector2((int)(obj.Position.X + texInfo.Offset.X),
+                                                  (int)(obj.Position.Y + texInfo.Offset.Y));
 
                         // draw the object
                         Batch.Draw(texInfo.Texture, pos, texInfo.DrawRect, color,

@@ -93,7 +93,7 @@ namespace IonBall
             LoadBorderFade(34, .68f);
 
             Sprite shopSprite = new Sprite(this, Content.Load<Texture2D>("Shop\\ShopScreen"), Vector2.Zero);
-            m_ShopPosition = new Vector2(((int)Global.Resolution.X - shopSprite.Texture.Width) / 2, 31);
+            m_ShopPosition = new Vector2((Global.Resolution.X - shopSprite.Texture.Width) / 2, 31);
             m_ScissorBounds = new Rectangle((int)m_ShopPosition.X + 23, (int)m_ShopPosition.Y + 54, 778, 512);
 
             m_ItemsWindow = new ShopWindow(this, m_ScissorBounds, Manager.Fonts[SceneFont.ShopTitle], Manager.Fonts[SceneFont.ShopDescription]);

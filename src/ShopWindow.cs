@@ -271,10 +271,10 @@ namespace IonBall
 
             m_ScissorBounds = m_WindowBounds;
 
-            m_ScissorBounds.X = (int)MathHelper.Clamp(m_ScissorBounds.X, 0, Global.Resolution.X);
+            m_ScissorBounds.X = MathHelper.Clamp(m_ScissorBounds.X, 0, Global.Resolution.X);
             m_ScissorBounds.Width = Math.Min(m_WindowBounds.Right, Global.Resolution.X) - m_ScissorBounds.X;
 
-            m_ScissorBounds.Y = (int)MathHelper.Clamp(m_ScissorBounds.Y, 0, Global.Resolution.Y);
+            m_ScissorBounds.Y = MathHelper.Clamp(m_ScissorBounds.Y, 0, Global.Resolution.Y);
             m_ScissorBounds.Height = Math.Min(m_WindowBounds.Bottom, Global.Resolution.Y) - m_ScissorBounds.Y;
         }
 

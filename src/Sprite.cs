@@ -231,7 +231,7 @@ namespace IonBall
 
 				double scale = Math.Min(1.0, m_RotationTimer / m_RotationTime);
 
-				m_Rotation = (float)(((float)360 * scale) * m_RotationDir);
+				m_Rotation = (float)(360 * scale * m_RotationDir);
 
 				if (scale == 1.0)
 				{

@@ -260,7 +260,7 @@ namespace IonBall
             // load the saved submenu preferences
             for (int i = 2; i < 7; i++)
             {
-                m_Menus[i].SubMenuIndex = Convert.ToInt32(Global.GameData.MenuSubIndexes[i]);
+                m_Menus[i].SubMenuIndex = Global.GameData.MenuSubIndexes[i];
             }
 
             // Starting animation values
