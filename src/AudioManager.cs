@@ -57,7 +57,7 @@ namespace IonBall
 		/// <summary>
 		/// What layer we're fading into.
 		/// </summary>
-		private static SoundLayerSetType m_SwitchToLayer;
+		private static SoundLayerSetType m_SwitchToLayerSet;
 		
 		/// <summary>
 		/// The master ambient volume.
@@ -293,7 +293,7 @@ namespace IonBall
 				m_SwitchingLayers = true;
 				m_SwitchTime = fadeTime;
 				m_SwitchTimer = 0;
-				m_SwitchToLayer = newSet;
+				m_SwitchToLayerSet = newSet;
 
 				StopLayerSetType(m_CurrentSet);
 			}
@@ -331,7 +331,7 @@ namespace IonBall
 
 				if (scale == 1.0)
 				{
-					PlayLayerSet(m_SwitchToLayer);
+					PlayLayerSet(m_SwitchToLayerSet);
 					m_SwitchingLayers = false;
 				}
 			}

@@ -90,10 +90,10 @@ namespace IonBall
                                 }
 
                                 // Get the base alpha
-                                float regAlpha = 1;
+                                float baseAlpha = 1;
                                 if (texReader.GetAttribute("alpha") != null)
                                 {
-                                    regAlpha = float.Parse(texReader.GetAttribute("alpha"), CultureInfo.InvariantCulture);
+                                    baseAlpha = float.Parse(texReader.GetAttribute("alpha"), CultureInfo.InvariantCulture);
                                 }
 
                                 // Create the texture part
@@ -139,7 +139,7 @@ namespace IonBall
                                             rotation = float.Parse(drawInfoReader.GetAttribute("rotation"), CultureInfo.InvariantCulture);
                                         }
 
-                                        CompositeDrawInfo drawInfo = new CompositeDrawInfo(pos, mirrorX, mirrorY, scale, rotation, regAlpha);
+                                        CompositeDrawInfo drawInfo = new CompositeDrawInfo(pos, mirrorX, mirrorY, scale, rotation, baseAlpha);
 
                                         // Add the info to the texpart
                                         texPart.AddDrawInfo(drawInfo);

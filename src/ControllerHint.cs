@@ -118,10 +118,6 @@ namespace IonBall
                         (GlyphRegions[(int)m_Glyph].Width / 2),
                         position.Y);
                 }
-                else
-                {
-                    position = position;
-                }
             }
         }
 

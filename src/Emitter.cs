@@ -69,9 +69,7 @@ namespace IonBall
 		{
 			m_Texture = texture;
 
-			int X = (128 * (textureIndex % 3));
-			int Y = (128 * (textureIndex / 3));
-			m_DrawRegion = new Rectangle(X, Y, 128, 128);
+			m_DrawRegion = new Rectangle(128 * (textureIndex % 3), 128 * (textureIndex / 3), 128, 128);
 
 			// Allocate a particle pool.
 			m_Particles = new List<Particle>(budget);

@@ -146,13 +146,13 @@ namespace IonBall
                 new Vector2(Global.Resolution.X + 128, -256) * cloudScale,
             };
 
-            int width1280 = (int)(Global.Resolution.X * 0.75f);
-            int left = (Global.Resolution.X - width1280) / 2 - (int)(40 * Global.ResFactor);
+            int creditsWidth = (int)(Global.Resolution.X * 0.75f);
+            int left = (Global.Resolution.X - creditsWidth) / 2 - (int)(40 * Global.ResFactor);
             m_Credits = new TextSequence(new Vector2(0, Global.Resolution.Y),
                 58,
                 new Rectangle(left,
                     0,
-                    width1280,
+                    creditsWidth,
                     Global.Resolution.Y));
             m_Credits.AddText(Manager.Fonts[SceneFont.EndSequence],
                 "The harsh grip of the mechanoids has been broken and the land is once again at peace...",

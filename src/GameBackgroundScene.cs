@@ -105,12 +105,12 @@ namespace IonBall
 
 			int bgDivider = (int)((double)m_Layers[BGTEXINDEX].TextureHeight / (double)IBEngine.TotalLevels);
 			int yBase = m_Layers[BGTEXINDEX].TextureHeight + 24;
-			int bossString = IBEngine.BaseBossLevel - 1;
+			int bossLevel = IBEngine.BaseBossLevel - 1;
 
 			for (int i = 0; i < 7; i++)
 			{
-				m_GirderYPositions[i] = yBase - ((bossString - 1) * bgDivider);
-				bossString += (i + IBEngine.BaseBossLevel);
+				m_GirderYPositions[i] = yBase - ((bossLevel - 1) * bgDivider);
+				bossLevel += (i + IBEngine.BaseBossLevel);
 			}
 		}
 

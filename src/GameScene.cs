@@ -847,8 +847,7 @@ namespace IonBall
                                     float projection = float.Parse(reader2.GetAttribute("projection"), CultureInfo.InvariantCulture);
                                     float rotation = float.Parse(reader2.GetAttribute("rotationoffset"), CultureInfo.InvariantCulture);
                                     float radius = float.Parse(reader2.GetAttribute("radius"), CultureInfo.InvariantCulture);
-                                    CollisionCircle object_CollisionCircle = new CollisionCircle(projection, rotation, radius);
-                                    projectedCircles.Add(object_CollisionCircle);
+                                    projectedCircles.Add(new CollisionCircle(projection, rotation, radius));
                                 }
                             }
                         }
@@ -1008,8 +1007,7 @@ namespace IonBall
                                                 float projection = float.Parse(reader3.GetAttribute("projection"), CultureInfo.InvariantCulture);
                                                 float rotation = float.Parse(reader3.GetAttribute("rotationoffset"), CultureInfo.InvariantCulture);
                                                 float radius = float.Parse(reader3.GetAttribute("radius"), CultureInfo.InvariantCulture);
-                                                CollisionCircle object_CollisionCircle = new CollisionCircle(projection, rotation, radius);
-                                                projectedCircles.Add(object_CollisionCircle);
+                                                projectedCircles.Add(new CollisionCircle(projection, rotation, radius));
                                             }
                                         }
                                     }
@@ -1073,14 +1071,14 @@ namespace IonBall
         private void DecreaseBulbIndex()
         {
             // store the external bulb index value
-            int reaIndex = m_ExtBulbIndex;
+            int previousExtBulbIndex = m_ExtBulbIndex;
 
             // update indexs
             m_ExtBulbIndex--;
             m_BulbIndex--;
 
             // check if we are crossing over to the blue bulb, just as its going out
-            if ((reaIndex > 10) && (m_ExtBulbIndex  <= 10) &&
+            if ((previousExtBulbIndex > 10) && (m_ExtBulbIndex  <= 10) &&
                 (m_Mode != GameMode.LevelEndSequence) && (m_Mode != GameMode.LevelComplete))
             {
                 // trigger the fizzbang effect
@@ -2060,12 +2058,12 @@ namespace IonBall
                     this.HideHints();
 
                     // show the XP breakdown scene
-                    XPStatScene XPStat = new XPStatScene(Manager);
-                    XPStat.SetValues(m_Engine.LevelXP, m_Engine.PerfectRoundXP, m_Engine.SkillXP,
+                    XPStatScene xpStat = new XPStatScene(Manager);
+                    xpStat.SetValues(m_Engine.LevelXP, m_Engine.PerfectRoundXP, m_Engine.SkillXP,
                                      IBEngine.ShopUpgrades[UpgradeType.XPBonus].Modifier);
 
                     // show the XP Stat scene
-                    Manager.AddScene(XPStat);
+                    Manager.AddScene(xpStat);
                 }
 
                 // flip the mode over
@@ -2159,11 +2157,11 @@ namespace IonBall
                             if (platform.IsHit == true)
                             {
                                 // calculate the color value
-                                float ahaValue = 1.0f - platform.UnitHitTime;
-                                Color ahaColor = new Color(ahaValue, ahaValue, ahaValue, ahaValue);
+                                float shieldAlpha = 1.0f - platform.UnitHitTime;
+                                Color shieldColor = new Color(shieldAlpha, shieldAlpha, shieldAlpha, shieldAlpha);
 
                                 // draw the object
-                                Batch.Draw(m_PlatformShield, platform.Position, null, ahaColor,
+                                Batch.Draw(m_PlatformShield, platform.Position, null, shieldColor,
                                            0.0f, m_PlatformShieldOrigin, 1.0f, SpriteEffects.None, 1.0f);
                             }
                         }

@@ -54,8 +54,8 @@ namespace IonBall
         {
  	        base.Initialise();
 
-            SpriteFont headerFont = Manager.Fonts[SceneFont.MenuFont_Main];
-            m_Text = new SpriteText(this, headerFont, m_Message, true,
+            SpriteFont font = Manager.Fonts[SceneFont.MenuFont_Main];
+            m_Text = new SpriteText(this, font, m_Message, true,
                 new Vector2(Global.Resolution.X / 2 - 40, 250));
 
             AddSceneItem(m_Text, Global.SceneItemOrder_FG);

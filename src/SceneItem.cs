@@ -65,13 +65,13 @@ namespace IonBall
             get { return m_ComponentColor; }
             set
             {
-                Vector3 col0 = value;
+                Vector3 color = value;
 
-                col0.X = Math.Min(m_MaxAlpha, col0.X);
-                col0.Y = Math.Min(m_MaxAlpha, col0.Y);
-                col0.Z = Math.Min(m_MaxAlpha, col0.Z);
+                color.X = Math.Min(m_MaxAlpha, color.X);
+                color.Y = Math.Min(m_MaxAlpha, color.Y);
+                color.Z = Math.Min(m_MaxAlpha, color.Z);
 
-                m_ComponentColor = col0;
+                m_ComponentColor = color;
             }
         }
 

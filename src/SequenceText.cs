@@ -64,7 +64,7 @@ namespace IonBall
 		{
 			char[] divider = { ' ' };
 			string[] words = text.Split(divider);
-			int lineLength = 0, lineWordsAdded = 0;
+			int lineLength = 0;
 
 			string finalString = string.Empty;
 
@@ -81,8 +81,6 @@ namespace IonBall
 				{
 					finalString += words[w] + " ";
 				}
-
-				lineWordsAdded += words[w].Length;
 			}
 
 			Vector2 scale = Vector2.One;
@@ -93,9 +91,7 @@ namespace IonBall
 				scale.Y = 1.25f;
 			}
 
-			SequenceText sText = new SequenceText(font, finalString, new Vector2(offset.X, m_SequenceHeight + offset.Y), centre, scale);
-
-			m_SequenceText.Add(sText);
+			m_SequenceText.Add(new SequenceText(font, finalString, new Vector2(offset.X, m_SequenceHeight + offset.Y), centre, scale));
 			offset *= scale;
 
 			int myHeight = (int)(font.MeasureString(finalString).Y * scale.Y);

@@ -199,8 +199,8 @@ namespace IonBall
             }
 
             #region Update Scroller
-            float damage = 440 * (Math.Abs(m_ItemsWindow.ScrollOffsetY) / Math.Abs(m_ItemsWindow.ScrollMin));
-            m_Scroller.Position = m_ShopPosition + new Vector2(position.X + 825, 95 + damage);
+            float scrollerOffset = 440 * (Math.Abs(m_ItemsWindow.ScrollOffsetY) / Math.Abs(m_ItemsWindow.ScrollMin));
+            m_Scroller.Position = m_ShopPosition + new Vector2(position.X + 825, 95 + scrollerOffset);
             #endregion
 
             if (m_Hints[0].Hidden)

@@ -36,12 +36,12 @@ namespace IonBall
         public void SetValues(int levelXP,
                               int perfectRoundXP,
                               int skillXP,
-                              float XPModifier)
+                              float xpModifier)
         {
             m_LevelXP = levelXP;
             m_PerfectRoundXP = perfectRoundXP;
             m_SkillXP = skillXP;
-            m_XPModifier = XPModifier;
+            m_XPModifier = xpModifier;
         }
 
         public override void UnhookEvents()
@@ -73,14 +73,14 @@ namespace IonBall
 
             //  Total Scale - total bonus is normal size.
             Vector2 totalScale = new Vector2(0.85f, 0.85f);
-            SpriteFont statText = Manager.Fonts[SceneFont.EndSequence];
-            Vector2 twoCharScale = statText.MeasureString("A") * totalScale;
+            SpriteFont statFont = Manager.Fonts[SceneFont.EndSequence];
+            Vector2 charSize = statFont.MeasureString("A") * totalScale;
 
             //  Spacing on Y axis.
             const float y_Space = 0.0f;
             const int lineSpace = -16;
 
-            float allocatedHeight = twoCharScale.Y * 5;
+            float allocatedHeight = charSize.Y * 5;
 
             //  Where do the texts start?
             float textAreaWidth = IBGlobal.PlayArea.Width - IBGlobal.PlayArea.Width / 5;
@@ -88,47 +88,47 @@ namespace IonBall
                 ((IBGlobal.PlayArea.Width - textAreaWidth)/ 2);
 
             float rightXP = leftXP + textAreaWidth -
-                            statText.MeasureString("000").X;
+                            statFont.MeasureString("000").X;
 
             //  Draw the texts as needed.
             float y = Global.Resolution.Y - allocatedHeight;
             y = (Global.Resolution.Y - y) / 2;
-            SpriteText newSpriteText = new SpriteText(this, statText, "Level Experience:", false,
+            SpriteText newSpriteText = new SpriteText(this, statFont, "Level Experience:", false,
                 new Vector2(leftXP, y), lineSpace, totalScale);
             AddSceneItem(newSpriteText, 0.2f);
 
-            newSpriteText = new SpriteText(this, statText, m_LevelXP.ToString("000"), false,
+            newSpriteText = new SpriteText(this, statFont, m_LevelXP.ToString("000"), false,
                 new Vector2(rightXP, y), lineSpace, totalScale);
             AddSceneItem(newSpriteText, 0.2f);
 
-            y += twoCharScale.Y + y_Space;
-            newSpriteText = new SpriteText(this, statText, "Perfect Round Bonus:", false,
+            y += charSize.Y + y_Space;
+            newSpriteText = new SpriteText(this, statFont, "Perfect Round Bonus:", false,
                 new Vector2(leftXP, y), lineSpace, totalScale);
             AddSceneItem(newSpriteText, 0.2f);
-            newSpriteText = new SpriteText(this, statText, m_PerfectRoundXP.ToString("000"), false,
+            newSpriteText = new SpriteText(this, statFont, m_PerfectRoundXP.ToString("000"), false,
                 new Vector2(rightXP, y), lineSpace, totalScale);
             AddSceneItem(newSpriteText, 0.2f);
 
-            y += twoCharScale.Y + y_Space;
-            newSpriteText = new SpriteText(this, statText, "Skill Bonus:", false,
+            y += charSize.Y + y_Space;
+            newSpriteText = new SpriteText(this, statFont, "Skill Bonus:", false,
                 new Vector2(leftXP, y), lineSpace, totalScale);
             AddSceneItem(newSpriteText, 0.2f);
-            newSpriteText = new SpriteText(this, statText, m_SkillXP.ToString("000"), false,
+            newSpriteText = new SpriteText(this, statFont, m_SkillXP.ToString("000"), false,
                 new Vector2(rightXP, y), lineSpace, totalScale);
             AddSceneItem(newSpriteText, 0.2f);
 
-            y += twoCharScale.Y + y_Space;
-            newSpriteText = new SpriteText(this, statText, "XP Modifier:", false,
+            y += charSize.Y + y_Space;
+            newSpriteText = new SpriteText(this, statFont, "XP Modifier:", false,
                 new Vector2(leftXP, y), lineSpace, totalScale);
             AddSceneItem(newSpriteText, 0.2f);
-            newSpriteText = new SpriteText(this, statText, ((m_XPModifier - 1.0f) * 100.0f).ToString("0") + "%", false,
+            newSpriteText = new SpriteText(this, statFont, ((m_XPModifier - 1.0f) * 100.0f).ToString("0") + "%", false,
                 new Vector2(rightXP, y), lineSpace, totalScale);
             AddSceneItem(newSpriteText, 0.2f);
 
             //  End! Yaaay!
-            y += twoCharScale.Y * 3.2f;
+            y += charSize.Y * 3.2f;
             int totalXP = Convert.ToInt32((m_LevelXP + m_PerfectRoundXP + m_SkillXP) * m_XPModifier);
-            m_TotalXP = new SpriteText(this, statText,
+            m_TotalXP = new SpriteText(this, statFont,
                 String.Format("Total Experience Gained: {0}", totalXP), true,
                     new Vector2(IBGlobal.PlayArea.Left + (IBGlobal.PlayArea.Width / 2),
                         y),
