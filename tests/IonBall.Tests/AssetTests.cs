@@ -15,7 +15,7 @@ using Xunit;
 namespace IonBall.Tests
 {
     /// <summary>
-    /// Every asset the game names loads (issue 3).
+    /// Every asset the game names loads.
     /// </summary>
     public class AssetTests
     {

@@ -9,7 +9,7 @@ using Xunit;
 namespace IonBall.Tests
 {
     /// <summary>
-    /// Issue 6 (and the demo's end of issue 4): boss levels, projectiles, continuing a game and the end of the game.
+    /// Boss levels, the end of the demo, projectiles, continuing a game and the end of the game.
     /// </summary>
     public class BossTests : IClassFixture<TitleAfterwards>
     {

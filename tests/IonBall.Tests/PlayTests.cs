@@ -146,7 +146,7 @@ namespace IonBall.Tests
     }
 
     /// <summary>
-    /// Issue 4: a new game from the title, played with the pad through its levels.
+    /// A new game from the title, played with the pad through its levels.
     /// </summary>
     public class PlayTests : IClassFixture<TitleAfterwards>
     {

@@ -9,7 +9,7 @@ using Xunit;
 namespace IonBall.Tests
 {
     /// <summary>
-    /// Issue 5: mutators and mechanoids in a game in play, and the shop that sells the upgrades.
+    /// Mutators and mechanoids in a game in play, and the shop that sells the upgrades.
     /// </summary>
     public class ShopTests : IClassFixture<TitleAfterwards>
     {

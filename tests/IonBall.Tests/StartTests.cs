@@ -7,7 +7,7 @@ using Xunit;
 namespace IonBall.Tests
 {
     /// <summary>
-    /// The start: logo, title, the controlling pad, and leaving the game (issue 2).
+    /// The start: logo, title, the controlling pad, and leaving the game.
     /// </summary>
     public class StartTests
     {
